@@ -1,0 +1,10 @@
+namespace XQScriptParser.Node
+{
+    class SEIntrabarpersist : SENode
+    {
+        public SEIntrabarpersist(ELParserImp Parser)
+            : base(Parser)
+        {
+        }
+    }
+}

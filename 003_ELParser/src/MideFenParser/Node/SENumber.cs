@@ -1,0 +1,48 @@
+using System;
+
+using BrideVo.Common;
+
+namespace XQScriptParser.Node
+{
+	/// <summary>
+	/// Summary description for SENumber.
+	/// </summary>
+	class SENumber : SENode
+	{
+		public      double       Value { get; protected set; }
+
+        public      int GetValRoundOff { get { return (int)(Value + 0.5); }}
+
+
+		public SENumber(ELParserImp Parser, string strValue) : base(Parser)
+		{
+            Type = ELType.NUMBER;
+            Value = double.Parse(strValue);
+            IsInput = true;
+		}
+        public SENumber(SENumber node) : base(node)
+        {
+            Value = node.Value;
+        }
+
+        public override SENode Clone()
+        {
+            return new SENumber(this);
+        }
+
+        public override string NodeTranslate(IELTranslator translator, bool bBreak, int nTab)
+        {
+            return Value.ToString();
+        }
+
+        public override SENode NodeToBackRef(ELParserImp Parser, SENode nodeBB)
+        {
+            return this;
+        }
+
+        public override string GetELCode()
+        {
+            return Value.ToString();
+        }
+    }
+}
