@@ -228,8 +228,7 @@ namespace BrideVo.Common
         {
             get
             {
-                return Assembly.GetExecutingAssembly().Location.Substring(0,
-                    Assembly.GetExecutingAssembly().Location.LastIndexOf('\\'));
+                return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             }
         }
 
@@ -339,9 +338,9 @@ namespace BrideVo.Common
                 {
                     if (disposing)
                     {
-                        ScriptDocHelper.Dispose();
-                        FolderDocHelper.Dispose();
-                        VersionDocHelper.Dispose();
+                        ScriptDocHelper?.Dispose();
+                        FolderDocHelper?.Dispose();
+                        VersionDocHelper?.Dispose();
                         GlobalConfig.Eradicate(this.AppID, this.UserID);
                     }
                 }
@@ -369,7 +368,7 @@ namespace BrideVo.Common
                     InitAsUser();
 
                 // 取得版本資訊
-                var version_doc = VersionDocHelper.FindVersionDoc(AppID, UserID, string.Empty);
+                var version_doc = VersionDocHelper?.FindVersionDoc(AppID, UserID, string.Empty);
                 if (version_doc == null)
                     this.UserSqliteVersion = GlobalConfig.SqliteVersion;
                 else
@@ -705,7 +704,7 @@ namespace BrideVo.Common
                     if (!string.IsNullOrEmpty(m_ConfigFileName))
                     {
                         // 擴充參數
-                        Uri pathUri = new Uri(Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase));
+                        Uri pathUri = new Uri(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath));
                         // 建立 ExeConfigurationFileMap
                         ExeConfigurationFileMap ecf = new ExeConfigurationFileMap();
                         // 指定設定檔路徑

@@ -9,7 +9,7 @@ using System.Reflection;
 using System.Text;
 using BrideVo.Attributes;
 using BrideVo.Common;
-using BrideVo.Data.DbHelper;
+using static BrideVo.Data.DbHelper;
 using BrideVo.Script;
 using BrideVo.Script.Property.Arg;
 using BrideVo.Script.Property.Extra;

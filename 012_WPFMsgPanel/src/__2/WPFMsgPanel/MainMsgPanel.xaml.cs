@@ -7,8 +7,6 @@ using WPFMsgPanel.Utilities;
 
 namespace WPFMsgPanel
 {
-    public delegate bool ReadStateDelegate(int MSGID);
-    public delegate bool ClickMsgDelegate();
     /// <summary>
     /// MainMsgPanel.xaml 的互動邏輯
     /// </summary>
@@ -32,6 +30,7 @@ namespace WPFMsgPanel
         {
             InitializeComponent();
             _notifyCenter = new NotifyCenterComponent(this.MessageContent,this.LoadingPanel);
+            _notifyCenter.Loaded += NotifyCenter_Loaded;
         }
         #endregion
 
@@ -43,6 +42,7 @@ namespace WPFMsgPanel
         {
             _notifyCenter.Loaded -= NotifyCenter_Loaded;
             MessageScrollBar.ScrollChanged += MessageScrollBar_ScrollChanged;
+            _notifyCenter.Preset();
         }
 
         public bool Init()
