@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
-using BrideVo.Util.Utils;
+using static BrideVo.Util.Utils;
 using DJLibrary.Log;
 using GoldParser;
 

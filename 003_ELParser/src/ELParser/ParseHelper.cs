@@ -6,7 +6,7 @@ using GoldParser;
 using BrideVo.Common;
 using BrideVo.Script;
 using BrideVo.Script.Property.Arg;
-using BrideVo.Util.Utils;
+using static BrideVo.Util.Utils;
 using BrideVo.Script.Property.Plot;
 using System.Reflection;
 
@@ -136,7 +136,7 @@ namespace XQScriptParser
         //将IVarBase结构转为input参数
         public static Param IVarBaseToInputParam(IVarBase var)
         {
-            return new Param(var.Name, var.Name, var.BaseType, ArgSubType.NONE, "", var.IsSerial, var.IsArray, var.IsRef);
+            return new Param(var.Name, var.Name, var.BaseType, ArgSubType.None, "", var.IsSerial, var.IsArray, var.IsRef);
         }
     }
     public class UnityWord : Dictionary<string, string>

@@ -8,13 +8,12 @@ using GoldParser;
 
 using BrideVo.Script;
 using BrideVo.Script.Property;
-using BrideVo.Script.Property.Refine;
 using BrideVo.Script.Property.Arg;
 using BrideVo.Script.Property.Extra;
 using BrideVo.Common;
 using BrideVo.Script.Property.Plot;
 using BrideVo.Xml;
-using BrideVo.Util.Utils;
+using static BrideVo.Util.Utils;
 
 using XQScriptParser.Node;
 using XQScriptParser.Object;
@@ -100,17 +99,17 @@ namespace XQScriptParser
             if (targetFreqs.Count > 0)
             {
                 // 日線対応
-                if (targetFreqs.Contains(XSFreq.Freq01Min))
+                if (targetFreqs.Contains(XSFreq.Freq_1Min))
                 {
-                    targetFreqs.Insert(targetFreqs.IndexOf(XSFreq.Freq01Min) + 1, XSFreq.Freq02Min);
+                    targetFreqs.Insert(targetFreqs.IndexOf(XSFreq.Freq_1Min) + 1, XSFreq.Freq_2Min);
                 }
-                if (targetFreqs.Contains(XSFreq.Freq05Min))
+                if (targetFreqs.Contains(XSFreq.Freq_5Min))
                 {
-                    targetFreqs.Insert(targetFreqs.IndexOf(XSFreq.Freq05Min) + 1, XSFreq.Freq06Min);
+                    targetFreqs.Insert(targetFreqs.IndexOf(XSFreq.Freq_5Min) + 1, XSFreq.Freq_6Min);
                 }
-                if (targetFreqs.Contains(XSFreq.Freq10Min))
+                if (targetFreqs.Contains(XSFreq.Freq_10Min))
                 {
-                    targetFreqs.Insert(targetFreqs.IndexOf(XSFreq.Freq10Min) + 1, XSFreq.Freq11Min);
+                    targetFreqs.Insert(targetFreqs.IndexOf(XSFreq.Freq_10Min) + 1, XSFreq.Freq_11Min);
                 }
 
                 script freqList = new script();
@@ -153,19 +152,19 @@ namespace XQScriptParser
                 Init(script);
 
                 // Prepare EL Tree.
-                ELTreeImp scriptTree = new ELTreeImp(script.Scripttype);
+                ELTreeImp scriptTree = new ELTreeImp((ScriptType)script.Scripttype);
 
-                if (script.Scripttype == ScriptType.IndFunc)
+                if ((ScriptType)script.Scripttype == ScriptType.Function)
                 {
                     GetCurrentVarMap(scriptTree).CreateVar("RetVal", script.RetType, true, false, true, false, 0, false);
                 }
-                else if (script.Scripttype == ScriptType.Condition1)
+                else if ((ScriptType)script.Scripttype == ScriptType.Sensor)
                 {
-                    GetCurrentVarMap(scriptTree).CreateVar("RetVal", ELType.eNum, false, false, true, false, 0, false);
+                    GetCurrentVarMap(scriptTree).CreateVar("RetVal", ELType.Numeric, false, false, true, false, 0, false);
                 }
-                else if (script.Scripttype == ScriptType.Condition2)
+                else if ((ScriptType)script.Scripttype == ScriptType.Filter)
                 {
-                    GetCurrentVarMap(scriptTree).CreateVar("RetVal", ELType.eNum, false, false, true, false, 0, false);
+                    GetCurrentVarMap(scriptTree).CreateVar("RetVal", ELType.Numeric, false, false, true, false, 0, false);
                 }
                 ResetGrammarState();
 
@@ -412,24 +411,24 @@ namespace XQScriptParser
                             throw new ELException("E1035", argList[1].LineNumber, argList[1].LinePosition, "input", "1 ~ 3");
 
                         if (nameNode != null && !(nameNode is SEString))
-                            throw new ELException("E1037", nameNode.LineNumber, nameNode.LinePosition, "Input", 3, ELType.eString);
+                            throw new ELException("E1037", nameNode.LineNumber, nameNode.LinePosition, "Input", 3, ELType.String);
 
                         if (argList != null && argList.Count > 4)
                             throw new ELException("E1035", argList[1].LineNumber, argList[1].LinePosition, "input", "1 ~ 4");
 
-                        if (scriptTree.ScriptType == ScriptType.IndFunc && initType == null)
+                        if (scriptTree.ScriptType == ScriptType.Function && initType == null)
                             throw new ELException("E1023", 0, 0);
 
-                        if (scriptTree.ScriptType != ScriptType.IndFunc && initType != null)
+                        if (scriptTree.ScriptType != ScriptType.Function && initType != null)
                             throw new ELException("E1022", initType.LineNumber, initType.LinePosition);
 
                         if (UtilityTranslate.isPreDeclNum(varName) || UtilityTranslate.isPreDeclCond(varName))
                             return null;
 
-                        VariableCheck(scriptTree.GetCurrentVarMap(), varName, GetTokenLineNumber(2), GetTokenLinePosition(2), script.Scripttype);
+                        VariableCheck(scriptTree.GetCurrentVarMap(), varName, GetTokenLineNumber(2), GetTokenLinePosition(2), (ScriptType)script.Scripttype);
 
                         // 関数の入力
-                        if (scriptTree.ScriptType == ScriptType.IndFunc)
+                        if (scriptTree.ScriptType == ScriptType.Function)
                         {
                             nLine = initType.LineNumber;
                             nPos = initType.LinePosition;
@@ -441,56 +440,56 @@ namespace XQScriptParser
                             {
                                 case "numeric":
                                 case "numericsimple":
-                                    inputVar = GetCurrentVarMap(scriptTree).CreateVar(varName, ELType.eNum, false, false, false, true, 0, false);
+                                    inputVar = GetCurrentVarMap(scriptTree).CreateVar(varName, ELType.Numeric, false, false, false, true, 0, false);
                                     funcParam = new FunctionParameter(inputVar);
                                     break;
                                 case "numericref":
-                                    inputVar = GetCurrentVarMap(scriptTree).CreateVar(varName, ELType.eNum, false, false, true, true, 0, false);
+                                    inputVar = GetCurrentVarMap(scriptTree).CreateVar(varName, ELType.Numeric, false, false, true, true, 0, false);
                                     funcParam = new FunctionParameter(inputVar);
                                     break;
                                 case "numericarray":
                                 case "numericarrayref":
-                                    inputVar = GetCurrentVarMap(scriptTree).CreateVar(varName, ELType.eNum, false, true, true, true, dimList.Count, false);
+                                    inputVar = GetCurrentVarMap(scriptTree).CreateVar(varName, ELType.Numeric, false, true, true, true, dimList.Count, false);
                                     funcParam = new FunctionParameter(inputVar, dimList);
                                     break;
                                 case "numericseries":
-                                    inputVar = GetCurrentVarMap(scriptTree).CreateVar(varName, ELType.eNum, true, false, false, true, 0, false);
+                                    inputVar = GetCurrentVarMap(scriptTree).CreateVar(varName, ELType.Numeric, true, false, false, true, 0, false);
                                     funcParam = new FunctionParameter(inputVar);
                                     break;
                                 case "string":
                                 case "stringsimple":
-                                    inputVar = GetCurrentVarMap(scriptTree).CreateVar(varName, ELType.eString, false, false, false, true, 0, false);
+                                    inputVar = GetCurrentVarMap(scriptTree).CreateVar(varName, ELType.String, false, false, false, true, 0, false);
                                     funcParam = new FunctionParameter(inputVar);
                                     break;
                                 case "stringref":
-                                    inputVar = GetCurrentVarMap(scriptTree).CreateVar(varName, ELType.eString, false, false, true, true, 0, false);
+                                    inputVar = GetCurrentVarMap(scriptTree).CreateVar(varName, ELType.String, false, false, true, true, 0, false);
                                     funcParam = new FunctionParameter(inputVar);
                                     break;
                                 case "stringarray":
                                 case "stringarrayref":
-                                    inputVar = GetCurrentVarMap(scriptTree).CreateVar(varName, ELType.eString, false, true, true, true, dimList.Count, false);
+                                    inputVar = GetCurrentVarMap(scriptTree).CreateVar(varName, ELType.String, false, true, true, true, dimList.Count, false);
                                     funcParam = new FunctionParameter(inputVar, dimList);
                                     break;
                                 case "stringseries":
-                                    inputVar = GetCurrentVarMap(scriptTree).CreateVar(varName, ELType.eString, true, false, false, true, 0, false);
+                                    inputVar = GetCurrentVarMap(scriptTree).CreateVar(varName, ELType.String, true, false, false, true, 0, false);
                                     funcParam = new FunctionParameter(inputVar);
                                     break;
                                 case "truefalse":
                                 case "truefalsesimple":
-                                    inputVar = GetCurrentVarMap(scriptTree).CreateVar(varName, ELType.eBool, false, false, false, true, 0, false);
+                                    inputVar = GetCurrentVarMap(scriptTree).CreateVar(varName, ELType.TrueFalse, false, false, false, true, 0, false);
                                     funcParam = new FunctionParameter(inputVar);
                                     break;
                                 case "truefalseref":
-                                    inputVar = GetCurrentVarMap(scriptTree).CreateVar(varName, ELType.eBool, false, false, true, true, 0, false);
+                                    inputVar = GetCurrentVarMap(scriptTree).CreateVar(varName, ELType.TrueFalse, false, false, true, true, 0, false);
                                     funcParam = new FunctionParameter(inputVar);
                                     break;
                                 case "truefalsearray":
                                 case "truefalsearrayref":
-                                    inputVar = GetCurrentVarMap(scriptTree).CreateVar(varName, ELType.eBool, false, true, true, true, dimList.Count, false);
+                                    inputVar = GetCurrentVarMap(scriptTree).CreateVar(varName, ELType.TrueFalse, false, true, true, true, dimList.Count, false);
                                     funcParam = new FunctionParameter(inputVar, dimList);
                                     break;
                                 case "truefalseseries":
-                                    inputVar = GetCurrentVarMap(scriptTree).CreateVar(varName, ELType.eBool, true, false, false, true, 0, false);
+                                    inputVar = GetCurrentVarMap(scriptTree).CreateVar(varName, ELType.TrueFalse, true, false, false, true, 0, false);
                                     funcParam = new FunctionParameter(inputVar);
                                     break;
                                 default:
@@ -566,7 +565,7 @@ namespace XQScriptParser
                             for (int i = 1; i < valueList.Count; i++)
                             {
                                 if (!(valueList[1] is SEString) && !(valueList[1] is SENamedParam))
-                                    throw new ELException("E1037", initValue.LineNumber, initValue.LinePosition, "Input", 2, ELType.eString + "/NamedParam");
+                                    throw new ELException("E1037", initValue.LineNumber, initValue.LinePosition, "Input", 2, ELType.String + "/NamedParam");
 
                                 if (!(valueList[i] is SEString) && !(valueList[i] is SENamedParam))
                                     throw new ELException("E1037", initValue.LineNumber, initValue.LinePosition, "Input", i + 1, "NamedParam");
@@ -585,7 +584,7 @@ namespace XQScriptParser
                                         else if (strValue.ToLower() == "false")
                                             bQuickEdit = false;
                                         else
-                                            throw new ELException("E1064", param.LineNumber, param.LinePosition, "quickedit", ELType.eBool);
+                                            throw new ELException("E1064", param.LineNumber, param.LinePosition, "quickedit", ELType.TrueFalse);
                                     }
                                     if (param.TokenText.ToLower() == "inputkind")
                                     {
@@ -621,7 +620,7 @@ namespace XQScriptParser
                             subType = ArgSubType.Expression;
 
                         sInitValue = initValue.GetELCode();
-                        if (initValue.Type == ELType.eBool)
+                        if (initValue.Type == ELType.TrueFalse)
                         {
                             if (sInitValue.ToUpper() == "TRUE")
                                 sInitValue = "1";
@@ -647,7 +646,7 @@ namespace XQScriptParser
                         string strRankName = GetTokenText(2);
                         if (!GetCurrentVarMap(scriptTree).ContainsKey(strRankName))
                         {
-                            GetCurrentVarMap(scriptTree).CreateVar(strRankName, ELType.eNum, false, false, false, false, 0, false);
+                            GetCurrentVarMap(scriptTree).CreateVar(strRankName, ELType.Numeric, false, false, false, false, 0, false);
                             IVarBase rankVar = GetCurrentVarMap(scriptTree).GetVar(strRankName);
                             return new SENodeList(this, new SENode[] { GetSENode(0), new SEVarNode(this, rankVar, (SENode)null) });
                         }
@@ -659,7 +658,7 @@ namespace XQScriptParser
                         string strRankName = GetTokenText(0);
                         if (!GetCurrentVarMap(scriptTree).ContainsKey(strRankName))
                         {
-                            GetCurrentVarMap(scriptTree).CreateVar(strRankName, ELType.eNum, false, false, false, false, 0, false);
+                            GetCurrentVarMap(scriptTree).CreateVar(strRankName, ELType.Numeric, false, false, false, false, 0, false);
                             IVarBase rankVar = GetCurrentVarMap(scriptTree).GetVar(strRankName);
                             return new SENodeList(this, new SENode[] { new SEVarNode(this, rankVar, (SENode)null) });
                         }
@@ -709,18 +708,18 @@ namespace XQScriptParser
                         {
                             if (ELTypeExtension.Is(type, default(ELType)))
                                 throw new ELException("E1001", nLine, nPos);
-                            return CreatVariable(scriptTree, strVarName, type, valueNode, bIsIntrabarpersist, nLine, nPos, script.Scripttype);
+                            return CreatVariable(scriptTree, strVarName, type, valueNode, bIsIntrabarpersist, nLine, nPos, (ScriptType)script.Scripttype);
                         }
 
                         if (declType.Type != type)
                             throw new ELException("E1016", nLine, nPos);
 
-                        if (ELTypeExtension.Is(declType.Type, ELType.eNum))
-                            return CreatVariable(scriptTree, strVarName, type, valueNode, bIsIntrabarpersist, nLine, nPos, script.Scripttype);
-                        if (ELTypeExtension.Is(declType.Type, ELType.eString))
-                            return CreatVariable(scriptTree, strVarName, type, valueNode, bIsIntrabarpersist, nLine, nPos, script.Scripttype);
-                        if (ELTypeExtension.Is(declType.Type, ELType.eBool))
-                            return CreatVariable(scriptTree, strVarName, type, valueNode, bIsIntrabarpersist, nLine, nPos, script.Scripttype);
+                        if (ELTypeExtension.Is(declType.Type, ELType.Numeric))
+                            return CreatVariable(scriptTree, strVarName, type, valueNode, bIsIntrabarpersist, nLine, nPos, (ScriptType)script.Scripttype);
+                        if (ELTypeExtension.Is(declType.Type, ELType.String))
+                            return CreatVariable(scriptTree, strVarName, type, valueNode, bIsIntrabarpersist, nLine, nPos, (ScriptType)script.Scripttype);
+                        if (ELTypeExtension.Is(declType.Type, ELType.TrueFalse))
+                            return CreatVariable(scriptTree, strVarName, type, valueNode, bIsIntrabarpersist, nLine, nPos, (ScriptType)script.Scripttype);
 
                         throw new ELException("E1001", nLine, nPos);
                     }
@@ -749,16 +748,16 @@ namespace XQScriptParser
                         {
                             if (type == default(ELType))
                                 throw new ELException("E1001", nLine, nPos);
-                            return CreateArray(scriptTree, strVarName, type, defaultValue, dimNodelist, bIsIntrabarpersist, nLine, nPos, script.Scripttype);
+                            return CreateArray(scriptTree, strVarName, type, defaultValue, dimNodelist, bIsIntrabarpersist, nLine, nPos, (ScriptType)script.Scripttype);
                         }
 
                         string strType = strDeclType.ToLower();
-                        if ((strType == "double" || strType == "float" || strType == "int") && type == ELType.eNum)
-                            return CreateArray(scriptTree, strVarName, type, defaultValue, dimNodelist, bIsIntrabarpersist, nLine, nPos, script.Scripttype);
-                        if (strType == "string" && type == ELType.eString)
-                            return CreateArray(scriptTree, strVarName, type, defaultValue, dimNodelist, bIsIntrabarpersist, nLine, nPos, script.Scripttype);
-                        if (strType == "bool" && type == ELType.eBool)
-                            return CreateArray(scriptTree, strVarName, type, defaultValue, dimNodelist, bIsIntrabarpersist, nLine, nPos, script.Scripttype);
+                        if ((strType == "double" || strType == "float" || strType == "int") && type == ELType.Numeric)
+                            return CreateArray(scriptTree, strVarName, type, defaultValue, dimNodelist, bIsIntrabarpersist, nLine, nPos, (ScriptType)script.Scripttype);
+                        if (strType == "string" && type == ELType.String)
+                            return CreateArray(scriptTree, strVarName, type, defaultValue, dimNodelist, bIsIntrabarpersist, nLine, nPos, (ScriptType)script.Scripttype);
+                        if (strType == "bool" && type == ELType.TrueFalse)
+                            return CreateArray(scriptTree, strVarName, type, defaultValue, dimNodelist, bIsIntrabarpersist, nLine, nPos, (ScriptType)script.Scripttype);
 
                         throw new ELException("E1016", nLine, nPos);
                     }
@@ -879,12 +878,12 @@ namespace XQScriptParser
 
                         if (strName.ToLower() == "retmsg")
                         {
-                            if (script.Scripttype != ScriptType.IndFunc || script.Name.ToLower() != "retmsg")
+                            if ((ScriptType)script.Scripttype != ScriptType.Function || script.Name.ToLower() != "retmsg")
                                 return new SEFuncExpStatement(this, new SERetMsg(this, GetSENode(2), script));
                         }
                         if (strName.ToLower() == "retsound")
                         {
-                            if (script.Scripttype != ScriptType.IndFunc || script.Name.ToLower() != "retsound")
+                            if ((ScriptType)script.Scripttype != ScriptType.Function || script.Name.ToLower() != "retsound")
                                 return new SEFuncExpStatement(this, new SERetSound(this, GetSENode(2), script));
                         }
 
@@ -896,14 +895,14 @@ namespace XQScriptParser
                         if (targetVar == null)
                             throw new ELException("E1008", nLine, nPos, strName);
 
-                        if (targetVar.Name == script.Name && script.Scripttype == ScriptType.Graphics && currVarMap.GetVar(targetVar.Name) == null)
-                            throw new ELException("E1030", m_parser.LineNumber, m_parser.LinePosition, script.Name, ScriptTypeStr.GetScriptTypeStr(script.Scripttype));
+                        if (targetVar.Name == script.Name && (ScriptType)script.Scripttype == ScriptType.Indicator && currVarMap.GetVar(targetVar.Name) == null)
+                            throw new ELException("E1030", m_parser.LineNumber, m_parser.LinePosition, script.Name, ScriptTypeStr.GetScriptTypeStr((ScriptType)script.Scripttype));
 
                         SENode valueNode = GetSENode(2);
                         if (!IsValidExpression(valueNode))
                             throw new ELException("E1029", valueNode.LineNumber, valueNode.LinePosition, GetInvalidExpressionOP(valueNode));
 
-                        return new SEAssignmentStatement(this, targetVar, GetSENode(1), valueNode, (SENodeList)null, script.Scripttype);
+                        return new SEAssignmentStatement(this, targetVar, GetSENode(1), valueNode, (SENodeList)null, (ScriptType)script.Scripttype);
                     }
 
                 case RuleConstants.RULE_ASSIGNMENTSTATEMENT_IDENTIFIER_LBRACKET_RBRACKET:
@@ -936,7 +935,7 @@ namespace XQScriptParser
                                 throw new ELException("E1029", index.LineNumber, index.LinePosition, GetInvalidExpressionOP(index));
                         }
 
-                        return new SEAssignmentStatement(this, targetVar, GetSENode(4), valueNode, indices, script.Scripttype);
+                        return new SEAssignmentStatement(this, targetVar, GetSENode(4), valueNode, indices, (ScriptType)script.Scripttype);
                     }
 
                 case RuleConstants.RULE_ASSIGNMETHOD_EQ:
@@ -1405,7 +1404,7 @@ namespace XQScriptParser
                 case 2:
                     {
                         if (!(_initValue is SENumber) && !(_initValue is SEUnaryExpression))
-                            throw new ELException("E1037", nLine, nPos, _sVarname, 1, ELType.eNum);
+                            throw new ELException("E1037", nLine, nPos, _sVarname, 1, ELType.Numeric);
 
                         double dMin = double.Parse(_nodeList[0].GetELCode());
                         double dMax = double.Parse(_nodeList[1].GetELCode());
@@ -1421,7 +1420,7 @@ namespace XQScriptParser
                 case 4:
                     {
                         if (!(_initValue is SENumber))
-                            throw new ELException("E1037", nLine, nPos, _sVarname, 1, ELType.eNum);
+                            throw new ELException("E1037", nLine, nPos, _sVarname, 1, ELType.Numeric);
 
                         if (!UtilityTranslate.IsDate(_sInitValue))
                             throw new ELException("E1052", nLine, nPos, _sInputName, 1, _sInitValue);
@@ -1652,7 +1651,7 @@ namespace XQScriptParser
         SENode HandleIdentifierReference(string strText, ScriptDoc script, ELTreeImp scriptTree, int nLine, int nPos)
         {
             
-            if (ScriptTypeExtension.Is(script.Scripttype, ScriptType.IndFunc))
+            if (ScriptTypeExtension.Is((ScriptType)script.Scripttype, ScriptType.Function))
                 return this.HandleIdentifierReferenceFunction(strText, script, scriptTree, nLine, nPos);
 
             return this.HandleIdentifierReference_NotFunction(strText, script, scriptTree, nLine, nPos);
@@ -1667,12 +1666,12 @@ namespace XQScriptParser
             VarMap currVarMap = scriptTree.GetCurrentVarMap();
             m_varmap = currVarMap;
 
-            switch (FieldIDParser.IsSupportedByAbbrAndScriptType(strText, script.Scripttype))
+            switch (FieldIDParser.IsSupportedByAbbrAndScriptType(strText, (ScriptType)script.Scripttype))
             {
                 case 0:
-                    throw new ELException("E1030", nLine, nPos, strText, ScriptTypeStr.GetScriptTypeStr(script.Scripttype));
+                    throw new ELException("E1030", nLine, nPos, strText, ScriptTypeStr.GetScriptTypeStr((ScriptType)script.Scripttype));
                 case 1:
-                    return new SEField(this, strText, script.Scripttype);
+                    return new SEField(this, strText, (ScriptType)script.Scripttype);
                 default:
                     // 現在の変数マップから識別子名で変数を検索する
                     IVarBase varBase = currVarMap.GetVar(strText);
@@ -1700,12 +1699,12 @@ namespace XQScriptParser
                     // error if plot referense is in wrong script
                     if (strText.IndexOf("plot", StringComparison.OrdinalIgnoreCase) != -1)
                     {
-                        throw new ELException("E1030", nLine, nPos, strText, ScriptTypeStr.GetScriptTypeStr(ScriptType.IndFunc));
+                        throw new ELException("E1030", nLine, nPos, strText, ScriptTypeStr.GetScriptTypeStr(ScriptType.Function));
                     }
 
                     // BIF参照
                     if (BIFNameParser.Global.IsDefined(strText))
-                        return new SEFunction(this, strText, null, script.Scripttype, script);
+                        return new SEFunction(this, strText, null, (ScriptType)script.Scripttype, script);
 
                     // 定数表現
                     if (ConstantNameParser.ParseToValue(strText) != null)
@@ -1734,12 +1733,12 @@ namespace XQScriptParser
             VarMap currVarMap = scriptTree.GetCurrentVarMap();
             m_varmap = currVarMap;
 
-            switch (FieldIDParser.IsSupportedByAbbrAndScriptType(strText, script.Scripttype))
+            switch (FieldIDParser.IsSupportedByAbbrAndScriptType(strText, (ScriptType)script.Scripttype))
             {
                 case 0:
-                    throw new ELException("E1030", nLine, nPos, strText, ScriptTypeStr.GetScriptTypeStr(script.Scripttype));
+                    throw new ELException("E1030", nLine, nPos, strText, ScriptTypeStr.GetScriptTypeStr((ScriptType)script.Scripttype));
                 case 1:
-                    return new SEField(this, strText, script.Scripttype);
+                    return new SEField(this, strText, (ScriptType)script.Scripttype);
                 default:
                     // 現在の変数マップから識別子名で変数を検索する
                     IVarBase varBase = currVarMap.GetVar(strText);
@@ -1760,9 +1759,9 @@ namespace XQScriptParser
                     // error if plot referense is in wrong script
                     if (strText.IndexOf("plot", StringComparison.OrdinalIgnoreCase) != -1)
                     {
-                        if (script.Scripttype != ScriptType.Graphics)
+                        if ((ScriptType)script.Scripttype != ScriptType.Indicator)
                         {
-                            throw new ELException("E1030", nLine, nPos, strText, ScriptTypeStr.GetScriptTypeStr(script.Scripttype));
+                            throw new ELException("E1030", nLine, nPos, strText, ScriptTypeStr.GetScriptTypeStr((ScriptType)script.Scripttype));
                         }
                         int nPlotNo;
                         int.TryParse(strText.Substring(strText.ToLower().IndexOf("plot", StringComparison.OrdinalIgnoreCase) + 4).Trim(), out nPlotNo);
@@ -1772,7 +1771,7 @@ namespace XQScriptParser
 
                     // BIF参照
                     if (BIFNameParser.Global.IsDefined(strText))
-                        return new SEFunction(this, strText, null, script.Scripttype, script);
+                        return new SEFunction(this, strText, null, (ScriptType)script.Scripttype, script);
 
                     // 定数表現
                     if (ConstantNameParser.ParseToValue(strText) != null)
@@ -1814,13 +1813,13 @@ namespace XQScriptParser
             if (UtilityTranslate.isPreDeclNum(strText))
             {
                 if (currVarMap.GetVar(strText) == null)
-                    return currVarMap.CreateVar(strText, ELType.eNum, false, false, true, false, 0, false);
+                    return currVarMap.CreateVar(strText, ELType.Numeric, false, false, true, false, 0, false);
             }
             // PreDeclCond
             else if (UtilityTranslate.isPreDeclCond(strText))
             {
                 if (currVarMap.GetVar(strText) == null)
-                    return currVarMap.CreateVar(strText, ELType.eBool, false, false, true, false, 0, false);
+                    return currVarMap.CreateVar(strText, ELType.TrueFalse, false, false, true, false, 0, false);
             }
             return null;
         }
@@ -1841,38 +1840,38 @@ namespace XQScriptParser
             switch (strIdentifier.ToUpper())
             {
                 case "GETQUOTE":
-                    if (script.Scripttype != ScriptType.IndFunc && script.Scripttype != ScriptType.Condition1 &&
-                        script.Scripttype != ScriptType.Graphics
+                    if ((ScriptType)script.Scripttype != ScriptType.Function && (ScriptType)script.Scripttype != ScriptType.Sensor &&
+                        (ScriptType)script.Scripttype != ScriptType.Indicator
                         )
-                        throw new ELException("E1030", m_parser.LineNumber, m_parser.LinePosition, "GetQuote", ScriptTypeStr.GetScriptTypeStr(script.Scripttype));
-                    return new SEGetQuote(this, args, script.Scripttype);
+                        throw new ELException("E1030", m_parser.LineNumber, m_parser.LinePosition, "GetQuote", ScriptTypeStr.GetScriptTypeStr((ScriptType)script.Scripttype));
+                    return new SEGetQuote(this, args, (ScriptType)script.Scripttype);
                 case "GETFIELD":
-                    return new SEGetField(this, args, script.Scripttype);
+                    return new SEGetField(this, args, (ScriptType)script.Scripttype);
                 case "GETSYMBOLFIELD":
-                    return new SEGetSymbolField(this, args, script.Scripttype);
+                    return new SEGetSymbolField(this, args, (ScriptType)script.Scripttype);
                 case "SETBARFREQ":
                     return new SESetBarFreq(this, args, script);
                 case "GETFIELDDATE":
-                    return new SEGetFieldDate(this, args, script.Scripttype);
+                    return new SEGetFieldDate(this, args, (ScriptType)script.Scripttype);
                 case "FILE":
                     return new SEFile(this, args);
                 case "NOPLOT":
-                    if (script.Scripttype != ScriptType.Graphics)
-                        throw new ELException("E1030", nLine, nPos, strIdentifier, ScriptTypeStr.GetScriptTypeStr(script.Scripttype));
+                    if ((ScriptType)script.Scripttype != ScriptType.Indicator)
+                        throw new ELException("E1030", nLine, nPos, strIdentifier, ScriptTypeStr.GetScriptTypeStr((ScriptType)script.Scripttype));
                     return new SENoPlot(this, args, null);
                 case "SETALIGN":
                     return new SESetAlign(this, args, script);
                 case "GETSYMBOLINFO":
-                    return new SEGetSymbolInfo(this, args, script.Scripttype);
+                    return new SEGetSymbolInfo(this, args, (ScriptType)script.Scripttype);
                 case "GETSYMBOLFIELDDATE":
-                    return new SEGetSymbolFieldDate(this, args, script.Scripttype);
+                    return new SEGetSymbolFieldDate(this, args, (ScriptType)script.Scripttype);
                 default:
 
                     if (BIFNameParser.Global.IsDefined(strIdentifier))
                     {
                         if (strIdentifier.Equals("SetInputName",StringComparison.OrdinalIgnoreCase) )
                             this.HandleSetInputName(script, args, nLine, nPos);
-                        return new SEFunction(this, strIdentifier, args, script.Scripttype,script);
+                        return new SEFunction(this, strIdentifier, args, (ScriptType)script.Scripttype,script);
                     }
 
                     //userFuncction
@@ -1882,7 +1881,7 @@ namespace XQScriptParser
                             throw new ELException("E1036", nLine, nPos, "CallFunction", 1);
 
                         if (!(args[0] is SEString))
-                            throw new ELException("E1037", nLine, nPos, "CallFunction", 1, ELType.eString);
+                            throw new ELException("E1037", nLine, nPos, "CallFunction", 1, ELType.String);
 
                         SENodeList argList = new SENodeList(this);
                         // 2引数以降をセットする
@@ -1979,13 +1978,13 @@ namespace XQScriptParser
             {
                 if (string.Compare(func[2], "GetQuote", true) == 0)
                 {
-                    if (script.Scripttype != ScriptType.Condition1 && script.Scripttype != ScriptType.Condition2)
-                        throw new ELException("E1030", m_parser.LineNumber, m_parser.LinePosition, "GetQuote", ScriptTypeStr.GetScriptTypeStr(script.Scripttype));
+                    if ((ScriptType)script.Scripttype != ScriptType.Sensor && (ScriptType)script.Scripttype != ScriptType.Filter)
+                        throw new ELException("E1030", m_parser.LineNumber, m_parser.LinePosition, "GetQuote", ScriptTypeStr.GetScriptTypeStr((ScriptType)script.Scripttype));
 
                     SENodeList dupargs = new SENodeList(this, new SENode[] {
           new SEString(this, func[0].TrimStart(new char[]{'$'}) +"." + func[1] ),
             args});
-                    return new SEGetSymbolQuote(this, dupargs, "GetQuote", script.Scripttype);
+                    return new SEGetSymbolQuote(this, dupargs, "GetQuote", (ScriptType)script.Scripttype);
                 }
 
                 throw new ELException("E1040", nLine, nPos, func[0] + "." + func[1] + "." + func[2]);
@@ -1995,7 +1994,7 @@ namespace XQScriptParser
             if (doc == null)
                 return null;
 
-            if (script.Scripttype == ScriptType.IndFunc && script.Name == doc.Name)
+            if ((ScriptType)script.Scripttype == ScriptType.Function && script.Name == doc.Name)
             {
                 // 将不允许函数自己递归调用自己
                 throw new ELException("E1021");

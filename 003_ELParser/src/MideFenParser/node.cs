@@ -5,9 +5,7 @@ using BrideVo.Common;
 using XQScriptParser.Node;
 using XQScriptParser.Object;
 using BrideVo.Script;
-using BrideVo.Script.Property.Meta;
 using BrideVo.Script.Property.Plot;
-using BrideVo.Plot;
 using BrideVo.Common.FieldType;
 
 
@@ -22,7 +20,7 @@ namespace XQScriptParser.Node
 
         public int nSymbolIdx, nFieldIdx, nFreqIdx, nParamIdx;
 
-        public SEGetSymbolField(ELParserImp Parser, SENodeList args, Script.ScriptType scriptType):  base(Parser, args)
+        public SEGetSymbolField(ELParserImp Parser, SENodeList args, ScriptType scriptType):  base(Parser, args)
         {
             varmap = Parser.m_varmap;
 
@@ -69,7 +67,7 @@ namespace XQScriptParser.Node
             {
                 if (Arguments[nSymbolIdx] as SEString == null && Arguments[nSymbolIdx] as SEVarRefNode == null)
                 {
-                    throw new ELException("E1037", Arguments[nSymbolIdx].LineNumber, Arguments[nSymbolIdx].LinePosition, NodeName, (nSymbolIdx + 1), ELType.ELT_STRING);
+                    throw new ELException("E1037", Arguments[nSymbolIdx].LineNumber, Arguments[nSymbolIdx].LinePosition, NodeName, (nSymbolIdx + 1), ELType.String);
                 }
 
                 if (Arguments[nSymbolIdx] as SEVarRefNode == null)
@@ -82,7 +80,7 @@ namespace XQScriptParser.Node
                 }
                 else if (!Arguments[nSymbolIdx].IsInput)
                 {
-                    throw new ELException("E1037", Arguments[nSymbolIdx].LineNumber, Arguments[nSymbolIdx].LinePosition, "GetSymbolField", (nSymbolIdx + 1), ELType.ELT_STRING + "/input");
+                    throw new ELException("E1037", Arguments[nSymbolIdx].LineNumber, Arguments[nSymbolIdx].LinePosition, "GetSymbolField", (nSymbolIdx + 1), ELType.String + "/input");
                 }
             }
             else
@@ -94,7 +92,7 @@ namespace XQScriptParser.Node
             {
                 if (Arguments[nFieldIdx] as SEString == null)
                 {
-                    throw new ELException("E1037", Arguments[nFieldIdx].LineNumber, Arguments[nFieldIdx].LinePosition, NodeName, (nFieldIdx + 1), ELType.ELT_STRING);
+                    throw new ELException("E1037", Arguments[nFieldIdx].LineNumber, Arguments[nFieldIdx].LinePosition, NodeName, (nFieldIdx + 1), ELType.String);
                 }
             }
             else
@@ -108,7 +106,7 @@ namespace XQScriptParser.Node
             {
                 if (Arguments[nFreqIdx] as SEString == null)
                 {
-                    throw new ELException("E1037", Arguments[nFreqIdx].LineNumber, Arguments[nFreqIdx].LinePosition, NodeName, (nFreqIdx + 1), ELType.ELT_STRING);
+                    throw new ELException("E1037", Arguments[nFreqIdx].LineNumber, Arguments[nFreqIdx].LinePosition, NodeName, (nFreqIdx + 1), ELType.String);
                 }
                 if (!ConstantNameParser.IsDefined(Arguments[nFreqIdx].TokenText))
                 {
@@ -118,7 +116,7 @@ namespace XQScriptParser.Node
                 nFreq = ConstantNameParser.ParseToObject<Int32>(Arguments[nFreqIdx].TokenText);
             }
 
-            InitField(Arguments[nFieldIdx].TokenText, scriptType, scriptType.Is(Script.ScriptType.ST_SIGNAL) ? new BrideVo.Common.FieldType.FieldType[] { FieldType.Daily, FieldType.Bulk, FieldType.Tick } : new BrideVo.Common.FieldType.FieldType[] { FieldType.Daily, FieldType.Bulk });
+            InitField(Arguments[nFieldIdx].TokenText, scriptType, scriptType.Is(ScriptType.Sensor) ? new BrideVo.Common.FieldType.FieldType[] { FieldType.TA, FieldType.Filter, FieldType.Quote } : new BrideVo.Common.FieldType.FieldType[] { FieldType.TA, FieldType.Filter });
 
             XQScriptParser.Object.XmlSerializable.FieldID.FieldParam fp = FieldID.GetParam();
             if (nParamIdx != -1)
@@ -131,7 +129,7 @@ namespace XQScriptParser.Node
                     throw new ELException("E1072", Arguments[nParamIdx].LineNumber, Arguments[nParamIdx].LinePosition);
                 }
 
-                if (fp.Type == ELType.ELT_UNKNOWN)
+                if (fp.Type == ELType.None)
                 {
                     throw new ELException("E1071", Arguments[nParamIdx].LineNumber, Arguments[nParamIdx].LinePosition, Arguments[nFieldIdx].TokenText);
                 }
@@ -153,13 +151,13 @@ namespace XQScriptParser.Node
                 // default parameter
                 switch (fp.Type)
                 {
-                    case ELType.ELT_DOUBLE:
+                    case ELType.Numeric:
                         Param = new SENumber(Parser, fp.Default);
                         break;
-                    case ELType.ELT_STRING:
+                    case ELType.String:
                         Param = new SEString(Parser, fp.Default);
                         break;
-                    case ELType.ELT_BOOL:
+                    case ELType.TrueFalse:
                         Param = new SEBoolean(Parser, fp.Default);
                         break;
                     default:
@@ -200,13 +198,13 @@ namespace XQScriptParser.Node
                 {
                     switch (Param.Type)
                     {
-                        case ELType.ELT_DOUBLE:
+                        case ELType.Numeric:
                             param_str = string.Format(", ToString((int){0}), {1}", Param.NodeTranslate(translator, bBreak, nTab), (int)Param.Type);
                             break;
-                        case ELType.ELT_STRING:
+                        case ELType.String:
                             param_str = string.Format(", {0}, {1}", Param.NodeTranslate(translator, bBreak, nTab), (int)Param.Type);
                             break;
-                        case ELType.ELT_BOOL:
+                        case ELType.TrueFalse:
                             param_str = string.Format(", ToString({0}), {1}", Param.NodeTranslate(translator, bBreak, nTab), (int)Param.Type);
                             break;
                         default:
@@ -220,15 +218,15 @@ namespace XQScriptParser.Node
                     param_str = string.Format(", \"{0}\", {1}", "_" + varmap.GetInputIndex(Param.TokenText.ToString().Replace("\"", "")), (int)Param.Type);
                 }
             }
-            if (Type==ELType.ELT_DOUBLE)
+            if (Type==ELType.Numeric)
             {
                 return string.Format("F_Symbol_DBL(\"{0}\", {1}, {2}, {3}{4})", strSymbol, FieldID.XQField, refNode, sFreq, param_str);
             }
-            else if (Type == ELType.ELT_STRING)
+            else if (Type == ELType.String)
             {
                 return string.Format("F_Symbol_STR(\"{0}\", {1}, {2}, {3}{4})", strSymbol, FieldID.XQField, refNode, sFreq, param_str);
             }
-            else if (Type == ELType.ELT_BOOL)
+            else if (Type == ELType.TrueFalse)
             {
                 return string.Format("F_Symbol_BOOL(\"{0}\", {1}, {2}, {3}{4})", strSymbol, FieldID.XQField, refNode, sFreq, param_str);
             }
@@ -270,7 +268,7 @@ namespace XQScriptParser.Node
     {
         public SENode SESymbolNode { get { return Arguments[0]; } }
 
-        public SEGetSymbolQuote(ELParserImp Parser, SENodeList args, string strFncName, Script.ScriptType scriptType)
+        public SEGetSymbolQuote(ELParserImp Parser, SENodeList args, string strFncName, ScriptType scriptType)
             : base(Parser, args)
         {
             if (Arguments.Count != 2)
@@ -331,7 +329,7 @@ namespace XQScriptParser.Node
             m_nLine = Parser.m_parser.LineNumber;
             m_nPos = Parser.m_parser.LinePosition;
 
-            Type = ELType.ELT_DOUBLE;
+            Type = ELType.Numeric;
         }
 
         public override SENode NodeToBackRef(ELParserImp Parser, SENode nodeBB)
@@ -351,6 +349,39 @@ namespace XQScriptParser.Node
         private SENode nodeValue;                  //Value 
         private SENode nodePrecise;                //Precise
         private SENode nodeOutputName;             //Outputname
+
+        public SEOutputField(ELParserImp Parser, string strFuncName, SENodeList args) : base(Parser)
+        {
+            if ((ScriptType)Parser.CurrentScript.Scripttype != ScriptType.Filter)
+                throw new ELException("E1030", Parser.GetTokenLineNumber(0), Parser.GetTokenLinePosition(0), strFuncName, ScriptTypeStr.GetScriptTypeStr((ScriptType)Parser.CurrentScript.Scripttype));
+
+            int nFirst = 0;
+            string strNum = strFuncName.Substring("outputfield".Length);
+            if (strNum.Length == 0)
+            {
+                if (args.Count < 2 || !(args[0] is SENumber))
+                    throw new ELException("E1037", Parser.GetTokenLineNumber(0), Parser.GetTokenLinePosition(0), strFuncName, 1, "number");
+                nOutputFieldNum = (args[0] as SENumber).GetValRoundOff;
+                nFirst = 1;
+            }
+            else
+                nOutputFieldNum = int.Parse(strNum);
+
+            if (args.Count <= nFirst || args.Count > nFirst + 3)
+                throw new ELException("E1035", Parser.GetTokenLineNumber(0), Parser.GetTokenLinePosition(0), strFuncName, string.Format("{0} ~ {1}", nFirst + 1, nFirst + 3));
+            if (nOutputFieldNum < 1 || nOutputFieldNum > 99)
+                throw new ELException("E1037", args[0].LineNumber, args[0].LinePosition, strFuncName, 1, "1 ~ 99");
+
+            nodeValue = args[nFirst];
+            for (int i = nFirst + 1; i < args.Count; i++)
+            {
+                if (args[i].Type == ELType.String)
+                    nodeOutputName = args[i];
+                else
+                    nodePrecise = args[i];
+            }
+            Type = nodeValue.Type;
+        }
 
         public SEOutputField(SEOutputField node) : base(node)
         {
@@ -413,7 +444,7 @@ namespace XQScriptParser.Node
         public SEPlotReference(ELParserImp Parser, int nPlotNumber):
             base(Parser)
         {
-            Type = ELType.ELT_DOUBLE;
+            Type = ELType.Numeric;
             m_nodeIndex = null;
             m_nPlotNumber = nPlotNumber;
         }
@@ -556,7 +587,7 @@ namespace XQScriptParser.Node
         {
             m_nodeExpr = nodeExpr;
             m_strOP = strOP.ToUpper();
-            if (m_nodeExpr.Type == ELType.ELT_STRING)
+            if (m_nodeExpr.Type == ELType.String)
             {
                 if ((m_strOP != "=") && (m_strOP != "<>") && (m_strOP != ">") && (m_strOP != "<") && (m_strOP != ">=") && (m_strOP != "<="))
                 {
@@ -565,14 +596,14 @@ namespace XQScriptParser.Node
             }
             else
             {
-                if (m_nodeExpr.Type == ELType.ELT_DOUBLE)
+                if (m_nodeExpr.Type == ELType.Numeric)
                 {
                     if (m_strOP == "NOT")
                     {
                         throw new ELException("E1044", m_nodeExpr.LineNumber, m_nodeExpr.LinePosition, strOP);
                     }
                 }
-                else if (m_nodeExpr.Type == ELType.ELT_BOOL)
+                else if (m_nodeExpr.Type == ELType.TrueFalse)
                 {
                     if ((m_strOP == "-") || (m_strOP == "+"))
                     {
@@ -648,7 +679,7 @@ namespace XQScriptParser.Node
                 throw new ELException("E1035", Parser.m_parser.LineNumber, Parser.m_parser.LinePosition, "NoPlot", 1);
             }
 
-            Type = ELType.ELT_DOUBLE;
+            Type = ELType.Numeric;
             m_args = args;
             m_nodeOffset = offset;
             if (!(m_args[0] is SENumber))
@@ -761,7 +792,7 @@ namespace XQScriptParser.Node
         public SEFieldELID(ELParserImp Parser, string strConstant)
             : base(Parser)
         {
-            Type = ELType.ELT_DOUBLE;
+            Type = ELType.Numeric;
             m_strFieldELID = strConstant;
             m_nLine = Parser.m_parser.LineNumber;
             m_nPos = Parser.m_parser.LinePosition;

@@ -9,7 +9,7 @@ using BrideVo;
 using BrideVo.Script;
 using BrideVo.Common;
 using XQScriptParser.Object;
-using BrideVo.Util.Utils;
+using static BrideVo.Util.Utils;
 
 namespace XQScriptParser
 {
@@ -268,7 +268,7 @@ namespace XQScriptParser
                             break;
 
                         if (strIdentifier.Equals(script.Name, StringComparison.OrdinalIgnoreCase)
-                            && ((BrideVo.Script.ScriptType)script.Scripttype).Is(BrideVo.Script.ScriptType.Func))
+                            && ((BrideVo.Script.ScriptType)script.Scripttype).Is(BrideVo.Script.ScriptType.Function))
                             break;
 
                         //check BIF
@@ -427,7 +427,7 @@ namespace XQScriptParser
 
                         //Check if it's recursive call of itself.
                         if (strVerb.Equals(script.Name, StringComparison.OrdinalIgnoreCase)
-                            && ((BrideVo.Script.ScriptType)script.Scripttype).Is(BrideVo.Script.ScriptType.Func))
+                            && ((BrideVo.Script.ScriptType)script.Scripttype).Is(BrideVo.Script.ScriptType.Function))
                             break;
 
                         //check BIF

@@ -11,7 +11,7 @@ namespace XQScriptParser.Node
         public SEConstant(ELParserImp Parser, string strConstant)
             : base(Parser)
         {
-            Type = ELType.eNumber;
+            Type = ELType.Numeric;
             Constant = strConstant;
             IsInput = true;
         }

@@ -10,7 +10,7 @@ namespace XQScriptParser.Node
         public SEFreq(ELParserImp Parser, string strFreq)
             : base(Parser)
         {
-            Type = ELType.eNumber;
+            Type = ELType.Numeric;
             m_strFreq = strFreq;
         }
 

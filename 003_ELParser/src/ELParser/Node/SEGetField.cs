@@ -69,7 +69,7 @@ namespace XQScriptParser.Node
             {
                 if (!(Arguments[nFieldIdx] is SEString))
                 {
-                    throw new ELException("E1037", Arguments[nFieldIdx].LineNumber, Arguments[nFieldIdx].LinePosition, NodeName, nFieldIdx + 1, ELType.eString);
+                    throw new ELException("E1037", Arguments[nFieldIdx].LineNumber, Arguments[nFieldIdx].LinePosition, NodeName, nFieldIdx + 1, ELType.String);
                 }
             }
             else
@@ -83,7 +83,7 @@ namespace XQScriptParser.Node
             {
                 if (!(Arguments[nFreqIdx] is SEString))
                 {
-                    throw new ELException("E1037", Arguments[nFreqIdx].LineNumber, Arguments[nFreqIdx].LinePosition, NodeName, nFreqIdx + 1, ELType.eString);
+                    throw new ELException("E1037", Arguments[nFreqIdx].LineNumber, Arguments[nFreqIdx].LinePosition, NodeName, nFreqIdx + 1, ELType.String);
                 }
 
                 if (!ConstantNameParser.IsDefined(Arguments[nFreqIdx].TokenText))
@@ -96,13 +96,13 @@ namespace XQScriptParser.Node
             }
 
             FieldType[] fieldType;
-            if (scriptType.Is(ScriptType.SENSOR))
+            if (scriptType.Is(ScriptType.Sensor))
             {
-                fieldType = new FieldType[] { FieldType.MARKET, FieldType.COMMON, FieldType.SYSTEM_CORE };
+                fieldType = new FieldType[] { FieldType.TA, FieldType.Filter, FieldType.Quote };
             }
             else
             {
-                fieldType = new FieldType[] { FieldType.MARKET, FieldType.COMMON };
+                fieldType = new FieldType[] { FieldType.TA, FieldType.Filter };
             }
 
             InitField(Arguments[nFieldIdx].TokenText, scriptType, fieldType);
@@ -115,7 +115,7 @@ namespace XQScriptParser.Node
                     throw new ELException("E1072", Arguments[nParamIdx].LineNumber, Arguments[nParamIdx].LinePosition);
                 }
 
-                if (paramList.Type == ELType.eUndef)
+                if (paramList.Type == ELType.None)
                 {
                     throw new ELException("E1071", Arguments[nParamIdx].LineNumber, Arguments[nParamIdx].LinePosition, Arguments[nFieldIdx].TokenText);
                 }
@@ -136,9 +136,9 @@ namespace XQScriptParser.Node
 // Params의 초기값을 사용한다.
                 switch (paramList.Type)
                 {
-                    case ELType.eNumber: Param = new SENumber(Parser, paramList.Default); break;
-                    case ELType.eString: Param = new SEString(Parser, paramList.Default); break;
-                    case ELType.eBoolean: Param = new SEBoolean(Parser, paramList.Default); break;
+                    case ELType.Numeric: Param = new SENumber(Parser, paramList.Default); break;
+                    case ELType.String: Param = new SEString(Parser, paramList.Default); break;
+                    case ELType.TrueFalse: Param = new SEBoolean(Parser, paramList.Default); break;
                     default: Param = null; break;
                 }
             }
@@ -178,13 +178,13 @@ namespace XQScriptParser.Node
                 {
                     switch (Param.Type)
                     {
-                        case ELType.eNumber:
+                        case ELType.Numeric:
                             sAddParam = string.Format(", ToString((int){0}), {1}", Param.NodeTranslate(translator, bBreak, nTab), (int)Param.Type);
                             break;
-                        case ELType.eString:
+                        case ELType.String:
                             sAddParam = string.Format(", {0}, {1}", Param.NodeTranslate(translator, bBreak, nTab), (int)Param.Type);
                             break;
-                        case ELType.eBoolean:
+                        case ELType.TrueFalse:
                             sAddParam = string.Format(", ToString({0}), {1}", Param.NodeTranslate(translator, bBreak, nTab), (int)Param.Type);
                             break;
                         default:
@@ -194,15 +194,15 @@ namespace XQScriptParser.Node
                 }
             }
 
-            if (Type == ELType.eNumber)
+            if (Type == ELType.Numeric)
             {
                 return string.Format("F_DBL({0}, {1}, {2}{3})", FieldID.XQField, sBackRef, Freq, sAddParam);
             }
-            else if (Type == ELType.eString)
+            else if (Type == ELType.String)
             {
                 return string.Format("F_STR({0}, {1}, {2}{3})", FieldID.XQField, sBackRef, Freq, sAddParam);
             }
-            else if (Type == ELType.eBoolean)
+            else if (Type == ELType.TrueFalse)
             {
                 return string.Format("F_BOOL({0}, {1}, {2}{3})", FieldID.XQField, sBackRef, Freq, sAddParam);
             }

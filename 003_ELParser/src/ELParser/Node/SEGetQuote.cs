@@ -2,7 +2,6 @@ using System;
 using BrideVo.Common;
 using BrideVo.Common.FieldType;
 using BrideVo.Script;
-using XQScriptParser.Common.Field;
 
 namespace XQScriptParser.Node
 {
@@ -15,12 +14,12 @@ namespace XQScriptParser.Node
             {
                 throw new ELException("E1035", LineNumber, LinePosition, "GetQuote", 1);
             }
-            else if (!Arguments[0].Type.Is(ELType.eString))
+            else if (!Arguments[0].Type.Is(ELType.String))
             {
-                throw new ELException("E1037", Arguments[0].LineNumber, Arguments[0].LinePosition, NodeName, 1, ELType.eString);
+                throw new ELException("E1037", Arguments[0].LineNumber, Arguments[0].LinePosition, NodeName, 1, ELType.String);
             }
 
-            InitField(Arguments[0].TokenText, scriptType, FieldType.QUOTE);
+            InitField(Arguments[0].TokenText, scriptType, FieldType.Quote);
         }
 
         public SEGetQuote(SEGetQuote node)
@@ -32,15 +31,15 @@ namespace XQScriptParser.Node
         {
             int nTaId = FieldID.XQTAId;
             translator.AddSubcribeQuoteSymbol(nTaId);
-            if (Type == ELType.eNumber)
+            if (Type == ELType.Numeric)
             {
                 return "FQ_DBL(" + FieldID.XQField + ")";
             }
-            else if (Type == ELType.eString)
+            else if (Type == ELType.String)
             {
                 return "FQ_STR(" + FieldID.XQField + ")";
             }
-            else if (Type == ELType.eBoolean)
+            else if (Type == ELType.TrueFalse)
             {
                 return "FQ_BOOL(" + FieldID.XQField + ")";
             }

@@ -2,8 +2,7 @@ using System;
 using BrideVo.Common;
 using BrideVo.Script;
 using BrideVo.Script.Property.Plot;
-using BrideVo.Xml.XmlHelper;
-using XQScriptParser.Common.Field;
+using static BrideVo.Xml.XmlHelper;
 using XQScriptParser.Object;
 using XQScriptParser.Object.XmlSerializable;
 
@@ -26,7 +25,7 @@ namespace XQScriptParser.Node
         public SEPlot(ELParserImp Parser, string strFuncName, SENodeList args, SENode offset)
             : base(Parser, args)
         {
-            if (Parser.CurrentScript.Scripttype != (int)(ScriptType.INDICATOR))
+            if (Parser.CurrentScript.Scripttype != (int)(ScriptType.Indicator))
             {
                 throw new ELException("E1030", LineNumber, LinePosition, "plot", ScriptTypeStr.GetScriptTypeStr((ScriptType)Parser.CurrentScript.Scripttype));
             }
@@ -39,7 +38,7 @@ namespace XQScriptParser.Node
                 throw new ELException("E1035", Parser.GetTokenLineNumber(0), Parser.GetTokenLinePosition(0), "Plot", "1 ~ 6");
             }
 
-            Type = ELType.eNumber;
+            Type = ELType.Numeric;
             m_nodeIndex = null;
             m_strFuncName = strFuncName.Trim();
             m_nodeOffset = offset;
@@ -48,7 +47,7 @@ namespace XQScriptParser.Node
             {
                 throw new ELException("E1077", m_nodeOffset.LineNumber, m_nodeOffset.LinePosition);
             }
-            else if (args[0].Type != ELType.eNumber && args[0].Type != ELType.eBoolean)
+            else if (args[0].Type != ELType.Numeric && args[0].Type != ELType.TrueFalse)
             {
                 throw new ELException("E1004", args[0].LineNumber, args[0].LinePosition, strFuncName, args[0].GetELCode());
             }

@@ -1,6 +1,5 @@
 using System;
 using BrideVo.Common;
-using XQScriptParser.Function;
 using XQScriptParser.Var;
 
 namespace XQScriptParser.Node

@@ -3,11 +3,11 @@ using System.IO;
 using GoldParser;
 using System.Reflection;
 using System.Xml;
-using BrideVo.Util.Utils;
+using static BrideVo.Util.Utils;
 using System.Xml.Serialization;
 using XQScriptParser.Node;
-using BrideVo.Com.Encrypt;
-using BrideVo.Xml.XmlHelper;
+using static BrideVo.Xml.XmlHelper;
+using BrideVo.Xml;
 using BrideVo.Common;
 
 

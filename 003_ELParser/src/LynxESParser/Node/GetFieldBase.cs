@@ -7,7 +7,6 @@ using XQScriptParser;
 using XQScriptParser.Node;
 using XQScriptParser.Object;
 using XQScriptParser.Object.XmlSerializable.FieldID;
-using XQScriptParser.Object.XmlSerializable.ParamList;
 using XQScriptParser.Var;
 using FieldType = BrideVo.Common.FieldType;
 
@@ -58,7 +57,7 @@ namespace XQScriptParser.Node
        
         protected virtual void ComputeUsedFreqs()
         {
-            if (FieldID.Freq != null && !FieldID.GetXSFreqCollection().Contains(XSFreq.Exception))
+            if (FieldID.Freq != null && !FieldID.GetXSFreqCollection().Contains(XSFreq.Freq_MAX))
             {
                 if (Arguments == null || Arguments.Count < 2)
                 {
@@ -114,7 +113,7 @@ namespace XQScriptParser.Node
         /// <param name="nFreq">주기</param>
         public void AddTranslatorField(IELTranslator translator, int nFreq, SENode Param = null, string SymbolID = null)
         {
-            if (FieldID.FieldType == FieldType.FieldType.Tradable || FieldID.FieldType == FieldType.FieldType.Option)
+            if (FieldID.FieldType == FieldType.FieldType.TA || FieldID.FieldType == FieldType.FieldType.TA)
             {
                 string pts = string.Empty;
                 if (Param != null && Param.GetELCode() != "")

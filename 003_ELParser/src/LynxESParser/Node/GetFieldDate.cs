@@ -2,15 +2,12 @@ using System;
 using System.Linq;
 using System.Reflection;
 using BrideVo.Common;
-using BrideVo.Common.XSDataManager;
 using BrideVo.Script;
 using XQScriptParser;
 using XQScriptParser.Node;
 using XQScriptParser.Object;
 using XQScriptParser.Object.XmlSerializable.FieldID;
-using XQScriptParser.Object.XmlSerializable.ParamList;
 using XQScriptParser.Var;
-using XQScriptParser.Common;
 using FieldType = BrideVo.Common.FieldType;
 
 namespace XQScriptParser.Node
@@ -81,7 +78,7 @@ namespace XQScriptParser.Node
             if (nFieldIdx != -1)
             {
                 if (!(Arguments[nFieldIdx] is SEString))
-                    throw new ELException("E1037", Arguments[nFieldIdx].LineNumber, Arguments[nFieldIdx].LinePosition, NodeName, nFieldIdx + 1, ELType.STRING);
+                    throw new ELException("E1037", Arguments[nFieldIdx].LineNumber, Arguments[nFieldIdx].LinePosition, NodeName, nFieldIdx + 1, ELType.String);
             }
             else
                 throw new ELException("E1062", LineNumber, LinePosition, "GetFieldDate", "Field");
@@ -93,7 +90,7 @@ namespace XQScriptParser.Node
             {
                 // GetFieldDate의 Freq는 문자열이어야 한다.
                 if (!(Arguments[nFreqIdx] is SEString))
-                    throw new ELException("E1037", Arguments[nFreqIdx].LineNumber, Arguments[nFreqIdx].LinePosition, NodeName, nFreqIdx + 1, ELType.STRING);
+                    throw new ELException("E1037", Arguments[nFreqIdx].LineNumber, Arguments[nFreqIdx].LinePosition, NodeName, nFreqIdx + 1, ELType.String);
 
                 if (!ConstantNameParser.IsDefined(Arguments[nFreqIdx].TokenText))
                     throw new ELException("E0003", Arguments[nFreqIdx].LineNumber, Arguments[nFreqIdx].LinePosition, Arguments[nFreqIdx].TokenText.Trim('"'));
@@ -101,7 +98,7 @@ namespace XQScriptParser.Node
                 Freq = ConstantNameParser.ParseToValue(Arguments[nFreqIdx].TokenText);
                 nFreq = ConstantNameParser.ParseToObject<int>(Arguments[nFreqIdx].TokenText);
             }
-            InitField(Arguments[nFieldIdx].TokenText, scriptType, FieldType.FieldType.Tradable, FieldType.FieldType.Option);
+            InitField(Arguments[nFieldIdx].TokenText, scriptType, FieldType.FieldType.TA, FieldType.FieldType.TA);
 
 
             var fieldParam = FieldID.GetParam();
@@ -110,7 +107,7 @@ namespace XQScriptParser.Node
                 if ((!(Arguments[nParamIdx] is SENumber)) && (!(Arguments[nParamIdx] is SEString)) && (!(Arguments[nParamIdx] is SEBoolean)) && (!Arguments[nParamIdx].IsInput))
                     throw new ELException("E1072", Arguments[nParamIdx].LineNumber, Arguments[nParamIdx].LinePosition);
 
-                if (fieldParam.Type == ELType.ANY)
+                if (fieldParam.Type == ELType.None)
                     throw new ELException("E1071", Arguments[nParamIdx].LineNumber, Arguments[nParamIdx].LinePosition, Arguments[nFieldIdx].TokenText);
 
                 if (!Arguments[nParamIdx].Type.Is(fieldParam.Type))
@@ -125,9 +122,9 @@ namespace XQScriptParser.Node
             {
                 switch (fieldParam.Type)
                 {
-                    case ELType.NUMBER: Param = new SENumber(Parser, fieldParam.Default); break;
-                    case ELType.STRING: Param = new SEString(Parser, fieldParam.Default); break;
-                    case ELType.BOOL: Param = new SEBoolean(Parser, fieldParam.Default); break;
+                    case ELType.Numeric: Param = new SENumber(Parser, fieldParam.Default); break;
+                    case ELType.String: Param = new SEString(Parser, fieldParam.Default); break;
+                    case ELType.TrueFalse: Param = new SEBoolean(Parser, fieldParam.Default); break;
                     default: Param = null; break;
                 }
             }
@@ -168,18 +165,18 @@ namespace XQScriptParser.Node
                 {
                     switch (Param.Type)
                     {
-                        case ELType.NUMBER: paramStr = string.Format(", ToString((int){0}), {1}", Param.NodeTranslate(translator, bBreak, nTab), (int)Param.Type); break;
-                        case ELType.STRING: paramStr = string.Format(", {0}, {1}", Param.NodeTranslate(translator, bBreak, nTab), (int)Param.Type); break;
-                        case ELType.BOOL: paramStr = string.Format(", ToString({0}), {1}", Param.NodeTranslate(translator, bBreak, nTab), (int)Param.Type); break;
+                        case ELType.Numeric: paramStr = string.Format(", ToString((int){0}), {1}", Param.NodeTranslate(translator, bBreak, nTab), (int)Param.Type); break;
+                        case ELType.String: paramStr = string.Format(", {0}, {1}", Param.NodeTranslate(translator, bBreak, nTab), (int)Param.Type); break;
+                        case ELType.TrueFalse: paramStr = string.Format(", ToString({0}), {1}", Param.NodeTranslate(translator, bBreak, nTab), (int)Param.Type); break;
                         default: paramStr = ""; break;
                     }
                 }
             }
 
 
-            if (Type == ELType.NUMBER)
+            if (Type == ELType.Numeric)
                 return string.Format("FieldDate(\"{0}\", {1}, {2}, {3}{4})", "", FieldID.XQField, pts, Freq, paramStr);
-            else if (Type == ELType.STRING)
+            else if (Type == ELType.String)
                 return string.Format("StringFieldDate(\"{0}\", {1}, {2}, {3}{4})", "", FieldID.XQField, pts, Freq, paramStr);
             else
                 throw new Exception("");

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Reflection;
 using BrideVo.Common;
-using BrideVo.Common.XSDataManager;
 using BrideVo.Script;
 using XQScriptParser;
 using XQScriptParser.Node;
@@ -37,7 +36,7 @@ namespace XQScriptParser.Node
             if (Arguments.Count < 1)
                 throw new ELException("E1036", LineNumber, LinePosition, "GetFieldOK", 1);
 
-            if (scriptType.Is(ScriptType.Sise, ScriptType.Trigger) && Arguments.Count > 1)
+            if (scriptType.Is(ScriptType.Indicator, ScriptType.Sensor) && Arguments.Count > 1)
                 throw new ELException("E1035", LineNumber, LinePosition, "GetFieldOK", 1);
 
             if (Arguments.Count > 2)
@@ -46,8 +45,8 @@ namespace XQScriptParser.Node
             int n = 1;
             foreach (var arg in Arguments)
             {
-                if (!arg.Type.Is(ELType.STRING))
-                    throw new ELException("E1037", arg.LineNumber, arg.LinePosition, NodeName, n, ELType.STRING);
+                if (!arg.Type.Is(ELType.String))
+                    throw new ELException("E1037", arg.LineNumber, arg.LinePosition, NodeName, n, ELType.String);
 
                 n++;
             }
@@ -65,7 +64,7 @@ namespace XQScriptParser.Node
             }
 
             /// 원주증권 정보 필드와 옵션증권 정보 필드를 모두 검색해야 하므로, 필드 한글명인지, 영어 필드인지는 상관없다.
-            InitField(Arguments[0].TokenText, scriptType, FieldType.FieldType.Tradable, FieldType.FieldType.Option);
+            InitField(Arguments[0].TokenText, scriptType, FieldType.FieldType.TA, FieldType.FieldType.TA);
 
             #region GetFieldOK에서도 생략할 수 있도록 추가
             if (FieldID.Freq != null && FieldID.Freq.Contains("999"))
@@ -74,13 +73,13 @@ namespace XQScriptParser.Node
             }
             #endregion
 
-            Type = ELType.BOOL;
+            Type = ELType.TrueFalse;
         }
         public SEGetFieldOK(SEGetFieldOK node)
             : base(node)
         {
             Freq = node.Freq;
-            Type = ELType.BOOL;
+            Type = ELType.TrueFalse;
         }
 
         public override SENode Clone()
@@ -90,16 +89,16 @@ namespace XQScriptParser.Node
 
         public override string NodeTranslate(IELTranslator translator, bool bBreak, int nTab)
         {
-            if (FieldID.FieldType == FieldType.FieldType.Tradable)
-                translator.AddTAField(FieldID.XQTAId);
+            if (FieldID.FieldType == FieldType.FieldType.TA)
+                translator.AddTAField(FieldID.XQTAId, 0);
 
             string pts = BackReference == null ? "0" : BackReference.NodeTranslate(translator, bBreak, nTab);
 
-            if (FieldID.Type == ELType.NUMBER)
+            if (FieldID.Type == ELType.Numeric)
                 return "F_DBL_OK(" + FieldID.XQField + ", " + pts + ", " + Freq + ")";
-            else if (FieldID.Type == ELType.STRING)
+            else if (FieldID.Type == ELType.String)
                 return "F_STR_OK(" + FieldID.XQField + ", " + pts + ", " + Freq + ")";
-            else if(FieldID.Type == ELType.BOOL)
+            else if(FieldID.Type == ELType.TrueFalse)
                 return "F_BOOL_OK(" + FieldID.XQField + ", " + pts + ", " + Freq + ")";
             else
                 return null;

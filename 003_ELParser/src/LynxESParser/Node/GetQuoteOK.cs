@@ -1,6 +1,5 @@
 using System;
 using BrideVo.Common;
-using BrideVo.Common.XSDataManager;
 using BrideVo.Script;
 using XQScriptParser;
 using XQScriptParser.Node;
@@ -29,12 +28,12 @@ namespace XQScriptParser.Node
             if (Arguments.Count != 1)
                 throw new ELException("E1035", LineNumber, LinePosition, "GetQuoteOK", 1);
 
-            if (!(Arguments[0].Type.Is(ELType.STRING)))
-                throw new ELException("E1037", Arguments[0].LineNumber, Arguments[0].LinePosition, NodeName, 1, ELType.STRING);
+            if (!(Arguments[0].Type.Is(ELType.String)))
+                throw new ELException("E1037", Arguments[0].LineNumber, Arguments[0].LinePosition, NodeName, 1, ELType.String);
 
-            InitField(Arguments[0].TokenText, scriptType, FieldType.FieldType.Quotable);
+            InitField(Arguments[0].TokenText, scriptType, FieldType.FieldType.Quote);
 
-            Type = ELType.BOOL;
+            Type = ELType.TrueFalse;
         }
         public SEGetQuoteOK(SEGetQuoteOK node) : base(node) { }
 
@@ -43,11 +42,11 @@ namespace XQScriptParser.Node
             int pts = FieldID.XQTAId;
             translator.AddSubcribeQuoteSymbol(pts);
 
-            if (FieldID.Type == ELType.NUMBER)
+            if (FieldID.Type == ELType.Numeric)
                 return "FQ_DBL_OK(" + FieldID.XQField + ")";
-            else if (FieldID.Type == ELType.STRING)
+            else if (FieldID.Type == ELType.String)
                 return "FQ_STR_OK(" + FieldID.XQField + ")";
-            else if (FieldID.Type == ELType.BOOL)
+            else if (FieldID.Type == ELType.TrueFalse)
                 return "FQ_BOOL_OK(" + FieldID.XQField + ")";
             else
                 return null;

@@ -81,31 +81,31 @@ namespace XQScriptParser.Node
 
             if (!(Arguments[nSymbolIdx] is SEString) && !(Arguments[nSymbolIdx] is SEVarRefNode))
             {
-                throw new ELException("E1037", Arguments[nSymbolIdx].LineNumber, Arguments[nSymbolIdx].LinePosition, node_name, nSymbolIdx + 1, ELType.STRING);
+                throw new ELException("E1037", Arguments[nSymbolIdx].LineNumber, Arguments[nSymbolIdx].LinePosition, node_name, nSymbolIdx + 1, ELType.String);
             }
             if (Arguments[nSymbolIdx] is SEVarRefNode)
             {
                 if (!Arguments[nSymbolIdx].IsInput)
-                    throw new ELException("E1037", Arguments[nSymbolIdx].LineNumber, Arguments[nSymbolIdx].LinePosition, node_name, nSymbolIdx + 1, ELType.STRING + "/input");
+                    throw new ELException("E1037", Arguments[nSymbolIdx].LineNumber, Arguments[nSymbolIdx].LinePosition, node_name, nSymbolIdx + 1, ELType.String + "/input");
             }
 
             if (!(Arguments[nBSTypeIdx] is SENumber))
             {
-                throw new ELException("E1037", Arguments[nBSTypeIdx].LineNumber, Arguments[nBSTypeIdx].LinePosition, node_name, nBSTypeIdx + 1, ELType.NUMBER);
+                throw new ELException("E1037", Arguments[nBSTypeIdx].LineNumber, Arguments[nBSTypeIdx].LinePosition, node_name, nBSTypeIdx + 1, ELType.Numeric);
             }
             if (!(Arguments[nBSNameIdx] is SEString) && !(Arguments[nBSNameIdx] is SEVarRefNode))
             {
-                throw new ELException("E1037", Arguments[nBSNameIdx].LineNumber, Arguments[nBSNameIdx].LinePosition, node_name, nBSNameIdx + 1, ELType.STRING);
+                throw new ELException("E1037", Arguments[nBSNameIdx].LineNumber, Arguments[nBSNameIdx].LinePosition, node_name, nBSNameIdx + 1, ELType.String);
             }
             if (Arguments[nBSNameIdx] is SEVarRefNode)
             {
                 if (!Arguments[nBSNameIdx].IsInput)
-                    throw new ELException("E1037", Arguments[nBSNameIdx].LineNumber, Arguments[nBSNameIdx].LinePosition, node_name, nBSNameIdx + 1, ELType.STRING + "/input");
+                    throw new ELException("E1037", Arguments[nBSNameIdx].LineNumber, Arguments[nBSNameIdx].LinePosition, node_name, nBSNameIdx + 1, ELType.String + "/input");
             }
 
             if (!(Arguments[nFieldIdx] is SEString))
             {
-                throw new ELException("E1037", Arguments[nFieldIdx].LineNumber, Arguments[nFieldIdx].LinePosition, node_name, nFieldIdx + 1, ELType.STRING);
+                throw new ELException("E1037", Arguments[nFieldIdx].LineNumber, Arguments[nFieldIdx].LinePosition, node_name, nFieldIdx + 1, ELType.String);
             }
 
             strSymbolID = Arguments[nSymbolIdx].GetELCode();
@@ -118,7 +118,7 @@ namespace XQScriptParser.Node
 
         protected void InitField(ScriptType scriptType)
         {
-            FieldID = FieldIDParser.QueryByName(FieldLiteral, scriptType, FieldType.FieldType.TradableStrategy);
+            FieldID = FieldIDParser.QueryByName(FieldLiteral, scriptType, FieldType.FieldType.BS);
 
             if (FieldID == null)
                 throw new ELException("E1030", LineNumber, LinePosition, FieldLiteral, ScriptTypeStr.GetScriptTypeStr(scriptType));
@@ -144,7 +144,7 @@ namespace XQScriptParser.Node
 
             string pts = BackReference == null ? "0" : BackReference.NodeTranslate(translator, bBreak, nTab);
 
-            if (Type == ELType.NUMBER)
+            if (Type == ELType.Numeric)
                 return string.Format("F_BS_Symbol_DBL(\"{0}\", {1}, \"{2}\", {3}, {4})", strSymbolID, nBSType, strBSName, FieldID.XQField, pts);
             else
                 return null;

@@ -1,18 +1,10 @@
 using System;
 using BrideVo.Common;
 using XQScriptParser.Object;
-using XQScriptParser.Script;
-using XQScriptParser.Exception;
 using System.Collections.Generic;
 using XQScriptParser.Var;
-using XQScriptParser.Global;
-using BrideVo.Interface;
-using XQScriptParser.Function;
 using XQScriptParser.Node;
-using XQScriptParser.FuncLibrary;
 using BrideVo.Script;
-using BrideVo.Grammar;
-using DJLibrary.ELGrammar;
 using BrideVo.Common.FieldType;
 namespace XQScriptParser.Node
 {
@@ -288,13 +280,13 @@ namespace XQScriptParser.Node
             {
                 switch(node.Param.Type)
                 {
-                    case ELType.Integer:
+                    case ELType.Numeric:
                         strNewParams=String.Format(", ToString((int){0}), {1}",node.Param.NodeTranslate(translator,bBreak,nTab),(int)node.Param.Type);
                         break;
-                    case ELType.Boolean:
+                    case ELType.String:
                         strNewParams=String.Format(", {0}, {1}",node.Param.NodeTranslate(translator,bBreak,nTab),(int)node.Param.Type);
                         break;
-                    case ELType.Double:
+                    case ELType.TrueFalse:
                         strNewParams=String.Format(", ToString({0}), {1}",node.Param.NodeTranslate(translator,bBreak,nTab),(int)node.Param.Type);
                         break;
                     default:
@@ -435,15 +427,15 @@ namespace XQScriptParser.Node
         public override string NodeTranslate(IELTranslator translator, bool bBreak, int nTab)
         {
             string strRef_Star = string.Empty;
-            if (m_isInput && translator.Type == ScriptType.Screener)
+            if (m_isInput && translator.Type == ScriptType.Filter)
             {
                 strRef_Star = "*";// Addition for the UIManager
             }
             if (m_isInput && m_bParaRef)
             {
                 if (translator.Type == ScriptType.Function ||
-                    translator.Type == ScriptType.Signal ||
-                    translator.Type == ScriptType.LiveAlert)
+                    translator.Type == ScriptType.Sensor ||
+                    translator.Type == ScriptType.Sensor)
                 {
                     throw new ELException("E1004", nLine, nPos, m_fncName, m_arg.TokenText);
                 }

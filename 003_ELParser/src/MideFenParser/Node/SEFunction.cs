@@ -220,37 +220,37 @@ namespace XQScriptParser.Node
                 {
                     if (m_strFncName.Equals("Print", StringComparison.OrdinalIgnoreCase))
                     {
-                        if (m_args[i].Type == ELType.NUMBER)
+                        if (m_args[i].Type == ELType.Numeric)
                         {
                             translator.AddCPPEvalBarStatement(string.Format(tap + "ossPrint{0} << BIF::NumToStr({1}, 6) << \" \";", hValPrint, m_args[i].NodeTranslate(translator, bBreak, nTab)));
                         }
-                        else if (m_args[i].Type == ELType.STRING)
+                        else if (m_args[i].Type == ELType.String)
                         {
                             translator.AddCPPEvalBarStatement(string.Format(tap + "ossPrint{0} << {1} << \" \";", hValPrint, m_args[i].NodeTranslate(translator, bBreak, nTab)));
                         }
-                        else if (m_args[i].Type == ELType.BOOLEAN)
+                        else if (m_args[i].Type == ELType.TrueFalse)
                         {                            
                             translator.AddCPPEvalBarStatement(string.Format(tap + "ossPrint{0} << BoolToString({1}) << \" \";", hValPrint, m_args[i].NodeTranslate(translator, bBreak, nTab)));
                         }
                     }
                     else if (m_strFncName.ToUpper() == "TEXT")
                     {
-                        if (m_args[i].Type == ELType.NUMBER)
+                        if (m_args[i].Type == ELType.Numeric)
                         {
                             translator.AddCPPEvalBarStatement(string.Format(tap + "ossText{0} << BIF::NumToStr({1}, 6);", hValText, m_args[i].NodeTranslate(translator, bBreak, nTab)));
                         }
-                        else if (m_args[i].Type == ELType.STRING)
+                        else if (m_args[i].Type == ELType.String)
                         {
                             translator.AddCPPEvalBarStatement(string.Format(tap + "ossText{0} << {1};", hValText, m_args[i].NodeTranslate(translator, bBreak, nTab)));
                         }
-                        else if (m_args[i].Type == ELType.BOOLEAN)
+                        else if (m_args[i].Type == ELType.TrueFalse)
                         {
                             translator.AddCPPEvalBarStatement(string.Format(tap + "ossText{0} << BoolToString({1});", hValText, m_args[i].NodeTranslate(translator, bBreak, nTab)));
                         }
                     }
                     else
                     {
-                        if (m_args[i].Type == ELType.NUMBER)
+                        if (m_args[i].Type == ELType.Numeric)
                         {
                             if (m_args[i] is SEVarRefNode)
                             {
@@ -258,7 +258,7 @@ namespace XQScriptParser.Node
                                     strArgs += "(double)";
                             }
 
-                            if (m_args[i].Type == ELType.NUMBER)
+                            if (m_args[i].Type == ELType.Numeric)
                             {
                                 if (m_args[i] is SENumber || m_args[i] is SEUnaryExpression || m_args[i] is SEBinaryExpression)
                                     strArgs += "(double)";
@@ -272,7 +272,7 @@ namespace XQScriptParser.Node
             string strResult = null;
             if (m_strFncName.Equals("Print", StringComparison.OrdinalIgnoreCase))
             {
-                if (m_args[0].Type.Is(ELType.PRINT_NEED_MINGWON))
+                if (m_args[0].Type.Is(ELType.File))
                     strResult = string.Format("BIF::Print(this, {0}, ossPrint{1}.str().c_str())", m_args[0].NodeTranslate(translator, bBreak, nTab), hValPrint);
                 else
                     strResult = string.Format("BIF::Print(this, {0}, ossPrint{1}.str().c_str())", "NULL", hValPrint);
@@ -306,7 +306,7 @@ namespace XQScriptParser.Node
                 m_strFncName.Equals("SetBackBar", StringComparison.OrdinalIgnoreCase) ||
                 m_strFncName.Equals("SetFirstBarDate", StringComparison.OrdinalIgnoreCase))
             {
-                if (m_args[0].Type != ELType.NUMBER)
+                if (m_args[0].Type != ELType.Numeric)
                     throw new ELException("E1037", LineNumber, LinePosition, m_strFncName, 1, "number");
 
                 if (m_args[0].IsInput == false)
@@ -401,9 +401,9 @@ namespace XQScriptParser.Node
                     throw new ELException("E1037", LineNumber, LinePosition, m_strFncName, 1, "number");
 
                 if (((SENumber)m_args[0]).Value == 2)
-                    m_scriptDoc.ExecType = ELExecType.Search;
+                    m_scriptDoc.ExecType = ELExecType.Simple;
                 else
-                    m_scriptDoc.ExecType = ELExecType.Normal;
+                    m_scriptDoc.ExecType = ELExecType.Auto;
                 
                 return "";
             }
@@ -420,7 +420,7 @@ namespace XQScriptParser.Node
                 strResult = string.Format("{0}::{1}(this)", "BIF", m_strFncName);
             }
 
-            if (Type == ELType.STRING)
+            if (Type == ELType.String)
                 return "std::string(" + strResult + ")";
             return strResult;
         }

@@ -63,19 +63,19 @@ namespace XQScriptParser.Node
             switch (strType)
             {
                 case "None":
-                    Type = ELType.NONE;
+                    Type = ELType.None;
                     break;
 
                 case "Numeric":
-                    Type = ELType.NUMBER;
+                    Type = ELType.Numeric;
                     break;
 
                 case "String":
-                    Type = ELType.STRING;
+                    Type = ELType.String;
                     break;
 
                 case "TrueFalse":
-                    Type = ELType.BOOLEAN;
+                    Type = ELType.TrueFalse;
                     break;
                 default:
                     return;

@@ -16,7 +16,7 @@ namespace XQScriptParser.Node
 
 		public SENumber(ELParserImp Parser, string strValue) : base(Parser)
 		{
-            Type = ELType.NUMBER;
+            Type = ELType.Numeric;
             Value = double.Parse(strValue);
             IsInput = true;
 		}

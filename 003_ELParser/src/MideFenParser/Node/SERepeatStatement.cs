@@ -13,7 +13,7 @@ namespace XQScriptParser.Node
             : base(Parser)
         {
             m_nodeCondition = nodeCondition;
-            if (m_nodeCondition.Type != ELType.BOOLEAN)
+            if (m_nodeCondition.Type != ELType.TrueFalse)
                 throw new ELException("E1025", m_nodeCondition.LineNumber, m_nodeCondition.LinePosition);
 
             m_stmtBlock = stmtBlock;

@@ -13,7 +13,7 @@ namespace XQScriptParser.Node
 		
 		public SEString(ELParserImp Parser, string strValue) : base(Parser)
 		{
-            Type  = ELType.STRING;
+            Type  = ELType.String;
             Value = strValue.Trim(new char[] { '"'});
 		}
         public SEString(SEString node) : base(node)

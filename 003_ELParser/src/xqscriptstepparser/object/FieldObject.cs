@@ -6,12 +6,11 @@ using System.Reflection;
 using System.Text;
 using System.Xml;
 using BrideVo.Xml;
-using BrideVo.Xml.XmlHelper;
+using static BrideVo.Xml.XmlHelper;
 using XQScriptParser.Object.XmlSerializable.FieldID;
 using BrideVo.Common;
 using BrideVo.Script;
 using BrideVo.Common.FieldType;
-using BrideVo.DataTable;
 using System.Threading;
 
 namespace XQScriptParser.Object
@@ -98,7 +97,7 @@ namespace XQScriptParser.Object
 
 			foreach (XmlElement field_node in doc.SelectNodes("/FieldSec/Field")) {
 				var field = new Field();
-				field_node.MappingAttributesToFields<Field>(field, BindingFlags.Public | BindingFlags.Instance);
+				MappingAttributesToFields<Field>(field_node, field, BindingFlags.Public | BindingFlags.Instance);
 				
 				foreach (XmlElement names_node in field_node.SelectNodes("Names")) { 
 					var names = new Names(Encoding.GetEncoding(int.Parse(names_node.GetAttribute("codepage"))));
@@ -121,7 +120,7 @@ namespace XQScriptParser.Object
 				var param = new FieldParam();
 				var param_node = field_node.SelectSingleNode("Param");
 				if (param_node != null && param_node.NodeType == XmlNodeType.Element) { 
-					((XmlElement)param_node).MappingAttributesToFields<FieldParam>(param, BindingFlags.Public | BindingFlags.Instance);
+					MappingAttributesToFields<FieldParam>((XmlElement)param_node, param, BindingFlags.Public | BindingFlags.Instance);
 				}
 				field.Add( param);
 				fids.Add(field);
@@ -214,9 +213,9 @@ namespace XQScriptParser.Object
                 {
                     if (stype != scrript_type)
                     {
-                        foreach (XmlSerializable field in Global.ScriptTypeCache[stype])
+                        foreach (BrideVo.Xml.XmlHelper.XmlSerializable field in Global.ScriptTypeCache[stype])
                         {
-                            foreach (XmlSerializable field_param in (Field)field)
+                            foreach (BrideVo.Xml.XmlHelper.XmlSerializable field_param in (Field)field)
                             {
                                 if (field_param is Abbrs)
                                 {

@@ -33,7 +33,7 @@ namespace XQScriptParser.Node
 
                 XSFreq nFreq = ConstantNameParser.ParseToObject<XSFreq>(arg.TokenText);
 
-                if (nFreq == BrideVo.Common.XSFreq.O)
+                if (nFreq == BrideVo.Common.XSFreq.Freq_BaseField)
                     throw new ELException("E1004", arg.LineNumber, arg.LinePosition, this.NodeName, arg.TokenText);
 
                 Freqs.Add(nFreq);

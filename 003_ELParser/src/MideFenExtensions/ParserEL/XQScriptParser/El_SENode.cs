@@ -1,18 +1,9 @@
 using System;
 using BrideVo.Common;
 using XQScriptParser.Object;
-using XQScriptParser.Script;
-using XQScriptParser.Exception;
 using XQScriptParser.Var;
-using XQScriptParser.Global;
-using BrideVo.Interface;
-using XQScriptParser.Function;
 using XQScriptParser.Node;
-using XQScriptParser.FuncLibrary;
 using BrideVo.Script;
-using BrideVo.Grammar;
-using DJLibrary.ELGrammar;
-using BrideVo.Function.Common;
 using BrideVo.Common.FieldType;
 namespace XQScriptParser.Node
 {
@@ -31,7 +22,7 @@ namespace XQScriptParser.Node
         public SEBBOffset(ELParserImp Parser) 
             : base(Parser)
         {
-            this.Type = ELType.Integer;
+            this.Type = ELType.Numeric;
         }
 
         public override string NodeTranslate(IELTranslator translator, bool bBreak,int nTab) 
@@ -59,8 +50,8 @@ namespace XQScriptParser.Node
             }
             if (var.BaseType != nodeExpr.Type)
             {
-                if (scriptType.Is(ScriptType.Signal,ScriptType.LiveAlert) && var.Name.Equals("RETVAL", StringComparison.OrdinalIgnoreCase)
-                    && nodeExpr.Type == ELType.Double)
+                if (scriptType.Is(ScriptType.Sensor,ScriptType.Sensor) && var.Name.Equals("RETVAL", StringComparison.OrdinalIgnoreCase)
+                    && nodeExpr.Type == ELType.Numeric)
                 {
                     //we do not care the return type for Live Alert
                 }

@@ -64,7 +64,7 @@ namespace XQScriptParser.Object
                             {
                                 foreach (ScriptType type in Enum.GetValues(typeof(ScriptType)))
                                 {
-                                    if (type != ScriptType.NONE && nType == (int)type)
+                                    if (type != ScriptType.None && nType == (int)type)
                                     {
                                         funcProto.listSupportScriptType.Add((ScriptType)nType);
                                         break;
@@ -140,7 +140,7 @@ namespace XQScriptParser.Object
                 case "2": return ELType.TrueFalse;
                 case "3": return ELType.String;
                 case "25": return ELType.File;
-                default: return ELType.Void;
+                default: return ELType.None;
             }
         }
 

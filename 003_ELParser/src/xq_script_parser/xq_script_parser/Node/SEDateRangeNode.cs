@@ -28,9 +28,9 @@ namespace XQScriptParser.Node
             if (m_List.Count < 2 || m_List.Count > 3)
                 throw new ELException("E1035", ln, col, new object[] { strName, "2~3" });
             if (!(m_List.Arguments[0] is SENumber))
-                throw new ELException("E1037", ln, col, new object[] { strName, 1, ELType.Decimal });
+                throw new ELException("E1037", ln, col, new object[] { strName, 1, ELType.Numeric });
             if (!(m_List.Arguments[1] is SENumber))
-                throw new ELException("E1037", ln, col, new object[] { strName, 2, ELType.Decimal });
+                throw new ELException("E1037", ln, col, new object[] { strName, 2, ELType.Numeric });
             if (!UtilityTranslate.IsDate(m_List.Arguments[0].GetELCode()))
                 throw new ELException("E1052", ln, col, new object[] { strName, 1, m_List.Arguments[0].GetELCode() });
             if (!UtilityTranslate.IsDate(m_List.Arguments[1].GetELCode()))

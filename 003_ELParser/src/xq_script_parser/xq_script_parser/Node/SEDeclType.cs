@@ -13,7 +13,7 @@ namespace XQScriptParser.Node
                 strCode.Equals("float", StringComparison.OrdinalIgnoreCase) ||
                 strCode.Equals("int", StringComparison.OrdinalIgnoreCase))
             {
-                Type = ELType.Decimal;
+                Type = ELType.Numeric;
             }
             else if (strCode.Equals("string", StringComparison.OrdinalIgnoreCase))
             {
@@ -21,7 +21,7 @@ namespace XQScriptParser.Node
             }
             else if (strCode.Equals("bool", StringComparison.OrdinalIgnoreCase))
             {
-                Type = ELType.Boolean;
+                Type = ELType.TrueFalse;
             }
             else
             {

@@ -28,10 +28,10 @@ namespace XQScriptParser.Node
                     throw new ELException("E1068", ln, col, new object[] { sFuncName, sFPPoint, "2" });
 
                 if (!(p.Arguments[0] is SEString) && !(p.Arguments[0] is SENumber) && !(p.Arguments[0] is SEUnaryExpression))
-                    throw new ELException("E1067", ln, col, new object[] { sFuncName, "Key", ELType.String + ", " + ELType.Decimal });
+                    throw new ELException("E1067", ln, col, new object[] { sFuncName, "Key", ELType.String + ", " + ELType.Numeric });
 
                 if (!(p.Arguments[1] is SEString) && !(p.Arguments[1] is SENumber) && !(p.Arguments[1] is SEBoolean) && !(p.Arguments[1] is SEUnaryExpression))
-                    throw new ELException("E1067", ln, col, new object[] { sFuncName, "Value", ELType.String + ", " + ELType.Decimal + ", " + ELType.Boolean });
+                    throw new ELException("E1067", ln, col, new object[] { sFuncName, "Value", ELType.String + ", " + ELType.Numeric + ", " + ELType.TrueFalse });
 
                 if (i == 0)
                 {

@@ -3,13 +3,8 @@ using BrideVo.Common;
 using BrideVo.Common.FieldType;
 using XQScriptParser.Var;
 using XQScriptParser.Object.XmlSerializable.FieldID;
-using XQScriptParser.Specification.Item;
 using XQScriptParser.Object;
-using XQScriptParser.Type;
-using XQDEnum;
-using XQScriptParser.Spec;
 using BrideVo.Script;
-using XQScriptParser.Broker;
 
 namespace XQScriptParser.Node
 {
@@ -37,7 +32,7 @@ namespace XQScriptParser.Node
             Arguments = args;
             this.varmap = Parser.m_varmap;
             
-            Type = ELType.Decimal;
+            Type = ELType.Numeric;
             Freq = "FREQ::None";
             nBSTypeIdx = 0;
             nBSNameIdx = 1;
@@ -46,7 +41,7 @@ namespace XQScriptParser.Node
             if (Arguments.Count != 3)
                 throw new ELException("E1035", LineNumber, LinePosition, new object[] { "GetBS", 3 });
             if (!(Arguments[nBSTypeIdx] is SENumber))
-                throw new ELException("E1037", Arguments[nBSTypeIdx].LineNumber, Arguments[nBSTypeIdx].LinePosition, new object[] { strName, nBSTypeIdx + 1, ELType.Decimal});
+                throw new ELException("E1037", Arguments[nBSTypeIdx].LineNumber, Arguments[nBSTypeIdx].LinePosition, new object[] { strName, nBSTypeIdx + 1, ELType.Numeric});
             if (!(Arguments[nBSNameIdx] is SEString) && !(Arguments[nBSNameIdx] is SEVarRefNode))
                 throw new ELException("E1037", Arguments[nBSNameIdx].LineNumber, Arguments[nBSNameIdx].LinePosition, new object[] { strName, nBSNameIdx + 1, ELType.String });
             if (Arguments[nBSNameIdx] is SEVarRefNode && !Arguments[nBSNameIdx].IsInput)
@@ -63,7 +58,7 @@ namespace XQScriptParser.Node
 
         protected void InitField(ScriptType scriptType)
         {
-            FieldID = FieldIDParser.QueryByName(FieldLiteral, scriptType, FieldType.FieldID);
+            FieldID = FieldIDParser.QueryByName(FieldLiteral, scriptType, FieldType.BS);
             if (FieldID == null)
             {
                 throw new ELException("E1030", LineNumber, LinePosition, new object[] { FieldLiteral, ScriptTypeStr.GetScriptTypeStr(scriptType) });
@@ -80,7 +75,7 @@ namespace XQScriptParser.Node
             }
             AddTranslatorBSBroker(translator, nBSType, strBSName, FieldID.XQTAId);
             string sBackRef = (BackReference == null ? "0" : BackReference.NodeTranslate(translator, bBreak, nTab));
-            if (Type == ELType.Decimal)
+            if (Type == ELType.Numeric)
                 return string.Format("F_BS_DBL({0}, \"{1}\", {2}, {3})", nBSType, strBSName, FieldID.XQField, sBackRef);
             return null;
         }

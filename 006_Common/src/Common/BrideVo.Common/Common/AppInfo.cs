@@ -59,6 +59,8 @@ namespace BrideVo.Common
         Freq_2Min,       //DO NOT Change it as it is going to be stored as int in portfolio
         Freq_135Min,     //DO NOT Change it as it is going to be stored as int in portfolio
         Freq_240Min,     //DO NOT Change it as it is going to be stored as int in portfolio
+        Freq_6Min,       //DO NOT Change it as it is going to be stored as int in portfolio
+        Freq_11Min,      //DO NOT Change it as it is going to be stored as int in portfolio
 
         Freq_BaseField = 999,    //DO NOT Change it as it is going to be stored as int in portfolio
         Freq_MAX = 1000,

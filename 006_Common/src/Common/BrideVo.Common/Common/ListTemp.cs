@@ -50,7 +50,7 @@ namespace BrideVo.Common
             m_container.Add(item);
         }
 
-        public void AddRange(IEnumerable<T> collection)
+        public virtual void AddRange(IEnumerable<T> collection)
         {
             foreach (var item in collection)
                 Add(item);

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using BrideVo.Xml.XmlHelper;
+using static BrideVo.Xml.XmlHelper;
 using BrideVo.Common;
 using BrideVo.Attributes;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using BrideVo.Xml.XmlHelper;
+using static BrideVo.Xml.XmlHelper;
 using BrideVo.Common;
 using BrideVo.Attributes;
 

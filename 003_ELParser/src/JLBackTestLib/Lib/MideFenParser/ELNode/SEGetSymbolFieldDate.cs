@@ -126,9 +126,9 @@ namespace XQScriptParser.Node
                 this.nFreq = XQScriptParser.Object.ConstantNameParser.ParseToObject<int>(Arguments[nFreqIdx].TokenText);
             }
 
-            this.InitField(Arguments[nFieldIdx].TokenText, scriptType, FieldType.FieldType.Record, FieldType.FieldType.DBRecord);
+            this.InitField(Arguments[nFieldIdx].TokenText, scriptType, FieldType.Hist, FieldType.Hist);
 
-            FieldID.FieldParam fieldParam = (this.FieldID as FieldID.Field).GetParam();
+            XQScriptParser.Object.XmlSerializable.FieldID.FieldParam fieldParam = (this.FieldID as XQScriptParser.Object.XmlSerializable.FieldID.Field).GetParam();
             if (this.nParamIdx != -1)
             {
                 if (!(Arguments[nParamIdx] is SENumber) &&
@@ -139,7 +139,7 @@ namespace XQScriptParser.Node
                     throw new ELException("E1072", Arguments[nParamIdx].LineNumber, Arguments[nParamIdx].LinePosition);
                 }
 
-                if (fieldParam.Type == ELType.Base)
+                if (fieldParam.Type == ELType.None)
                 {
                     throw new ELException("E1071", Arguments[nParamIdx].LineNumber, Arguments[nParamIdx].LinePosition, Arguments[nFieldIdx].TokenText);
                 }
@@ -162,13 +162,13 @@ namespace XQScriptParser.Node
             {
                 switch (fieldParam.Type)
                 {
-                    case ELType.Double:
+                    case ELType.Numeric:
                         Param = new SENumber(Parser, fieldParam.Default);
                         break;
                     case ELType.String:
                         Param = new SEString(Parser, fieldParam.Default);
                         break;
-                    case ELType.Bool:
+                    case ELType.TrueFalse:
                         Param = new SEBoolean(Parser, fieldParam.Default);
                         break;
                     default:
@@ -212,7 +212,7 @@ namespace XQScriptParser.Node
                 {
                     switch (Param.Type)
                     {
-                        case ELType.Double:
+                        case ELType.Numeric:
                             sParam = String.Format(", ToString((int){0}), {1}", this.Param.NodeTranslate(translator, bBreak, nTab), (int)this.Param.Type);
                             break;
 
@@ -220,7 +220,7 @@ namespace XQScriptParser.Node
                             sParam = String.Format(", {0}, {1}", this.Param.NodeTranslate(translator, bBreak, nTab), (int)this.Param.Type);
                             break;
 
-                        case ELType.Bool:
+                        case ELType.TrueFalse:
                             sParam = String.Format(", ToString({0}), {1}", this.Param.NodeTranslate(translator, bBreak, nTab), (int)this.Param.Type);
                             break;
 
@@ -235,7 +235,7 @@ namespace XQScriptParser.Node
                 }
             }
 
-            if (Type == ELType.Double)
+            if (Type == ELType.Numeric)
             {
                 return String.Format("SymbolFieldDate(\"{0}\", {1}, {2}, {3}{4})", sSym, FieldID.XQField, backRef, sFreq, sParam);
             }

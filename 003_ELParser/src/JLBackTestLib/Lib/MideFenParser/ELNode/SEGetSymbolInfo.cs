@@ -9,7 +9,7 @@ namespace XQScriptParser.Node
 {
     class SEGetSymbolInfo : SENode
     {
-        public FieldID.Field FieldID {get;protected set;}
+        public XQScriptParser.Object.XmlSerializable.FieldID.Field FieldID {get;protected set;}
         public String FieldLiteral {get;protected set;}
         public String FieldName { get; protected set; }
         public SEGetSymbolInfo(ELParserImp Parser, SENodeList args, ScriptType scriptType)
@@ -25,7 +25,7 @@ namespace XQScriptParser.Node
 
         protected void InitField(ScriptType scriptType)
         {
-            this.FieldID = XQScriptParser.Object.FieldIDParser.QueryByName(this.FieldLiteral, scriptType, FieldType.FieldType.SymbolInfo);
+            this.FieldID = XQScriptParser.Object.FieldIDParser.QueryByName(this.FieldLiteral, scriptType, FieldType.SIF);
             if (null == this.FieldID) throw new ELException("E1030", LineNumber, LinePosition, this.FieldLiteral, ScriptTypeStr.GetScriptTypeStr(scriptType));
             this.Type = this.FieldID.Type;
         }
@@ -38,10 +38,10 @@ namespace XQScriptParser.Node
         {
             switch (Type)
             {
-                case ELType.Double:
+                case ELType.Numeric:
                     return String.Format(@"BIF::GetSymbolInfo_Double(this, ""{0}"")", FieldName);
 
-                case ELType.Bool:
+                case ELType.TrueFalse:
                     return String.Format(@"BIF::GetSymbolInfo_Bool(this, ""{0}"")", FieldName);
 
                 case ELType.String:

@@ -27,13 +27,13 @@ namespace XQScriptParser.Node
             }
 
             if (!(m_List.Arguments[0] is SENumber) && !(m_List.Arguments[0] is SEUnaryExpression))
-                throw new ELException("E1037", lineNumber, linePosition, identifier, 1, ELType.Double);
+                throw new ELException("E1037", lineNumber, linePosition, identifier, 1, ELType.Numeric);
 
             if (!(m_List.Arguments[1] is SENumber) && !(m_List.Arguments[1] is SEUnaryExpression))
-                throw new ELException("E1037", lineNumber, linePosition, identifier, 2, ELType.Double);
+                throw new ELException("E1037", lineNumber, linePosition, identifier, 2, ELType.Numeric);
 
             if (!(m_List.Arguments[2] is SENumber))
-                throw new ELException("E1037", lineNumber, linePosition, identifier, 3, ELType.Double);
+                throw new ELException("E1037", lineNumber, linePosition, identifier, 3, ELType.Numeric);
 
             m_sMin = m_List.Arguments[0].GetELCode();
             m_sMax = m_List.Arguments[1].GetELCode();

@@ -23,7 +23,7 @@ namespace XQScriptParser.Node
                 throw new ELException("E1037", LineNumber, LinePosition, NodeName, 1, BrideVo.Common.ELType.String);
 
             if (!(args[1] is SENumber))
-                throw new ELException("E1037", LineNumber, LinePosition, NodeName, 2, BrideVo.Common.ELType.Double);
+                throw new ELException("E1037", LineNumber, LinePosition, NodeName, 2, BrideVo.Common.ELType.Numeric);
 
             FieldName = args[0].GetELCode();
             AlignNode = args[1] as SENumber;

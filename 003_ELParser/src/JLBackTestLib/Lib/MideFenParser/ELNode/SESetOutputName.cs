@@ -12,7 +12,7 @@ namespace XQScriptParser.Node
         public SESetOutputName(ELParserImp Parser, string strFuncName, SENodeList args) : 
             base(Parser)
         {
-            if (!BrideVo.Script.ScriptTypeExtension.Is((BrideVo.Script.ScriptType)Parser.CurrentScript.Scripttype, BrideVo.Script.ScriptType.FilterSymbol))
+            if (!BrideVo.Script.ScriptTypeExtension.Is((BrideVo.Script.ScriptType)Parser.CurrentScript.Scripttype, BrideVo.Script.ScriptType.Filter))
             {
                 throw new ELException("E1030", Parser.GetTokenLineNumber(0), Parser.GetTokenLinePosition(0), m_identifier, BrideVo.Script.ScriptTypeStr.GetScriptTypeStr((BrideVo.Script.ScriptType)Parser.CurrentScript.Scripttype));
             }

@@ -1,5 +1,5 @@
 using BrideVo.Attributes;
-using BrideVo.Xml.XmlHelper;
+using static BrideVo.Xml.XmlHelper;
 using System;
 
 namespace XQScriptParser.Object.XmlSerializable.FieldID
