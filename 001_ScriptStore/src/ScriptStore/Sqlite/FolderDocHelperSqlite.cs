@@ -12,7 +12,7 @@ namespace XQScriptStore
         {
             using (var db = StoreSqlite.GetSqliteDB(sAppID, sUserID, sGroup))
             {
-                var result = SQLDBLib.SQLiteHelper.Find<FolderRow>(db, StoreSqlite.TABLE_FOLDER);
+                var result = SQLiteHelper.Find<FolderRow>(db, StoreSqlite.TABLE_FOLDER);
                 return new FolderDocCollection(result.Select(x => x.ToFolderDoc()));
             }
         }
@@ -21,7 +21,7 @@ namespace XQScriptStore
         {
             using (var db = StoreSqlite.GetSqliteDB(sAppID, sUserID, sGroup))
             {
-                var result = SQLDBLib.SQLiteHelper.FindOne<FolderRow>(db,StoreSqlite.TABLE_FOLDER, new object[] { FolderRow.COLUMN__NAME, sName, FolderRow.COLUMN__SCRIPT_TYPESTR, (int)type, FolderRow.COLUMN__PARENT_PATH, sParentPath });
+                var result = SQLiteHelper.FindOne<FolderRow>(db,StoreSqlite.TABLE_FOLDER, new object[] { FolderRow.COLUMN__NAME, sName, FolderRow.COLUMN__SCRIPT_TYPESTR, (int)type, FolderRow.COLUMN__PARENT_PATH, sParentPath });
                 return result.ToFolderDoc();
             }
         }
@@ -30,7 +30,7 @@ namespace XQScriptStore
         {
             using (var db = StoreSqlite.GetSqliteDB(sAppID, sUserID, sGroup))
             {
-                return SQLDBLib.SQLiteHelper.Insert<FolderRow>(db,StoreSqlite.TABLE_FOLDER, new FolderRow(folder));
+                return SQLiteHelper.Insert<FolderRow>(db,StoreSqlite.TABLE_FOLDER, new FolderRow(folder));
             }
         }
 
@@ -38,7 +38,7 @@ namespace XQScriptStore
         {
             using (var db = StoreSqlite.GetSqliteDB(sAppID, sUserID, sGroup))
             {
-                return SQLDBLib.SQLiteHelper.Update<FolderRow>(db, StoreSqlite.TABLE_FOLDER, new FolderRow(newFolderDoc), new object[] { FolderRow.COLUMN__NAME, oldFolderDoc.Name, FolderRow.COLUMN__SCRIPT_TYPESTR, oldFolderDoc.ScriptType });
+                return SQLiteHelper.Update<FolderRow>(db, StoreSqlite.TABLE_FOLDER, new FolderRow(newFolderDoc), new object[] { FolderRow.COLUMN__NAME, oldFolderDoc.Name, FolderRow.COLUMN__SCRIPT_TYPESTR, (int)oldFolderDoc.ScriptType, FolderRow.COLUMN__PARENT_PATH, oldFolderDoc.ParentPath });
             }
         }
 
@@ -46,7 +46,7 @@ namespace XQScriptStore
         {
             using (var db = StoreSqlite.GetSqliteDB(sAppID, sUserID, sGroup))
             {
-                return SQLDBLib.SQLiteHelper.Delete(db, StoreSqlite.TABLE_FOLDER, new object[] { FolderRow.COLUMN__NAME, folder.Name, FolderRow.COLUMN__SCRIPT_TYPESTR, folder.ScriptType });
+                return SQLiteHelper.Delete(db, StoreSqlite.TABLE_FOLDER, new object[] { FolderRow.COLUMN__NAME, folder.Name, FolderRow.COLUMN__SCRIPT_TYPESTR, (int)folder.ScriptType, FolderRow.COLUMN__PARENT_PATH, folder.ParentPath });
             }
         }
 
@@ -54,7 +54,7 @@ namespace XQScriptStore
         {
             using (var db = StoreSqlite.GetSqliteDB(sAppID, sUserID, sGroup))
             {
-                return SQLDBLib.SQLiteHelper.Delete(db, StoreSqlite.TABLE_FOLDER, new object[] { FolderRow.COLUMN__SCRIPT_TYPESTR, (int)nScriptType });
+                return SQLiteHelper.Delete(db, StoreSqlite.TABLE_FOLDER, new object[] { FolderRow.COLUMN__SCRIPT_TYPESTR, (int)nScriptType });
             }
         }
     }

@@ -28,17 +28,17 @@ namespace XQScriptStore
                     ScriptRow row = null;
                     switch ((ScriptType)nScriptType)
                     {
-                        case ScriptType.INDICATOR:
-                            row = SQLDBLib.SQLiteHelper.FindOne<ScriptRow>(db, StoreSqlite.TABLE_INDICATOR, new object[] { ScriptRow.COLUMN__NAME, sScriptName });
+                        case ScriptType.Indicator:
+                            row = SQLiteHelper.FindOne<ScriptRow>(db, StoreSqlite.TABLE_INDICATOR, new object[] { ScriptRow.COLUMN__NAME, sScriptName });
                             break;
-                        case ScriptType.FUNCTION:
-                            row = SQLDBLib.SQLiteHelper.FindOne<ScriptRow>(db, StoreSqlite.TABLE_FUNCTION, new object[] { ScriptRow.COLUMN__NAME, sScriptName });
+                        case ScriptType.Function:
+                            row = SQLiteHelper.FindOne<ScriptRow>(db, StoreSqlite.TABLE_FUNCTION, new object[] { ScriptRow.COLUMN__NAME, sScriptName });
                             break;
-                        case ScriptType.SENSOR:
-                            row = SQLDBLib.SQLiteHelper.FindOne<ScriptRow>(db, StoreSqlite.TABLE_SENSOR, new object[] { ScriptRow.COLUMN__NAME, sScriptName });
+                        case ScriptType.Sensor:
+                            row = SQLiteHelper.FindOne<ScriptRow>(db, StoreSqlite.TABLE_SENSOR, new object[] { ScriptRow.COLUMN__NAME, sScriptName });
                             break;
-                        case ScriptType.FILTER:
-                            row = SQLDBLib.SQLiteHelper.FindOne<ScriptRow>(db, StoreSqlite.TABLE_FILTER, new object[] { ScriptRow.COLUMN__NAME, sScriptName });
+                        case ScriptType.Filter:
+                            row = SQLiteHelper.FindOne<ScriptRow>(db, StoreSqlite.TABLE_FILTER, new object[] { ScriptRow.COLUMN__NAME, sScriptName });
                             break;
                         default:
                             throw new Exception("Not support script type.");
@@ -64,17 +64,17 @@ namespace XQScriptStore
                     ScriptRow row = null;
                     switch ((ScriptType)nScriptType)
                     {
-                        case ScriptType.INDICATOR:
-                            row = SQLDBLib.SQLiteHelper.FindOne<ScriptRow>(db, StoreSqlite.TABLE_INDICATOR, new object[] { ScriptRow.COLUMN__ID, sGUID });
+                        case ScriptType.Indicator:
+                            row = SQLiteHelper.FindOne<ScriptRow>(db, StoreSqlite.TABLE_INDICATOR, new object[] { ScriptRow.COLUMN__ID, sGUID });
                             break;
-                        case ScriptType.FUNCTION:
-                            row = SQLDBLib.SQLiteHelper.FindOne<ScriptRow>(db, StoreSqlite.TABLE_FUNCTION, new object[] { ScriptRow.COLUMN__ID, sGUID });
+                        case ScriptType.Function:
+                            row = SQLiteHelper.FindOne<ScriptRow>(db, StoreSqlite.TABLE_FUNCTION, new object[] { ScriptRow.COLUMN__ID, sGUID });
                             break;
-                        case ScriptType.SENSOR:
-                            row = SQLDBLib.SQLiteHelper.FindOne<ScriptRow>(db, StoreSqlite.TABLE_SENSOR, new object[] { ScriptRow.COLUMN__ID, sGUID });
+                        case ScriptType.Sensor:
+                            row = SQLiteHelper.FindOne<ScriptRow>(db, StoreSqlite.TABLE_SENSOR, new object[] { ScriptRow.COLUMN__ID, sGUID });
                             break;
-                        case ScriptType.FILTER:
-                            row = SQLDBLib.SQLiteHelper.FindOne<ScriptRow>(db, StoreSqlite.TABLE_FILTER, new object[] { ScriptRow.COLUMN__ID, sGUID });
+                        case ScriptType.Filter:
+                            row = SQLiteHelper.FindOne<ScriptRow>(db, StoreSqlite.TABLE_FILTER, new object[] { ScriptRow.COLUMN__ID, sGUID });
                             break;
                         default:
                             throw new Exception("Not support script type.");
@@ -100,17 +100,17 @@ namespace XQScriptStore
                     var table = new ScriptTable();
                     switch ((ScriptType)nScriptType)
                     {
-                        case ScriptType.INDICATOR:
-                            table.AddRange(SQLDBLib.SQLiteHelper.Find<ScriptRow>(db, StoreSqlite.TABLE_INDICATOR));
+                        case ScriptType.Indicator:
+                            table.AddRange(SQLiteHelper.Find<ScriptRow>(db, StoreSqlite.TABLE_INDICATOR));
                             break;
-                        case ScriptType.FUNCTION:
-                            table.AddRange(SQLDBLib.SQLiteHelper.Find<ScriptRow>(db, StoreSqlite.TABLE_FUNCTION));
+                        case ScriptType.Function:
+                            table.AddRange(SQLiteHelper.Find<ScriptRow>(db, StoreSqlite.TABLE_FUNCTION));
                             break;
-                        case ScriptType.SENSOR:
-                            table.AddRange(SQLDBLib.SQLiteHelper.Find<ScriptRow>(db, StoreSqlite.TABLE_SENSOR));
+                        case ScriptType.Sensor:
+                            table.AddRange(SQLiteHelper.Find<ScriptRow>(db, StoreSqlite.TABLE_SENSOR));
                             break;
-                        case ScriptType.FILTER:
-                            table.AddRange(SQLDBLib.SQLiteHelper.Find<ScriptRow>(db, StoreSqlite.TABLE_FILTER));
+                        case ScriptType.Filter:
+                            table.AddRange(SQLiteHelper.Find<ScriptRow>(db, StoreSqlite.TABLE_FILTER));
                             break;
                         default:
                             throw new Exception("Not support script type.");
@@ -132,14 +132,14 @@ namespace XQScriptStore
                         throw new Exception("ScriptDocHelperSqlite::FindAllScriptDoc didn't find sqlitedb");
                     switch ((ScriptType)script.Scripttype)
                     {
-                        case ScriptType.FUNCTION:
-                            return SQLDBLib.SQLiteHelper.Insert<ScriptRow>(db, StoreSqlite.TABLE_FUNCTION, row);
-                        case ScriptType.INDICATOR:
-                            return SQLDBLib.SQLiteHelper.Insert<ScriptRow>(db, StoreSqlite.TABLE_INDICATOR, row);
-                        case ScriptType.SENSOR:
-                            return SQLDBLib.SQLiteHelper.Insert<ScriptRow>(db, StoreSqlite.TABLE_SENSOR, row);
-                        case ScriptType.FILTER:
-                            return SQLDBLib.SQLiteHelper.Insert<ScriptRow>(db, StoreSqlite.TABLE_FILTER, row);
+                        case ScriptType.Function:
+                            return SQLiteHelper.Insert<ScriptRow>(db, StoreSqlite.TABLE_FUNCTION, row);
+                        case ScriptType.Indicator:
+                            return SQLiteHelper.Insert<ScriptRow>(db, StoreSqlite.TABLE_INDICATOR, row);
+                        case ScriptType.Sensor:
+                            return SQLiteHelper.Insert<ScriptRow>(db, StoreSqlite.TABLE_SENSOR, row);
+                        case ScriptType.Filter:
+                            return SQLiteHelper.Insert<ScriptRow>(db, StoreSqlite.TABLE_FILTER, row);
                         default:
                             throw new Exception("Not support script type.");
                     }
@@ -170,30 +170,27 @@ namespace XQScriptStore
                             {
                                 switch ((ScriptType)script.Scripttype)
                                 {
-                                    case ScriptType.FUNCTION:
-                                        num += SQLDBLib.SQLiteHelper.Insert<ScriptRow>(db, StoreSqlite.TABLE_FUNCTION, script.Encrypt());
+                                    case ScriptType.Function:
+                                        num += SQLiteHelper.Insert<ScriptRow>(db, StoreSqlite.TABLE_FUNCTION, script.Encrypt());
                                         break;
-                                    case ScriptType.INDICATOR:
-                                        num += SQLDBLib.SQLiteHelper.Insert<ScriptRow>(db, StoreSqlite.TABLE_INDICATOR, script.Encrypt());
+                                    case ScriptType.Indicator:
+                                        num += SQLiteHelper.Insert<ScriptRow>(db, StoreSqlite.TABLE_INDICATOR, script.Encrypt());
                                         break;
-                                    case ScriptType.SENSOR:
-                                        num += SQLDBLib.SQLiteHelper.Insert<ScriptRow>(db, StoreSqlite.TABLE_SENSOR, script.Encrypt());
+                                    case ScriptType.Sensor:
+                                        num += SQLiteHelper.Insert<ScriptRow>(db, StoreSqlite.TABLE_SENSOR, script.Encrypt());
                                         break;
-                                    case ScriptType.FILTER:
-                                        num += SQLDBLib.SQLiteHelper.Insert<ScriptRow>(db, StoreSqlite.TABLE_FILTER, script.Encrypt());
+                                    case ScriptType.Filter:
+                                        num += SQLiteHelper.Insert<ScriptRow>(db, StoreSqlite.TABLE_FILTER, script.Encrypt());
                                         break;
                                     default:
                                         throw new Exception("Not support script type.");
                                 }
                             }
+                            tran.Commit();
                         }
                         catch
                         {
                             throw;
-                        }
-                        finally
-                        {
-                            tran.Commit();
                         }
 
                         return num;
@@ -214,14 +211,14 @@ namespace XQScriptStore
 
                     switch ((ScriptType)script.Scripttype)
                     {
-                        case ScriptType.FUNCTION:
-                            return SQLDBLib.SQLiteHelper.Update<ScriptRow>(db, StoreSqlite.TABLE_FUNCTION, row, new object[] { ScriptRow.COLUMN__ID, row.ID });
-                        case ScriptType.INDICATOR:
-                            return SQLDBLib.SQLiteHelper.Update<ScriptRow>(db, StoreSqlite.TABLE_INDICATOR, row, new object[] { ScriptRow.COLUMN__ID, row.ID });
-                        case ScriptType.SENSOR:
-                            return SQLDBLib.SQLiteHelper.Update<ScriptRow>(db, StoreSqlite.TABLE_SENSOR, row, new object[] { ScriptRow.COLUMN__ID, row.ID });
-                        case ScriptType.FILTER:
-                            return SQLDBLib.SQLiteHelper.Update<ScriptRow>(db, StoreSqlite.TABLE_FILTER, row, new object[] { ScriptRow.COLUMN__ID, row.ID });
+                        case ScriptType.Function:
+                            return SQLiteHelper.Update<ScriptRow>(db, StoreSqlite.TABLE_FUNCTION, row, new object[] { ScriptRow.COLUMN__ID, row.ID });
+                        case ScriptType.Indicator:
+                            return SQLiteHelper.Update<ScriptRow>(db, StoreSqlite.TABLE_INDICATOR, row, new object[] { ScriptRow.COLUMN__ID, row.ID });
+                        case ScriptType.Sensor:
+                            return SQLiteHelper.Update<ScriptRow>(db, StoreSqlite.TABLE_SENSOR, row, new object[] { ScriptRow.COLUMN__ID, row.ID });
+                        case ScriptType.Filter:
+                            return SQLiteHelper.Update<ScriptRow>(db, StoreSqlite.TABLE_FILTER, row, new object[] { ScriptRow.COLUMN__ID, row.ID });
                         default:
                             throw new Exception("Not support script type.");
                     }
@@ -250,17 +247,17 @@ namespace XQScriptStore
                         {
                             switch ((ScriptType)script.Scripttype)
                             {
-                                case ScriptType.FUNCTION:
-                                    num += SQLDBLib.SQLiteHelper.Update<ScriptRow>(db, StoreSqlite.TABLE_FUNCTION, script.Encrypt(), new object[] { ScriptRow.COLUMN__ID, script.ID });
+                                case ScriptType.Function:
+                                    num += SQLiteHelper.Update<ScriptRow>(db, StoreSqlite.TABLE_FUNCTION, script.Encrypt(), new object[] { ScriptRow.COLUMN__ID, script.ID });
                                     break;
-                                case ScriptType.INDICATOR:
-                                    num += SQLDBLib.SQLiteHelper.Update<ScriptRow>(db, StoreSqlite.TABLE_INDICATOR, script.Encrypt(), new object[] { ScriptRow.COLUMN__ID, script.ID });
+                                case ScriptType.Indicator:
+                                    num += SQLiteHelper.Update<ScriptRow>(db, StoreSqlite.TABLE_INDICATOR, script.Encrypt(), new object[] { ScriptRow.COLUMN__ID, script.ID });
                                     break;
-                                case ScriptType.SENSOR:
-                                    num += SQLDBLib.SQLiteHelper.Update<ScriptRow>(db, StoreSqlite.TABLE_SENSOR, script.Encrypt(), new object[] { ScriptRow.COLUMN__ID, script.ID });
+                                case ScriptType.Sensor:
+                                    num += SQLiteHelper.Update<ScriptRow>(db, StoreSqlite.TABLE_SENSOR, script.Encrypt(), new object[] { ScriptRow.COLUMN__ID, script.ID });
                                     break;
-                                case ScriptType.FILTER:
-                                    num += SQLDBLib.SQLiteHelper.Update<ScriptRow>(db, StoreSqlite.TABLE_FILTER, script.Encrypt(), new object[] { ScriptRow.COLUMN__ID, script.ID });
+                                case ScriptType.Filter:
+                                    num += SQLiteHelper.Update<ScriptRow>(db, StoreSqlite.TABLE_FILTER, script.Encrypt(), new object[] { ScriptRow.COLUMN__ID, script.ID });
                                     break;
                                 default:
                                     throw new Exception("Not support script type.");
@@ -284,14 +281,14 @@ namespace XQScriptStore
 
                     switch ((ScriptType)nScriptType)
                     {
-                        case ScriptType.FUNCTION:
-                            return SQLDBLib.SQLiteHelper.Delete(db, StoreSqlite.TABLE_FUNCTION, new object[] { ScriptRow.COLUMN__ID, sGUID });
-                        case ScriptType.INDICATOR:
-                            return SQLDBLib.SQLiteHelper.Delete(db, StoreSqlite.TABLE_INDICATOR, new object[] { ScriptRow.COLUMN__ID, sGUID });
-                        case ScriptType.SENSOR:
-                            return SQLDBLib.SQLiteHelper.Delete(db, StoreSqlite.TABLE_SENSOR, new object[] { ScriptRow.COLUMN__ID, sGUID });
-                        case ScriptType.FILTER:
-                            return SQLDBLib.SQLiteHelper.Delete(db, StoreSqlite.TABLE_FILTER, new object[] { ScriptRow.COLUMN__ID, sGUID });
+                        case ScriptType.Function:
+                            return SQLiteHelper.Delete(db, StoreSqlite.TABLE_FUNCTION, new object[] { ScriptRow.COLUMN__ID, sGUID });
+                        case ScriptType.Indicator:
+                            return SQLiteHelper.Delete(db, StoreSqlite.TABLE_INDICATOR, new object[] { ScriptRow.COLUMN__ID, sGUID });
+                        case ScriptType.Sensor:
+                            return SQLiteHelper.Delete(db, StoreSqlite.TABLE_SENSOR, new object[] { ScriptRow.COLUMN__ID, sGUID });
+                        case ScriptType.Filter:
+                            return SQLiteHelper.Delete(db, StoreSqlite.TABLE_FILTER, new object[] { ScriptRow.COLUMN__ID, sGUID });
                         default:
                             throw new Exception("Not support script type.");
                     }
@@ -319,17 +316,17 @@ namespace XQScriptStore
                         {
                             switch ((ScriptType)nScriptType)
                             {
-                                case ScriptType.FUNCTION:
-                                    num += SQLDBLib.SQLiteHelper.Delete(db, StoreSqlite.TABLE_FUNCTION, new object[] { ScriptRow.COLUMN__ID, guid });
+                                case ScriptType.Function:
+                                    num += SQLiteHelper.Delete(db, StoreSqlite.TABLE_FUNCTION, new object[] { ScriptRow.COLUMN__ID, guid });
                                     break;
-                                case ScriptType.INDICATOR:
-                                    num += SQLDBLib.SQLiteHelper.Delete(db, StoreSqlite.TABLE_INDICATOR, new object[] { ScriptRow.COLUMN__ID, guid });
+                                case ScriptType.Indicator:
+                                    num += SQLiteHelper.Delete(db, StoreSqlite.TABLE_INDICATOR, new object[] { ScriptRow.COLUMN__ID, guid });
                                     break;
-                                case ScriptType.SENSOR:
-                                    num += SQLDBLib.SQLiteHelper.Delete(db, StoreSqlite.TABLE_SENSOR, new object[] { ScriptRow.COLUMN__ID, guid });
+                                case ScriptType.Sensor:
+                                    num += SQLiteHelper.Delete(db, StoreSqlite.TABLE_SENSOR, new object[] { ScriptRow.COLUMN__ID, guid });
                                     break;
-                                case ScriptType.FILTER:
-                                    num += SQLDBLib.SQLiteHelper.Delete(db, StoreSqlite.TABLE_FILTER, new object[] { ScriptRow.COLUMN__ID, guid });
+                                case ScriptType.Filter:
+                                    num += SQLiteHelper.Delete(db, StoreSqlite.TABLE_FILTER, new object[] { ScriptRow.COLUMN__ID, guid });
                                     break;
                                 default:
                                     throw new Exception("Not support script type.");
@@ -352,13 +349,13 @@ namespace XQScriptStore
                         throw new Exception("ScriptDocHelperSqlite::RemoveAllScript didn't find sqlitedb");
                     return
                         0 +
-                        SQLDBLib.SQLiteHelper.Delete(db, StoreSqlite.TABLE_FOLDER) +
-                        SQLDBLib.SQLiteHelper.Delete(db, StoreSqlite.TABLE_FUNCTION) +
-                        SQLDBLib.SQLiteHelper.Delete(db, StoreSqlite.TABLE_INDICATOR) +
-                        SQLDBLib.SQLiteHelper.Delete(db, StoreSqlite.TABLE_SENSOR) +
-                        SQLDBLib.SQLiteHelper.Delete(db, StoreSqlite.TABLE_FILTER) +
-                        SQLDBLib.SQLiteHelper.Delete(db, StoreSqlite.TABLE_RANK) +
-                        SQLDBLib.SQLiteHelper.Delete(db, StoreSqlite.TABLE_VALUEFUNCTION);
+                        SQLiteHelper.Delete(db, StoreSqlite.TABLE_FOLDER) +
+                        SQLiteHelper.Delete(db, StoreSqlite.TABLE_FUNCTION) +
+                        SQLiteHelper.Delete(db, StoreSqlite.TABLE_INDICATOR) +
+                        SQLiteHelper.Delete(db, StoreSqlite.TABLE_SENSOR) +
+                        SQLiteHelper.Delete(db, StoreSqlite.TABLE_FILTER) +
+                        SQLiteHelper.Delete(db, StoreSqlite.TABLE_RANK) +
+                        SQLiteHelper.Delete(db, StoreSqlite.TABLE_VALUEFUNCTION);
                 }
             }
         }
@@ -373,17 +370,17 @@ namespace XQScriptStore
                         throw new Exception("ScriptDocHelperSqlite::TruncateTable didn't find sqlitedb");
                     switch (type)
                     {
-                        case ScriptType.FUNCTION:
-                            SQLDBLib.SQLiteHelper.Truncate(db, StoreSqlite.TABLE_FUNCTION);
+                        case ScriptType.Function:
+                            SQLiteHelper.Truncate(db, StoreSqlite.TABLE_FUNCTION);
                             break;
-                        case ScriptType.INDICATOR:
-                            SQLDBLib.SQLiteHelper.Truncate(db, StoreSqlite.TABLE_INDICATOR);
+                        case ScriptType.Indicator:
+                            SQLiteHelper.Truncate(db, StoreSqlite.TABLE_INDICATOR);
                             break;
-                        case ScriptType.SENSOR:
-                            SQLDBLib.SQLiteHelper.Truncate(db, StoreSqlite.TABLE_SENSOR);
+                        case ScriptType.Sensor:
+                            SQLiteHelper.Truncate(db, StoreSqlite.TABLE_SENSOR);
                             break;
-                        case ScriptType.FILTER:
-                            SQLDBLib.SQLiteHelper.Truncate(db, StoreSqlite.TABLE_FILTER);
+                        case ScriptType.Filter:
+                            SQLiteHelper.Truncate(db, StoreSqlite.TABLE_FILTER);
                             break;
                         default:
                             throw new Exception("Not support script type.");
@@ -403,12 +400,12 @@ namespace XQScriptStore
                     if (db == null)
                         throw new Exception("ScriptDocHelperSqlite::AlterAddColumn didn't find sqlitedb");
 
-                    SQLDBLib.SQLiteHelper.AlterAddColumn(db, StoreSqlite.TABLE_FUNCTION, sColumn, type);
-                    SQLDBLib.SQLiteHelper.AlterAddColumn(db, StoreSqlite.TABLE_INDICATOR, sColumn, type);
-                    SQLDBLib.SQLiteHelper.AlterAddColumn(db, StoreSqlite.TABLE_SENSOR, sColumn, type);
-                    SQLDBLib.SQLiteHelper.AlterAddColumn(db, StoreSqlite.TABLE_FILTER, sColumn, type);
-                    SQLDBLib.SQLiteHelper.AlterAddColumn(db, StoreSqlite.TABLE_RANK, sColumn, type);
-                    SQLDBLib.SQLiteHelper.AlterAddColumn(db, StoreSqlite.TABLE_VALUEFUNCTION, sColumn, type);
+                    SQLiteHelper.AlterAddColumn(db, StoreSqlite.TABLE_FUNCTION, sColumn, type);
+                    SQLiteHelper.AlterAddColumn(db, StoreSqlite.TABLE_INDICATOR, sColumn, type);
+                    SQLiteHelper.AlterAddColumn(db, StoreSqlite.TABLE_SENSOR, sColumn, type);
+                    SQLiteHelper.AlterAddColumn(db, StoreSqlite.TABLE_FILTER, sColumn, type);
+                    SQLiteHelper.AlterAddColumn(db, StoreSqlite.TABLE_RANK, sColumn, type);
+                    SQLiteHelper.AlterAddColumn(db, StoreSqlite.TABLE_VALUEFUNCTION, sColumn, type);
                 }
             }
         }
@@ -421,12 +418,12 @@ namespace XQScriptStore
                 {
                     if (db == null)
                         throw new Exception("ScriptDocHelperSqlite::RemoveAllScript didn't find sqlitedb");
-                    SQLDBLib.SQLiteHelper.AlterColumnType<ScriptRow>(db, StoreSqlite.TABLE_FUNCTION);
-                    SQLDBLib.SQLiteHelper.AlterColumnType<ScriptRow>(db, StoreSqlite.TABLE_INDICATOR);
-                    SQLDBLib.SQLiteHelper.AlterColumnType<ScriptRow>(db, StoreSqlite.TABLE_SENSOR);
-                    SQLDBLib.SQLiteHelper.AlterColumnType<ScriptRow>(db, StoreSqlite.TABLE_FILTER);
-                    SQLDBLib.SQLiteHelper.AlterColumnType<ScriptRow>(db, StoreSqlite.TABLE_RANK);
-                    SQLDBLib.SQLiteHelper.AlterColumnType<ScriptRow>(db, StoreSqlite.TABLE_VALUEFUNCTION);
+                    SQLiteHelper.AlterColumnType<ScriptRow>(db, StoreSqlite.TABLE_FUNCTION);
+                    SQLiteHelper.AlterColumnType<ScriptRow>(db, StoreSqlite.TABLE_INDICATOR);
+                    SQLiteHelper.AlterColumnType<ScriptRow>(db, StoreSqlite.TABLE_SENSOR);
+                    SQLiteHelper.AlterColumnType<ScriptRow>(db, StoreSqlite.TABLE_FILTER);
+                    SQLiteHelper.AlterColumnType<ScriptRow>(db, StoreSqlite.TABLE_RANK);
+                    SQLiteHelper.AlterColumnType<ScriptRow>(db, StoreSqlite.TABLE_VALUEFUNCTION);
                 }
             }
         }
@@ -490,7 +487,13 @@ namespace XQScriptStore
 
                     ID = row.ID,
                     Name = row.Name,
-                    Folder = { Name = row.Folder, ScriptType = (ScriptType)script_type },
+                    // Folder 欄存的是 FullPath：拆回上層路徑與名稱
+                    Folder =
+                    {
+                        Name = row.Folder?.Substring(row.Folder.LastIndexOf('/') + 1),
+                        ParentPath = row.Folder?.Substring(0, Math.Max(row.Folder.LastIndexOf('/'), 0)),
+                        ScriptType = (ScriptType)script_type
+                    },
                     StatusMask = Utils.DecryptMessageWithUTF8(row.StatusMask),
                     CompileStatus = (CompileStatus)row.CompileStatus,
                     CompileMsg = row.CompileMsg,
@@ -539,7 +542,8 @@ namespace XQScriptStore
             return new FolderDoc()
             {
                 Name = row.Folder,
-                ScriptType = (ScriptType)row.ScriptType
+                ScriptType = (ScriptType)row.ScriptType,
+                ParentPath = row.ParentPath
             };
         }
 

@@ -34,13 +34,5 @@ namespace XQScriptStore
         private SQLiteConnection m_sqliteConnection = null;
 
         private readonly object m_GlobalLock = new object();
-
-
-        #region Public Method
-        public static SQLiteConnection GetSqliteDB(string sAppID, string sUserID, string sGroup)
-        {
-            return SQLDBLib.SQLiteHelper.GetSqliteDB(m_sqldbConfig.Path);
-        }
-        #endregion
     }
 }

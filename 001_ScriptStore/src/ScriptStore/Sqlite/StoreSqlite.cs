@@ -52,7 +52,7 @@ namespace XQScriptStore
             if (Config == null)
                 return false;
 
-            return SQLDBLib.SQLiteHelper.IntelBuildDB(m_sqldbConfig);
+            return SQLiteHelper.IntelBuildDB(m_sqldbConfig);
         }
 
         #region Insert/Update/Delete
@@ -310,6 +310,15 @@ namespace XQScriptStore
         protected void SendStoreChanged(int queueCount, int queueCapacity, object commandRet, object param1 = null, object param2 = null, object param3 = null, object param4 = null)
         {
             StoreChanged?.Invoke(this, new StoreChangedEventArgs(queueCount, queueCapacity, commandRet, param1, param2, param3, param4));
+        }
+
+        /// <summary>
+        /// 命令处理线程: 执行一个排入队列的存储命令并通知.
+        /// </summary>
+        void StoreCommandProcessor(StoreCommand command)
+        {
+            command.Execute();
+            SendStoreChanged(m_CmdQueue.Count, m_CmdQueue.Capacity, command.Command);
         }
     }
 }

@@ -11,7 +11,7 @@ namespace XQScriptStore
         {
             using (var db = StoreSqlite.GetSqliteDB(sAppID, sUserID, sGroup))
             {
-                return SQLDBLib.SQLiteHelper.FindOne<VersionRow>(db, StoreSqlite.TABLE_VERSION).ToVersion();
+                return SQLiteHelper.FindOne<VersionRow>(db, StoreSqlite.TABLE_VERSION).ToVersion();
             }
         }
 
@@ -19,7 +19,7 @@ namespace XQScriptStore
         {
             using (var db = StoreSqlite.GetSqliteDB(sAppID, sUserID, sGroup))
             {
-                SQLDBLib.SQLiteHelper.Insert<VersionRow>(db, StoreSqlite.TABLE_VERSION, new VersionRow(version));
+                SQLiteHelper.Insert<VersionRow>(db, StoreSqlite.TABLE_VERSION, new VersionRow(version));
             }
         }
 
@@ -27,7 +27,7 @@ namespace XQScriptStore
         {
             using (var db = StoreSqlite.GetSqliteDB(sAppID, sUserID, sGroup))
             {
-                SQLDBLib.SQLiteHelper.Update<VersionRow>(db, StoreSqlite.TABLE_VERSION, new VersionRow(version));
+                SQLiteHelper.Update<VersionRow>(db, StoreSqlite.TABLE_VERSION, new VersionRow(version));
             }
         }
     }

@@ -1,6 +1,9 @@
+using BrideVo.Common;
+using BrideVo.Data;
 using BrideVo.Script;
-using DJLibrary.Data;
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 
 namespace XQScriptStore
 {
@@ -17,7 +20,7 @@ namespace XQScriptStore
             Version = version.Version;
         }
 
-        public string Version { get; set; }
+        public int Version { get; set; }
     }
 
     [Serializable]
@@ -29,8 +32,15 @@ namespace XQScriptStore
         public const string COLUMN__NAME = "Folder";
         public const string COLUMN__PARENT_PATH = "ParentPath";
 
+        /// <summary>
+        /// Initial a root folder
+        /// </summary>
         public FolderRow()
-        { }
+        {
+            Folder = "/";
+            ScriptType = (int)BrideVo.Script.ScriptType.Function;
+            ParentPath = "/";
+        }
 
         public FolderRow(FolderDoc folder)
         {
@@ -41,6 +51,11 @@ namespace XQScriptStore
         public string Folder { get; set; }
         public int ScriptType { get; set; }
         public string ParentPath { get; set; }
+
+        public override string ToString()
+        {
+            return string.Format("{0},{1}", ((BrideVo.Script.ScriptType)ScriptType).ToString(), Folder);
+        }
     }
 
     [Serializable]
@@ -49,7 +64,12 @@ namespace XQScriptStore
     public class ScriptRow
     {
         public ScriptRow()
-        { }
+        {
+            CreateTime = DbHelper.SQLite.Now;
+            UpdateTime = CreateTime;
+            LastCompileOKTime = DbHelper.SQLite.DateTimeDefault;
+            LastCompileTime = DbHelper.SQLite.DateTimeDefault;
+        }
 
 
         public const string COLUMN__ID = "ID";
@@ -99,5 +119,14 @@ namespace XQScriptStore
         public string PlotList { get; set; }
         public string Extra { get; set; }//extra
         public string DueDate { get; set; }
+    }
+
+    /// <summary>
+    /// List of ScriptRow
+    /// </summary>
+    class ScriptTable : ListTemp<ScriptRow>
+    {
+        public ScriptTable() : base() { }
+        public ScriptTable(IEnumerable<ScriptRow> list) : base(list) { }
     }
 }

@@ -4,7 +4,7 @@ using System.Data.SQLite;
 using System.Linq;
 using System.Reflection;
 using BrideVo.Attributes;
-using SQLDBLib.DAO;
+using BrideVo.Util;
 using SQLDBLib.DB;
 
 namespace XQScriptStore
@@ -40,6 +40,23 @@ namespace XQScriptStore
             return string.Empty;
         }
 
+
+        /// <summary>
+        /// Build the store's database file with its tables if not exist
+        /// </summary>
+        /// <param name="config">Database settings</param>
+        /// <returns>true when the database is ready</returns>
+        /// <remarks>config.Password is not applied: the SQLite library here has no encryption codec (sqlite3_key)</remarks>
+        public static bool IntelBuildDB(SQLDBLib.SQLDBConfig config)
+        {
+            Utils.CheckFilePath(config.Path);
+            using (var db = new SQLiteConnection(SQLiteDBHelper.GetDSN(config.Path)))
+            {
+                db.Open();
+                StoreSqlite.createDatabase(db);
+            }
+            return true;
+        }
 
         /// <summary>
         /// Create table if not exsist

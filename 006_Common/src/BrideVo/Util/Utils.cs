@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Runtime.InteropServices;
 using DJLibrary.Log;
+using JDEncryptUtilWrap;
 
 namespace BrideVo.Util
 {
@@ -62,6 +64,47 @@ namespace BrideVo.Util
         public static string DateTimeToFormatString(this DateTime dateTime)
         {
             return dateTime.ToString(DateTimeFormat, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// 以 JDEncryptUtil 加密 UTF-8 文字；無法加密（如 null）時傳回 null
+        /// </summary>
+        public static string EncryptMessageWithUTF8(string sMessage)
+        {
+            return CallEncryptUtil(JDEncryptUtil.EncryptMessageWithUTF8, sMessage);
+        }
+
+        /// <summary>
+        /// 解密 EncryptMessageWithUTF8 的結果；無法解密時傳回 null
+        /// </summary>
+        public static string DecryptMessageWithUTF8(string sEncodedMsg)
+        {
+            return CallEncryptUtil(JDEncryptUtil.DecryptMessageWithUTF8, sEncodedMsg);
+        }
+
+        /// <summary>
+        /// 解密舊版（非 UTF-8）加密的文字；無法解密時傳回 null
+        /// </summary>
+        public static string DecryptMessage(string sEncodedMsg)
+        {
+            return CallEncryptUtil(JDEncryptUtil.DecryptMessage, sEncodedMsg);
+        }
+
+        private delegate bool EncryptUtilCall(string sInput, ref IntPtr pResult);
+
+        private static string CallEncryptUtil(EncryptUtilCall call, string sInput)
+        {
+            IntPtr pResult = IntPtr.Zero;
+            if (!call(sInput, ref pResult))
+                return null;
+            try
+            {
+                return Marshal.PtrToStringAnsi(pResult);
+            }
+            finally
+            {
+                JDEncryptUtil.FreeBuffer(pResult);
+            }
         }
 
         public static class DirectoryHelper

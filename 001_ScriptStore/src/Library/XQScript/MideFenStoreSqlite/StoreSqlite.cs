@@ -13,18 +13,8 @@ namespace XQScriptStore
     /// <summary>
     /// Implement for sqlite database
     /// </summary>
-    public class StoreSqlite
+    public partial class StoreSqlite
     {
-        internal static string TABLE_FUNCTION = "Function";
-        internal static string TABLE_INDICATOR = "Indicator";
-        internal static string TABLE_SENSOR = "Sensor";
-        internal static string TABLE_FILTER = "Filter";
-        internal static string TABLE_RANK = "Rank";
-        internal static string TABLE_VALUEFUNCTION = "ValueFunction";
-        internal static string TABLE_FOLDER = "Folder";
-        internal static string TABLE_VERSION = "Version";
-
-
         public static SQLiteConnection GetSqliteDB(string strAppID, string strUserID, string strGroupName)
         {
             string strAIDName = strAppID;
@@ -38,17 +28,15 @@ namespace XQScriptStore
             // 取得檔案路徑
             string strDataBasePath = null;
             if (string.IsNullOrEmpty(strAIDName))
-                strDataBasePath = string.Format(@"{0}\System\XSSystem\Bin\{1}\{1}_script.sqlite", GlobalConfig.StartingDirectory, strUIDName);
+                strDataBasePath = string.Format(@"{0}\System\XSSystem\Bin\{1}\{1}_Script.sqlite", GlobalConfig.StartingDirectory, strUIDName);
             else
-                strDataBasePath = string.Format(@"{0}\XS\Data\{1}\{2}\{1}_{2}_script.sqlite", GlobalConfig.StartingDirectory, strAIDName, strUIDName);
+                strDataBasePath = string.Format(@"{0}\XS\Data\{1}\{2}\{1}_{2}_Script.sqlite", GlobalConfig.StartingDirectory, strAIDName, strUIDName);
 
             if (string.IsNullOrEmpty(strDataBasePath))
                 return null;
 
-            bool bCreateDatabaseFlag = true;
             if (File.Exists(strDataBasePath))
             {
-                bCreateDatabaseFlag = false;
                 File.SetAttributes(strDataBasePath, FileAttributes.Normal);   // 先將屬性設為 normal
             }
             else
@@ -59,10 +47,9 @@ namespace XQScriptStore
             var db = new SQLiteConnection(string.Format("DATA SOURCE={0}", strDataBasePath));
             db.Open();
 
-            if (bCreateDatabaseFlag)
-                createDatabase(db);
-            else
-                CheckDbVersion(db, strAppID, strUserID);
+            // 建立缺少的資料表（新檔，或 RemoveAllScript 之後），再檢查版本
+            createDatabase(db);
+            CheckDbVersion(db, strAppID, strUserID);
 
 
             return db;
@@ -96,6 +83,12 @@ namespace XQScriptStore
                 // update version
                 else
                 {
+                    if (oldVersion.Version < 1 || oldVersion.Version > 5)
+                    {
+                        throw new Exception("Fail in version transfer.");
+                    }
+
+                    // 每一步都做到目前版本：1,2 → 3 → 4 → 5 → 6
                     // 增加 identify
                     if (oldVersion.Version == 1 || oldVersion.Version == 2)
                     {
@@ -104,19 +97,10 @@ namespace XQScriptStore
                         SQLiteHelper.AlterAddColumn(db, TABLE_INDICATOR, "Identify", typeof(string));
                         SQLiteHelper.AlterAddColumn(db, TABLE_SENSOR, "Identify", typeof(string));
                         SQLiteHelper.AlterAddColumn(db, TABLE_FILTER, "Identify", typeof(string));
-
-                        // alter DateTime to text
-                        SQLiteHelper.AlterColumnType<ScriptRow>(db, TABLE_FUNCTION);
-                        SQLiteHelper.AlterColumnType<ScriptRow>(db, TABLE_INDICATOR);
-                        SQLiteHelper.AlterColumnType<ScriptRow>(db, TABLE_SENSOR);
-                        SQLiteHelper.AlterColumnType<ScriptRow>(db, TABLE_FILTER);
                     }
-                    else if (oldVersion.Version == 3)
-                    {
-                        // schema unchanged, only data transfer
-                    }
+                    // 3: schema unchanged, only data transfer
                     // 增加 due date
-                    else if (oldVersion.Version == 4)
+                    if (oldVersion.Version <= 4)
                     {
                         // add due date
                         SQLiteHelper.AlterAddColumn(db, TABLE_FUNCTION, "DueDate", typeof(string));
@@ -130,17 +114,13 @@ namespace XQScriptStore
                         SQLiteHelper.AlterColumnType<ScriptRow>(db, TABLE_SENSOR);
                         SQLiteHelper.AlterColumnType<ScriptRow>(db, TABLE_FILTER);
                     }
-                    else if (oldVersion.Version == 5)
+                    if (oldVersion.Version <= 5)
                     {
                         // add parent path
                         SQLiteHelper.AlterAddColumn(db, TABLE_FOLDER, "ParentPath", typeof(string));
 
                         // alter DateTime to text
                         SQLiteHelper.AlterColumnType<FolderRow>(db, TABLE_FOLDER);
-                    }
-                    else
-                    {
-                        throw new Exception("Fail in version transfer.");
                     }
 
                     // transfer data
@@ -227,7 +207,7 @@ namespace XQScriptStore
         /// Create database of sqlite
         /// </summary>
         /// <param name="conn"></param>
-        private static void createDatabase(SQLiteConnection conn)
+        internal static void createDatabase(SQLiteConnection conn)
         {
             // transaction
             using (var trans = conn.BeginTransaction())
@@ -236,6 +216,8 @@ namespace XQScriptStore
                 SQLiteHelper.CreateTable<ScriptRow>(conn, TABLE_INDICATOR, "ID");
                 SQLiteHelper.CreateTable<ScriptRow>(conn, TABLE_SENSOR, "ID");
                 SQLiteHelper.CreateTable<ScriptRow>(conn, TABLE_FILTER, "ID");
+                SQLiteHelper.CreateTable<ScriptRow>(conn, TABLE_RANK, "ID");
+                SQLiteHelper.CreateTable<ScriptRow>(conn, TABLE_VALUEFUNCTION, "ID");
                 SQLiteHelper.CreateTable<FolderRow>(conn, TABLE_FOLDER, "");
                 SQLiteHelper.CreateTable<VersionRow>(conn, TABLE_VERSION, "");
 
