@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Xml;
 using BrideVo.Common;
 using BrideVo.Script;
@@ -149,6 +150,24 @@ namespace Program.Tests
                 log.Load(GlobalConfig.TempDir + "\\" + work.UniformResourceIdentifier + ".log");
                 Assert.Equal("3", log.SelectSingleNode("/summary/errorlevel").InnerText);
                 Assert.True(File.Exists(sSource));
+            }
+        }
+            [Fact]
+        public void PresetListsTheGroupsOfTheUsersPresetXml()
+        {
+            var sDir = Path.Combine(GlobalConfig.StartingDirectory, "XS", "Data", "APP1", "PRESETUSER");
+            Directory.CreateDirectory(sDir);
+            File.WriteAllText(Path.Combine(sDir, "Preset.xml"), @"<XSPreset><Group ID=""System"" Name=""系統"" /><Group ID=""Bank1"" Name=""B"" /><Group ID=""system"" Name=""again"" /></XSPreset>", Encoding.GetEncoding(950));
+
+            using (var config = GlobalConfig.GetConfig("APP1", "PRESETUSER", "StoreSqlite.config"))
+            {
+                Assert.Equal(new[] { "System", "Bank1" }, config.Preset.GetIDList);
+                Assert.True(config.Preset.IsPreset("SYSTEM"));
+                Assert.Equal("Bank1", config.Preset.ParseToID("bank1"));
+                Assert.Null(config.Preset.ParseToID("Nobody"));
+                Assert.Equal("系統", config.Preset.ParseToName("system"));
+                Assert.Equal(new[] { GlobalConfig.USERLEVEL.Preset, GlobalConfig.USERLEVEL.User, GlobalConfig.USERLEVEL.None },
+                    new[] { config.Preset.GetUserLevel("bank1"), config.Preset.GetUserLevel("U1"), config.Preset.GetUserLevel("") });
             }
         }
     }
