@@ -152,7 +152,8 @@ namespace Program.Tests
                 Assert.True(File.Exists(sSource));
             }
         }
-            [Fact]
+
+        [Fact]
         public void PresetListsTheGroupsOfTheUsersPresetXml()
         {
             var sDir = Path.Combine(GlobalConfig.StartingDirectory, "XS", "Data", "APP1", "PRESETUSER");
