@@ -342,9 +342,9 @@ namespace XQScriptParser
                     {
                         string strVerb = "CrossOver";
                         ScriptDoc scriptDoc = m_fncMap.GetFunc(strVerb, script.UserID);
-                        if (scriptDoc == null)
+                        if (scriptDoc == null && !BIFNameParser.Global.IsDefined(strVerb))
                             throw new ELException("E1013", GetTokenLineNumber(0), GetTokenLinePosition(0), strVerb);
-                        else
+                        else if (scriptDoc != null)
                         {
                             if (m_config.Preset.IsPreset(scriptDoc.UserID) == false || scriptDoc.UserID.Equals(script.UserID, StringComparison.OrdinalIgnoreCase))
                             {
@@ -360,9 +360,9 @@ namespace XQScriptParser
                     {
                         string strVerb = "CrossUnder";
                         ScriptDoc scriptDoc = m_fncMap.GetFunc(strVerb, script.UserID);
-                        if (scriptDoc == null)
+                        if (scriptDoc == null && !BIFNameParser.Global.IsDefined(strVerb))
                             throw new ELException("E1013", GetTokenLineNumber(0), GetTokenLinePosition(0), strVerb);
-                        else
+                        else if (scriptDoc != null)
                         {
                             if (m_config.Preset.IsPreset(scriptDoc.UserID) == false || scriptDoc.UserID.Equals(script.UserID, StringComparison.OrdinalIgnoreCase))
                             {

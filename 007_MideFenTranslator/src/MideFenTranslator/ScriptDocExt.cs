@@ -14,11 +14,11 @@ namespace XQScriptTranslator
 
 			switch (script.RetType)
 			{
-				case ELType.NumeriConstant:
+				case ELType.Numeric:
 					return "double";
-				case ELType.BooleanConstant:
+				case ELType.TrueFalse:
 					return "bool";
-				case ELType.StringConstant:
+				case ELType.String:
 					return "std::string";
 				default:
 					return string.Empty;

@@ -1,6 +1,6 @@
 using BrideVo.Common;
 using BrideVo.Script;
-using BrideVo.Util.Utils;
+using static BrideVo.Util.Utils;
 using BrideVo.Xml;
 using System;
 using System.IO;
@@ -77,7 +77,7 @@ namespace XQScriptTranslator
 						m_config.CurrentWork.ReferenceFiles.Add(reffile_cpp);
 						m_config.CurrentWork.ReferenceFiles.Add(reffile_h);
 					}
-					else if (m_config.UserLevel == GlobalConfig.USERLEVEL.Bank)
+					else if (m_config.UserLevel == GlobalConfig.USERLEVEL.Preset)
 					{
 						int nCurCppFileNum = nPresetScriptCount % CppFileMaxCount;
 						reffile_cpp = string.Format("{0}\\{1}_{2}.cpp", m_config.CurrentWork.WorkingDirectory,
@@ -110,7 +110,7 @@ namespace XQScriptTranslator
 				}
 				catch (Exception e)
 				{
-					script.CompileStatus = (int)CompileStatus.V_TRANSFER_FAIL;
+					script.CompileStatus = CompileStatus.TranslateError;
 					script.CompileMsg = e.Message;
 
 					throw;

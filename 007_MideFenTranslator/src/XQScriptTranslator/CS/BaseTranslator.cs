@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using XQScriptParser;
-using XQScriptParser.ParseDJScript;
 using BrideVo.Script;
 using BrideVo.Common;
 
@@ -31,7 +30,7 @@ namespace XQScriptTranslator
 		{
 			get 
 			{
-				return ScriptType.FILTER;
+				return ScriptType.Filter;
 			}
 			
 		}
@@ -59,13 +58,13 @@ namespace XQScriptTranslator
 		public override int GetCurrentPlotDataIndex(bool bIncrement)
 		{
 			throw new ELException("E1030", 0, 0, //instruction: plot, type:Filter
-				"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.FILTER));
+				"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.Filter));
 		}
 
 		public override string GetPlotName(int nIndex)
 		{
 			throw new ELException("E1030", 0, 0, //instruction: plot, type:Filter
-				"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.FILTER));
+				"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.Filter));
 		}
 
 		public override void SetOutputName(int nIndex, string strOutputName, int nLineNum, int nLinePos)
@@ -112,26 +111,26 @@ namespace XQScriptTranslator
 		public override void SetPlotName(int nIndex, string strPlotName)
 		{
 			throw new ELException("E1030", 0, 0, //instruction: plot, type:Filter
-				"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.FILTER));
+				"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.Filter));
 		}
 
 
 		public override void SetVirtualPlotName(int nIndex, string strPlotName)
 		{
 			throw new ELException("E1030", 0, 0, //instruction: plot, type:Filter
-				"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.FILTER));
+				"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.Filter));
 		}
 
 		public override string GetVirtualPlotName(int nIndex)
 		{
 			throw new ELException("E1030", 0, 0, //instruction: plot, type:Filter
-				"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.FILTER));
+				"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.Filter));
 		}
 
 		public override void TranslateToRealPlotName(int nIndex)
 		{
 			throw new ELException("E1030", 0, 0, //instruction: plot, type:Filter
-				"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.FILTER));
+				"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.Filter));
 		}
 
 		public override bool IsGetExtSvcPlot
@@ -139,12 +138,12 @@ namespace XQScriptTranslator
 			get
 			{
 				throw new ELException("E1030", 0, 0, //instruction: plot, type:Filter
-					"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.FILTER));
+					"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.Filter));
 			}
 			set
 			{
 				throw new ELException("E1030", 0, 0, //instruction: plot, type:Filter
-					"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.FILTER));
+					"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.Filter));
 			}
 		}
 
@@ -152,7 +151,7 @@ namespace XQScriptTranslator
         public override void SetIsBackRefRetVal(bool bBackRefRetVal)
         {
             throw new ELException("E1030", 0, 0, //instruction: BackRef RetVal, type:Filter
-                "BackRef RetVal", ScriptTypeStr.GetScriptTypeStr(ScriptType.FILTER));
+                "BackRef RetVal", ScriptTypeStr.GetScriptTypeStr(ScriptType.Filter));
         }
 
 		public override void AddSubcribeQuoteSymbol(int nXQField)
@@ -303,7 +302,7 @@ namespace XQScriptTranslator
 		{
 			get
 			{
-				return ScriptType.FNC;
+				return ScriptType.Function;
 			}	
 		}
 
@@ -318,55 +317,55 @@ namespace XQScriptTranslator
 		public override int GetCurrentPlotDataIndex(bool bIncrement)
 		{
 			throw new ELException("E1030", 0, 0, //instruction: plot, type:Function
-				"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.FNC));
+				"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.Function));
 		}
 
 		public override string GetPlotName(int nIndex)
 		{
 			throw new ELException("E1030", 0, 0, //instruction: plot, type:Function
-				"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.FNC));
+				"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.Function));
 		}
 
 		public override void SetPlotName(int nIndex, string strPlotName)
 		{
 			throw new ELException("E1030", 0, 0, //instruction: plot, type:Function
-				"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.FNC));
+				"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.Function));
 		}
 
 		public override void SetVirtualPlotName(int nIndex, string strPlotName)
 		{
 			throw new ELException("E1030", 0, 0, //instruction: plot, type:Function
-				"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.FNC));
+				"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.Function));
 		}
 
 		public override string GetVirtualPlotName(int nIndex)
 		{
 			throw new ELException("E1030", 0, 0, //instruction: plot, type:Function
-				"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.FNC));
+				"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.Function));
 		}
 
 		public override void TranslateToRealPlotName(int nIndex)
 		{
 			throw new ELException("E1030", 0, 0, //instruction: plot, type:Function
-				"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.FNC));
+				"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.Function));
 		}
 
 		public override void SetOutputName(int nIndex, string strOutputName, int nLineNum, int nLinePos)
 		{
 			throw new ELException("E1030", 0, 0, //instruction: plot, type:Function
-				"SetOutputName", ScriptTypeStr.GetScriptTypeStr(ScriptType.FNC));
+				"SetOutputName", ScriptTypeStr.GetScriptTypeStr(ScriptType.Function));
 		}
 
 		public override void SetOutputField(int nIndex, string strOutputField)
 		{
 			throw new ELException("E1030", 0, 0, //instruction: plot, type:Function
-				"OutputField", ScriptTypeStr.GetScriptTypeStr(ScriptType.FNC));
+				"OutputField", ScriptTypeStr.GetScriptTypeStr(ScriptType.Function));
 		}
 
 		public override int GetOutputFieldIndex(int nIndex)
 		{
 			throw new ELException("E1030", 0, 0, //instruction: plot, type:Function
-				"SetOutputName", ScriptTypeStr.GetScriptTypeStr(ScriptType.FNC));
+				"SetOutputName", ScriptTypeStr.GetScriptTypeStr(ScriptType.Function));
 		}
 
 		public override bool IsGetExtSvcPlot
@@ -374,12 +373,12 @@ namespace XQScriptTranslator
 			get
 			{
 				throw new ELException("E1030", 0, 0, //instruction: plot, type:Function
-					"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.FNC));
+					"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.Function));
 			}
 			set
 			{
 				throw new ELException("E1030", 0, 0, //instruction: plot, type:Function
-					"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.FNC));
+					"plot", ScriptTypeStr.GetScriptTypeStr(ScriptType.Function));
 			}
 		}
 
@@ -521,7 +520,7 @@ namespace XQScriptTranslator
 		{
 			get
 			{
-				return ScriptType.INDI;
+				return ScriptType.Indicator;
 			}
 			
 		}
@@ -598,13 +597,13 @@ namespace XQScriptTranslator
 		public override void SetOutputName(int nIndex, string strOutputName, int nLineNum, int nLinePos)
 		{
 			throw new ELException("E1030", 0, 0, //instruction: plot, type:Indicator
-				"SetOutputName", ScriptTypeStr.GetScriptTypeStr(ScriptType.INDI));
+				"SetOutputName", ScriptTypeStr.GetScriptTypeStr(ScriptType.Indicator));
 		}
 
 		public override void SetOutputField(int nIndex, string strOutputField)
 		{
 			throw new ELException("E1030", 0, 0, //instruction: plot, type:Indicator
-				"OutputField", ScriptTypeStr.GetScriptTypeStr(ScriptType.INDI));
+				"OutputField", ScriptTypeStr.GetScriptTypeStr(ScriptType.Indicator));
 		}
 
 		public override int GetOutputFieldIndex(int nIndex)
@@ -627,7 +626,7 @@ namespace XQScriptTranslator
 		public override void SetIsBackRefRetVal(bool bBackRefRetVal)
 		{
 			throw new ELException("E1030", 0, 0, //instruction: RetVal, type:Indicator
-				"RetVal", ScriptTypeStr.GetScriptTypeStr(ScriptType.INDI));
+				"RetVal", ScriptTypeStr.GetScriptTypeStr(ScriptType.Indicator));
 		}
 
 		public override void AddSubcribeQuoteSymbol(int nXQField)

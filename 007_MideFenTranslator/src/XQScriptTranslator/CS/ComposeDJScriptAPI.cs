@@ -39,7 +39,7 @@ namespace XQScriptTranslator
             string sClassName = script.ClassName;
 
             // case 1: user level customer: 加入動態參數 : 'USRPARAM'
-            if (m_config.UserLevel == GlobalConfig.USERLEVEL.CUSTORMER)
+            if (m_config.UserLevel == GlobalConfig.USERLEVEL.Preset)
             {
                 m_strInclude.Append(
 					string.Format("#include \"{0}_{1}.h\"{2}", script.ClassName, m_config.CurrentWork.UniformResourceIdentifier, GlobalConfig.Newline));
@@ -52,7 +52,7 @@ namespace XQScriptTranslator
 					string.Format("#include \"{0}.h\"{1}", m_config.CurrentWork.UniformResourceIdentifier, GlobalConfig.Newline));
             }
 
-            if (m_config.UserLevel == GlobalConfig.USERLEVEL.CUSTORMER)
+            if (m_config.UserLevel == GlobalConfig.USERLEVEL.Preset)
             {
                 m_strCreate.Append(
                     string.Format(

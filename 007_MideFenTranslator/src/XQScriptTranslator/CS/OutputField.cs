@@ -1,5 +1,4 @@
 using XQScriptParser;
-using XQScriptParser.ParseDJScript;
 using BrideVo.Script;
 using BrideVo.Common;
 

@@ -1,0 +1,147 @@
+using System.Linq;
+using BrideVo.Common;
+using BrideVo.Script;
+using BrideVo.Script.Property.Arg;
+using XQScriptParser;
+using XQScriptTranslator;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class ParserTests
+    {
+        const string User = "PARSER1";
+
+        static GlobalConfig Login()
+        {
+            return GlobalConfig.GetConfig("APP1", User, "StoreSqlite.config");
+        }
+
+        static ScriptDoc Script(ScriptType type, string sName, string sXS, ELType retType = ELType.None)
+        {
+            return new ScriptDoc { ID = "ID" + sName, Name = sName, AppID = "APP1", UserID = User, Scripttype = (int)type, RetType = retType, XS = sXS };
+        }
+
+        // A user function MyAvg(Price, Length) as the store hands it to the parser
+        static FuncDocMap UserFunctions()
+        {
+            var fnc = Script(ScriptType.Function, "MyAvg", "MyAvg = Average(Price, Length);", ELType.Numeric);
+            fnc.ParamList.Add(new Param("Price", "Price", ELType.Numeric, ArgSubType.None, "", true, false, false));
+            fnc.ParamList.Add(new Param("Length", "Length", ELType.Numeric, ArgSubType.None, "", false, false, false));
+            var map = new FuncDocMap();
+            map.AddFunc(fnc);
+            return map;
+        }
+
+        // Parses and translates as the compiler does; returns the script's header and C++
+        static string Translate(GlobalConfig config, ScriptDoc script, FuncDocMap map)
+        {
+            using (config.CreateWorkStage(GlobalConfig.TempDir))
+            {
+                new TranslateHelper(config).TranslateScript(script, new ParseHelper(config).ParseScript(script, map, true), "tw");
+                return script.HCode + script.CPPCode;
+            }
+        }
+
+        [Fact]
+        public void IndicatorParsesIntoATreeThatTranslatesEveryPart()
+        {
+            var script = Script(ScriptType.Indicator, "MyInd", @"input: Length(10), Ratio(1.5, ""Ratio"");
+variable: diff(0), i(0);
+array: arr[10](0);
+if Close > Close[1] then diff = Close - Close[1] else diff = 0;
+for i = 1 to 10 begin arr[i] = Average(Close, Length); end;
+switch (diff) begin case 1, 2: diff = 2; case > 5: diff = 5; default: diff = 0; end;
+Value1 = MyAvg(Close, Length) * Ratio;
+Plot1(Average(Close, Length), ""MA"");");
+
+            using (var config = Login())
+            {
+                var cpp = Translate(config, script, UserFunctions());
+
+                Assert.Contains("IVarPrimitive<double>* _Length;", cpp);
+                Assert.Contains("_Length = GetInput_DBL(0, 10);", cpp);
+                Assert.Contains("_arr.SetScriptBase(this, 1, 10);", cpp);
+                Assert.Contains("if ((Greater(F_DBL(TA_Close, 0, FREQ::None), F_DBL(TA_Close, 1, FREQ::None))))", cpp);
+                Assert.Contains("for (_i.Set(0, ForFrom(1,10)); LessEq(_i.Get(0), ForTo(1,10)); _i.Set(0, _i.Get(0) + 1))", cpp);
+                Assert.Contains("_arr.Set(0,BIF::Average(this, F_DBL(TA_Close, 0, FREQ::None),(double)_Length->Get(0)),1,INT(_i.Get(0)));", cpp);
+                Assert.Contains("if (Eq(sVar[0], 1) || Eq(sVar[0], 2))", cpp);
+                Assert.Contains("else if (((Greater(sVar[0],5))))", cpp);
+                Assert.Contains("fnc_1->SetArgumentCount(2);", cpp);
+                Assert.Contains("_Value1.Set(0, (fnc_1->Get(0) * _Ratio->Get(0)));", cpp);
+                Assert.Contains("plotData1->SetPoint(", cpp);
+                Assert.Equal(new[] { "Length", "Ratio" }, script.ParamList.GetChilds<Param>().Select(p => p.name));
+                Assert.Equal("MA", script.PlotList.GetPlotCollection().Single().name);
+                Assert.True(script.UserFunctionList.Contains("MyAvg"));
+            }
+        }
+
+        [Fact]
+        public void FunctionSensorAndFilterParseWithTheirTypesRules()
+        {
+            using (var config = Login())
+            {
+                var fnc = Script(ScriptType.Function, "MyFunc", "input: Length(numericsimple); MyFunc = Average(Close, Length)[1];", ELType.Numeric);
+                Assert.Contains("_RetVal.Set(0, BIF::Average(", Translate(config, fnc, null));
+                Assert.True(fnc.ParamList.GetChilds<Param>().Single().name == "Length");
+
+                var sensor = Script(ScriptType.Sensor, "MySensor", @"if Close crosses above Average(Close, 5) then begin RetMsg = ""up""; RetVal = 1; end;");
+                Assert.Contains("BIF::SetRetMsg(this, \"up\");", Translate(config, sensor, null));
+
+                var filter = Script(ScriptType.Filter, "MyFilter", @"SetOutputName1(""Close""); OutputField1(Close); if Volume > 1000 then RetVal = 1;");
+                Assert.Contains("BIF::OnOutputField(this, 1, F_DBL(TA_Close, 0, FREQ::None));", Translate(config, filter, null));
+
+                var ex = Assert.Throws<ELException>(() => new ParseHelper(config).ParseScript(Script(ScriptType.Indicator, "I", @"RetMsg = ""x"";"), null, true));
+                Assert.Equal("E1030", ex.ErrorCode);
+                ex = Assert.Throws<ELException>(() => new ParseHelper(config).ParseScript(Script(ScriptType.Filter, "F", "Plot1(Close);"), null, true));
+                Assert.Equal("E1030", ex.ErrorCode);
+                ex = Assert.Throws<ELException>(() => new ParseHelper(config).ParseScript(Script(ScriptType.Indicator, "I", "input: Length(numeric);"), null, true));
+                Assert.Equal("E1022", ex.ErrorCode);
+            }
+        }
+
+        [Theory]
+        [InlineData("value1 = 1;\nvalue2 = # 2;", "E0003", 2, 10)]
+        [InlineData("if value1 > 1\n Plot1(value1);", "E0004", 2, 2)]
+        [InlineData("value1 = 1", "E1041", 1, 11)]
+        [InlineData("value1 = 1; { not closed", "E0005", 1, 13)]
+        public void SyntaxErrorsGiveTheirCodeAndPosition(string sXS, string sCode, int nLine, int nPos)
+        {
+            using (Login())
+            {
+                var ex = Assert.Throws<ELException>(() => ParseHelper.SyntaxParse(Script(ScriptType.Indicator, "I", sXS), true));
+                Assert.Equal(new object[] { sCode, nLine, nPos }, new object[] { ex.ErrorCode, ex.SrcLineNumber, ex.SrcPosition });
+            }
+        }
+
+        [Fact]
+        public void SyntaxParseAcceptsAValidScriptAndParseRejectsUnknownNames()
+        {
+            using (var config = Login())
+            {
+                Assert.True(ParseHelper.SyntaxParse(Script(ScriptType.Indicator, "I", "if Close > Open then Plot1(Close);"), true));
+                Assert.Contains("THEN", Assert.Throws<ELException>(() => ParseHelper.SyntaxParse(Script(ScriptType.Indicator, "I", "if Close > Open Plot1(Close);"), true)).Message);
+
+                var ex = Assert.Throws<ELException>(() => new ParseHelper(config).ParseScript(Script(ScriptType.Indicator, "I", "value1 = Nothing + 1;"), null, true));
+                Assert.Equal(new object[] { "E1013", 1, 10 }, new object[] { ex.ErrorCode, ex.SrcLineNumber, ex.SrcPosition });
+                Assert.Equal("E1013", Assert.Throws<ELException>(() => new ParseHelper(config).ParseScript(Script(ScriptType.Indicator, "I", "value1 = NoFunc(1);"), null, true)).ErrorCode);
+            }
+        }
+
+        [Fact]
+        public void DependencyParseFindsTheUserFunctionsAScriptCalls()
+        {
+            using (var config = Login())
+            {
+                var map = UserFunctions();
+                var script = Script(ScriptType.Indicator, "I", @"value1 = Average(Close, 5) + MyAvg(Close, 5);
+if Close crosses above value1 then value2 = 1;");
+                Assert.Equal(new[] { "MyAvg" }, new ParseHelper(config).ParseToGetFuncList(script, map, true).Select(f => f.Name));
+
+                script = Script(ScriptType.Indicator, "I", @"MyAvg(Close, 3); value1 = CallFunction(""MyAvg"", Close, 3);");
+                Assert.Equal(new[] { "MyAvg" }, new ParseHelper(config).ParseToGetFuncList(script, map, true).Select(f => f.Name));
+                Assert.Empty(new ParseHelper(config).ParseToGetFuncList(Script(ScriptType.Indicator, "I", "value1 = Highest(High, 5);"), map, true));
+            }
+        }
+    }
+}
