@@ -88,8 +88,11 @@ Plot1(Average(Close, Length), ""MA"");");
                 var sensor = Script(ScriptType.Sensor, "MySensor", @"if Close crosses above Average(Close, 5) then begin RetMsg = ""up""; RetVal = 1; end;");
                 Assert.Contains("BIF::SetRetMsg(this, \"up\");", Translate(config, sensor, null));
 
-                var filter = Script(ScriptType.Filter, "MyFilter", @"SetOutputName1(""Close""); OutputField1(Close); if Volume > 1000 then RetVal = 1;");
-                Assert.Contains("BIF::OnOutputField(this, 1, F_DBL(TA_Close, 0, FREQ::None));", Translate(config, filter, null));
+                var filter = Script(ScriptType.Filter, "MyFilter", @"OutputField2(Volume); SetOutputName1(""Close""); OutputField1(Close); if Volume > 1000 then RetVal = 1;");
+                var cpp = Translate(config, filter, null);
+                Assert.Contains("BIF::OnOutputField(this, 1, F_DBL(TA_Volume, 0, FREQ::None));", cpp);
+                Assert.Contains("m_extSvcFilterField->OnOutputFieldName(1, std::string(\"欄位2\").c_str());", cpp);
+                Assert.Contains("BIF::OnOutputField(this, 2, F_DBL(TA_Close, 0, FREQ::None));", cpp);
 
                 var ex = Assert.Throws<ELException>(() => new ParseHelper(config).ParseScript(Script(ScriptType.Indicator, "I", @"RetMsg = ""x"";"), null, true));
                 Assert.Equal("E1030", ex.ErrorCode);

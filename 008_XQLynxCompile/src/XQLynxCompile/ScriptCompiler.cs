@@ -9,7 +9,7 @@ using GoldParser;
 using BrideVo.Util;
 using BrideVo.Common;
 using BrideVo.Xml;
-using BrideVo.Data.DbHelper;
+using static BrideVo.Data.DbHelper;
 using BrideVo.Script;
 using XQScriptParser;
 using XQScriptTranslator;
@@ -217,7 +217,7 @@ namespace XQLynxCompile
 
                 IELTree treeExp = m_parse_helper.ParseScript(request.Script, m_funcMap, request.GrammarUsage);
 
-                request.Script.CompileStatus = CompileStatus.CompileOK;
+                request.Script.CompileStatus = CompileStatus.OK;
 
                 request.Script.CompileMsg = string.Empty;
 
@@ -242,10 +242,13 @@ namespace XQLynxCompile
 
                 response.Exceptions.Add(request.Script.Name, request.Script.ID, request.Script.Scripttype
                     , ex.SrcLineNumber, ex.SrcPosition, ex);
+
+                m_config.ScriptDocHelper.UpdateScript(
+                    m_config.AppID, m_config.UserID, string.Empty, request.Script);
             }
             catch (System.Data.Common.DbException ex)
             {
-                request.Script.CompileStatus = CompileStatus.SaveScriptFailed;
+                request.Script.CompileStatus = CompileStatus.DBError;
                 request.Script.CompileMsg = ex.Message;
                 response.Exceptions.Add(request.Script.Name, request.Script.ID, request.Script.Scripttype
                     , 0, 0, ex);
@@ -284,6 +287,65 @@ namespace XQLynxCompile
 
                 Lang = lang;
             }
+        }
+
+        public class CompilerHashRequest
+        {
+            public string[] Files { get; set; }
+            public ScriptType Type { get; set; }
+            public bool GrammarUsage { get; set; }
+            public string Lang { get; set; }
+
+            public CompilerHashRequest(string[] files, ScriptType type, bool grammar_usage, string lang)
+            {
+                Files = files;
+
+                Type = type;
+
+                GrammarUsage = grammar_usage;
+
+                Lang = lang;
+            }
+        }
+
+        /// <summary>
+        /// 解析預設腳本檔（XSB）中指定類型的腳本，不翻譯也不編譯
+        /// </summary>
+        public CompilerResponse ParseScriptHash(CompilerHashRequest request)
+        {
+            CompilerResponse response = new CompilerResponse();
+
+            using (new Utils.TimeMeasureLogger(MethodInfo.GetCurrentMethod().Name, request.Type, request.Files.Length))
+            {
+                ScriptDocCollection lstSd = new ScriptDocCollection();
+                foreach (string sFile in request.Files)
+                {
+                    lstSd.AddRange(XmlHelper.CreateScriptDocs(new StreamReader(sFile, Encoding.Default).ReadToEnd())
+                        .Where(sd => sd.Scripttype == (int)request.Type));
+                }
+
+                foreach (ScriptDoc sd in lstSd)
+                {
+                    sd.AppID = m_config.AppID;
+                    sd.UserID = m_config.UserID;
+                }
+                m_funcMap.AddFunc(lstSd);
+
+                foreach (ScriptDoc sd in lstSd)
+                {
+                    try
+                    {
+                        m_parse_helper.ParseScript(sd, m_funcMap, request.GrammarUsage);
+                    }
+                    catch (ELException ex)
+                    {
+                        response.Exceptions.Add(sd.Name, sd.ID, sd.Scripttype, ex.SrcLineNumber, ex.SrcPosition, ex);
+                    }
+                }
+
+                response.Status = response.Exceptions.Count == 0 ? CompileStatus.OK : CompileStatus.ParseError;
+            }
+            return response;
         }
 
         public CompilerResponse CompileUserScript(CompilerRequest request)
@@ -333,7 +395,7 @@ namespace XQLynxCompile
 
                                 if (Utils.IsFileLocked(new FileInfo(sDllPath)))
                                 {
-                                    request.Script.CompileStatus = CompileStatus.DLLInUse;
+                                    request.Script.CompileStatus = CompileStatus.DLLError;
 
                                     request.Script.CompileMsg =
                                         "The script is running. Stop it before compiling.";
@@ -375,7 +437,7 @@ namespace XQLynxCompile
                         }
                         catch (ELException)
                         {
-                            request.Script.CompileStatus = CompileStatus.TranslateFailed;
+                            request.Script.CompileStatus = CompileStatus.TranslateError;
                             throw;
                         }
 
@@ -385,7 +447,7 @@ namespace XQLynxCompile
                         request.Script.CompileStatus = CompileUserDLL(request.Script
                             , out strOutput, out strError, request.Lang);
 
-                        if (request.Script.CompileStatus == CompileStatus.CompileOK)
+                        if (request.Script.CompileStatus == CompileStatus.OK)
                         {
                             request.Script.LastCompileOKTime = SQLite.Now;
                             request.Script.LastCompileTime = request.Script.LastCompileOKTime;
@@ -417,6 +479,9 @@ namespace XQLynxCompile
                     catch (Exception ex)
                     {
                         Logger.LogException(ex);
+
+                        if (!(ex is ELException) && (request.Script.CompileStatus == CompileStatus.OK || request.Script.CompileStatus == CompileStatus.None))
+                            request.Script.CompileStatus = CompileStatus.Error;
 
                         if (origScript != null)
                         {
@@ -464,7 +529,7 @@ namespace XQLynxCompile
                             m_config.AppID, m_config.UserID, string.Empty, request.Script);
 
                         logger.SetLogger(
-                            request.Script.CompileStatus == CompileStatus.CompileOK ? Utils.TimeMeasureLogger.Status.Success : Utils.TimeMeasureLogger.Status.Failed,
+                            request.Script.CompileStatus == CompileStatus.OK ? Utils.TimeMeasureLogger.Status.Success : Utils.TimeMeasureLogger.Status.Failed,
                             false, request.Script.CompileStatus, request.Script.CompileMsg);
 
                         response.Status = request.Script.CompileStatus;
@@ -555,7 +620,7 @@ namespace XQLynxCompile
                         }
 
                         ScriptDocCollection compiList =
-                            request.Type.Is(ScriptType.ApiFunc)
+                            request.Type.Is(ScriptType.Function)
                             ? new ScriptDocCollection(m_config.DependentGraphHelper.GetBuildOrder(lstSd)
                                 .Where(s => ((ScriptType)s.Scripttype).Is(request.Type))) : lstSd;
 
@@ -599,7 +664,7 @@ namespace XQLynxCompile
                                 }
                                 catch (Exception ex)
                                 {
-                                    sd.CompileStatus = CompileStatus.TranslateFailed;
+                                    sd.CompileStatus = CompileStatus.TranslateError;
                                     sd.CompileMsg = ex.Message;
 
                                     m_config.ScriptDocHelper.UpdateScript(
@@ -610,11 +675,11 @@ namespace XQLynxCompile
                                     continue;
                                 }
 
-                                sd.CompileStatus = CompileStatus.CompileOK;
+                                sd.CompileStatus = CompileStatus.OK;
                                 sd.CompileMsg = string.Empty;
                                 sd.LastCompileOKTime = SQLite.Now;
 
-                                if (sd.Scripttype == (int)ScriptType.ApiFunc)
+                                if (sd.Scripttype == (int)ScriptType.Function)
                                 {
                                     m_funcMap.AddFunc(sd);
                                 }
@@ -627,7 +692,7 @@ namespace XQLynxCompile
 
                         if (processed_script_count != compiList.Count)
                         {
-                            response.Status = CompileStatus.CompileFailed;
+                            response.Status = CompileStatus.CompileError;
                             response.Message = string.Format("Error: {0} {1}\n", m_config.UserID, request.Type.ToString());
                             foreach (var item in response.Exceptions)
                             {
@@ -645,14 +710,14 @@ namespace XQLynxCompile
 
                             if (exec_result.ExitCode == 0)
                             {
-                                response.Status = CompileStatus.CompileOK;
+                                response.Status = CompileStatus.OK;
                                 response.Message = string.Empty;
 
                                 identify = GetMd5Hash(File.ReadAllBytes(sPath));
                             }
                             else
                             {
-                                response.Status = CompileStatus.CompileUserDLLFailed;
+                                response.Status = CompileStatus.CompileError;
                                 response.Message = exec_result.StandardError;
                                 throw new ApplicationException(response.Message);
                             }
@@ -676,7 +741,7 @@ namespace XQLynxCompile
         {
             try
             {
-                CompileStatus status = CompileStatus.CompileFailed;
+                CompileStatus status = CompileStatus.CompileError;
 
                 using (CompileProcess process = ProcessFactory.CreateCompileProcess(m_config, strLang))
                 {
@@ -687,7 +752,7 @@ namespace XQLynxCompile
                     strOutput = result.StandardOutput;
                     strError = result.StandardError;
 
-                    status = result.ExitCode == 0 ? CompileStatus.CompileOK : CompileStatus.CompileUserDLLFailed;
+                    status = result.ExitCode == 0 ? CompileStatus.OK : CompileStatus.CompileError;
                 }
 
                 return status;
@@ -697,7 +762,7 @@ namespace XQLynxCompile
                 strOutput = ex.Message;
                 strError = ex.Message;
 
-                script.CompileStatus = CompileStatus.CompileFailed;
+                script.CompileStatus = CompileStatus.CompileError;
 
                 throw;
             }

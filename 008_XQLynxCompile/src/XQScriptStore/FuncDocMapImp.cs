@@ -47,7 +47,7 @@ namespace XQScriptStore
                 }
             }
 
-            if (m_config.Preset.GetUserLevel(sUserID) == GlobalConfig.USERLEVEL.SYSTEM)
+            if (m_config.Preset.GetUserLevel(sUserID) == GlobalConfig.USERLEVEL.User)
             {
                 fd = m_config.ScriptDocHelper.FindScriptDocByName(m_config.AppID, m_config.UserID, string.Empty, sFuncName, 1);
             }
@@ -93,7 +93,7 @@ namespace XQScriptStore
 
         public void AddFunc(IEnumerable<ScriptDoc> listFnc)
         {
-            foreach (ScriptDoc fnc in listFnc.Where(o => ((ScriptType)o.Scripttype).Is(ScriptType.ApiFunc)))
+            foreach (ScriptDoc fnc in listFnc.Where(o => ((ScriptType)o.Scripttype).Is(ScriptType.Function)))
             {
                 AddFunc(fnc);
             }

@@ -205,7 +205,6 @@ namespace XQScriptTranslator
 			if (m_dicOutputField.Count > 0)
 			{
 				
-				m_dicOutputField = m_dicOutputField.OrderBy(Data => Data.Key).ToDictionary(keyvalue => keyvalue.Key, keyvalue => keyvalue.Value);
 				AddCPPEvalInitStatement(string.Format("m_extSvcFilterField->OnOutputFieldTotalCount({0});", m_dicOutputField.Count));
 				int nIndex = 1;
 				foreach (KeyValuePair<int, OutputField> keyvalue in m_dicOutputField)

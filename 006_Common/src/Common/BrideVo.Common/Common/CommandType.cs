@@ -16,4 +16,15 @@ namespace BrideVo.Script
         Error = 8,			// UNKNOWN error
         ScriptNotExist = 9  //script doesn't exist.
     }
+
+    /// <summary>
+    /// 腳本的緊急程度，存在 StatusMask 的位元中（編譯成功後清除）
+    /// </summary>
+    [System.Flags]
+    public enum UrgentLevel
+    {
+        Normal = 0x100,
+        Important = 0x200,
+        UrgentImportant = 0x400
+    }
 }

@@ -1,0 +1,85 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using BrideVo.Common;
+using BrideVo.Script;
+using XQLynxCompile;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class CompilerTests
+    {
+        const string Config = "StoreSqlite.config";
+
+        [DllImport("libdl.so.2")]
+        static extern IntPtr dlopen(string sFile, int nFlags);
+
+        static ScriptDoc Script(string sUser, ScriptType type, string sName, string sXS, ELType retType = ELType.None)
+        {
+            return new ScriptDoc { ID = "ID" + sName, Name = sName, AppID = "APP1", UserID = sUser, Scripttype = (int)type, RetType = retType, StatusMask = "0", XS = sXS };
+        }
+
+        [Fact]
+        public void InitBuildsTheSelfTestAndWarmsUpTheParser()
+        {
+            ScriptCompiler.SetConfigFileName(Config);
+            Assert.True(ScriptCompiler.Init());
+        }
+
+        [Fact]
+        public void UserScriptsCompileIntoLoadableDllsAndTheirStatusIsStored()
+        {
+            var sDllDir = Path.Combine(GlobalConfig.StartingDirectory, "XS", "Bin", "User", "APP1", "COMPILER1", "DLL");
+            var scripts = new[]
+            {
+                Script("COMPILER1", ScriptType.Function, "MyAvg", "input: Price(numericseries), Length(numericsimple); MyAvg = Average(Price, Length);", ELType.Numeric),
+                Script("COMPILER1", ScriptType.Indicator, "MyInd", @"input: Length(5); Plot1(MyAvg(Close, Length), ""MA"");"),
+                Script("COMPILER1", ScriptType.Sensor, "MySensor", @"if Close crosses above MyAvg(Close, 5) then begin RetMsg = ""up""; RetVal = 1; end;"),
+                Script("COMPILER1", ScriptType.Filter, "MyFilter", @"OutputField1(Volume, ""Volume""); if Close > Close[1] then RetVal = 1;")
+            };
+
+            using (var config = GlobalConfig.GetConfig("APP1", "COMPILER1", Config))
+            {
+                foreach (var script in scripts)
+                {
+                    var response = new ScriptCompiler(config).CompileUserScript(new ScriptCompiler.CompilerRequest(script, true, "TW"));
+
+                    Assert.True(response.Status == CompileStatus.OK, script.Name + ": " + response.Message);
+                    var sDll = Path.Combine(sDllDir, script.DLLName);
+                    Assert.NotEqual(IntPtr.Zero, dlopen(sDll, 2));
+                    var stored = config.ScriptDocHelper.FindScriptDocByGUID("APP1", "COMPILER1", "", script.ID, script.Scripttype);
+                    Assert.Equal(CompileStatus.OK, stored.CompileStatus);
+                    Assert.NotEqual(default(DateTime), stored.LastCompileOKTime);
+                    using (var md5 = MD5.Create())
+                        Assert.Equal(BitConverter.ToString(md5.ComputeHash(File.ReadAllBytes(sDll))).Replace("-", "").ToLower(), stored.Identify);
+                }
+
+                var bad = Script("COMPILER1", ScriptType.Indicator, "BadInd", "value1 = 1;\nif value1 > 0 Plot1(value1);");
+                var failed = new ScriptCompiler(config).CompileUserScript(new ScriptCompiler.CompilerRequest(bad, true, "TW"));
+                Assert.Equal(CompileStatus.Error, failed.Status);
+                Assert.Equal(new[] { 2, 15 }, new[] { failed.Exceptions.GetLine(0), failed.Exceptions.GetPos(0) });
+                Assert.Equal(CompileStatus.Error, config.ScriptDocHelper.FindScriptDocByGUID("APP1", "COMPILER1", "", bad.ID, bad.Scripttype).CompileStatus);
+                Assert.False(File.Exists(Path.Combine(sDllDir, bad.DLLName)));
+            }
+        }
+
+        [Fact]
+        public void ParseScriptReportsAndStoresItsStatus()
+        {
+            using (var config = GlobalConfig.GetConfig("APP1", "COMPILER2", Config))
+            {
+                var good = Script("COMPILER2", ScriptType.Indicator, "Good", "Plot1(Average(Close, 5));");
+                Assert.Equal(CompileStatus.OK, new ScriptCompiler(config).ParseScript(new ScriptCompiler.CompilerRequest(good, true, "TW")).Status);
+                Assert.Equal(CompileStatus.OK, config.ScriptDocHelper.FindScriptDocByGUID("APP1", "COMPILER2", "", good.ID, good.Scripttype).CompileStatus);
+
+                var bad = Script("COMPILER2", ScriptType.Indicator, "Bad", "value1 = Nothing;");
+                var response = new ScriptCompiler(config).ParseScript(new ScriptCompiler.CompilerRequest(bad, true, "TW"));
+                Assert.Equal(new object[] { CompileStatus.Error, 1, 10 }, new object[] { response.Status, response.Exceptions.GetLine(0), response.Exceptions.GetPos(0) });
+                Assert.Equal(CompileStatus.Error, config.ScriptDocHelper.FindScriptDocByGUID("APP1", "COMPILER2", "", bad.ID, bad.Scripttype).CompileStatus);
+            }
+        }
+    }
+}
