@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using BrideVo.Common;
 using BrideVo.Script;
 using BrideVo.Util;
@@ -12,6 +13,7 @@ namespace ZalroVik
     {
         private BrideVo.Common.GlobalConfig m_config;
         ScriptDocCollection m_cache;
+        ScriptDocCollection m_path = new ScriptDocCollection();
 
         public DependentGraphParse(GlobalConfig config)
         {
@@ -24,6 +26,7 @@ namespace ZalroVik
             funcMap.AddFunc(scripts);
 
             m_cache = new ScriptDocCollection();
+            m_path.Clear();
             foreach(var script in scripts)
             {                
                 ParseUsedFunctions(script, script, true, funcMap);
@@ -49,6 +52,7 @@ namespace ZalroVik
                 var funcMap = new FuncDocMapImp(m_config);
 
                 m_cache = new ScriptDocCollection();
+                m_path.Clear();
                 ParseUsedFunctions(script, script, true, funcMap);
 
                 Dictionary<string, bool> mapFunc = new Dictionary<string, bool>();
@@ -58,7 +62,7 @@ namespace ZalroVik
 
         }
 
-        protected void BuildOrderConcurrently(ScriptDoc callee, ScriptDoc caller, CompileNodeCollection build_order)
+        public static void BuildOrderConcurrently(ScriptDoc callee, ScriptDoc caller, CompileNodeCollection build_order)
         {
             var parent = build_order.Find(x => x.Script.Equals(caller));
             if (parent == null)
@@ -75,7 +79,7 @@ namespace ZalroVik
                     node = new CompileNode(next_script);
                     parent.Childs.Add(node);
 
-                    BuildOrderConcurrently(caller, next_script, parent.Childs);
+                    BuildOrderConcurrently(caller, next_script, build_order);
                 }
                 else
                 {
@@ -100,17 +104,23 @@ namespace ZalroVik
         protected void ParseUsedFunctions(ScriptDoc callee, ScriptDoc caller, bool bUseShareGrammar, FuncDocMap funcMap)
         {
             if (m_cache.Contains(callee)) { return; }
+            if (m_path.Contains(callee))
+            {
+                throw new CyclicException(callee.Name, string.Join("->", m_path.Select(s => s.Name).ToArray()) + "->" + callee.Name);
+            }
             callee.UsedFunctions = Parse(callee, bUseShareGrammar, funcMap);
             if (callee.UsedFunctions.Contains(caller))
             {
                 throw new CyclicException(callee.Name, caller.Name);                
             }
 
+            m_path.Add(callee);
             foreach (var func in callee.UsedFunctions)
             {
                 func.RefByFunctions.Add(callee);
                 ParseUsedFunctions(func, callee, bUseShareGrammar, funcMap);
             }
+            m_path.Remove(callee);
             m_cache.Add(callee);
         }
 

@@ -6,13 +6,15 @@ using System.Data.SqlClient;
 using DJLibrary.Utility;
 using DJLibrary.DB;
 using BrideVo.Common;
+using BrideVo.Script;
 
 namespace XQScriptStore
 {
-    public class ScriptDocHelperSql : IScriptDocHelper
+    public class ScriptDocHelperSql : ScriptDocHelperBase
     {
-        private static string m_strDB = "server=db01.example;database=XSUser;uid=sa;pwd=<password>";
-        private static int m_nSqlTimeout = 120;
+        private string m_strDB = string.Format("server={0};database={1};uid={2};pwd={3}", GlobalConfig.SqlConnectionInfo.Server,
+            GlobalConfig.SqlConnectionInfo.DbName, GlobalConfig.SqlConnectionInfo.UserID, GlobalConfig.SqlConnectionInfo.Password);
+        private int m_nSqlTimeout = GlobalConfig.SqlConnectionInfo.Timeout;
 
         public ScriptDocHelperSql()
         {
@@ -24,9 +26,9 @@ namespace XQScriptStore
             Dispose();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-
+            base.Dispose();
         }
 
         public override ScriptDoc FindScriptDocByName(string sAppID, string sUserID, string sGroup, string sScriptName, int nScriptType)
@@ -48,9 +50,10 @@ namespace XQScriptStore
                 }
                 DataRow dr = dt.Rows[0];
                 doc.Name = sScriptName;
+                doc.Scripttype = nScriptType;
                 doc.ID = DBConvert.ToString(dr[0]);
-                doc.Folder = DBConvert.ToString(dr[1]);
-                doc.StatusMask = DBConvert.ToString(dr[2]);
+                doc.Folder = ToFolderDoc(DBConvert.ToString(dr[1]), nScriptType);
+                doc.StatusMask = DBConvert.ToInt(dr[2]).ToString();
                 doc.CompileStatus = (CompileStatus)DBConvert.ToInt(dr[3]);
                 doc.UpdateTime = DBConvert.ToDateTime(dr[4]);
                 doc.XS = DBConvert.ToString(dr[5]);
@@ -73,7 +76,7 @@ namespace XQScriptStore
                 doc.CompileMsg = DBConvert.ToString(dr[1]);
                 doc.LastCompileTime = DBConvert.ToDateTime(dr[2]);
                 doc.LastCompileOKTime = DBConvert.ToDateTime(dr[3]);
-                doc.PlotList = DBConvert.ToString(dr[4]);
+                doc.PlotList = BrideVo.Xml.XmlHelper.Deserialize<BrideVo.Script.Property.Plot.Plots>(DBConvert.ToString(dr[4]));
 
 
                 ds = SqlHelper.ExecuteDataset(m_strDB, m_nSqlTimeout, "Spj_XS_FindScriptRefFunctionList_ByGUID", doc.ID);
@@ -87,10 +90,10 @@ namespace XQScriptStore
                     return null;
                 }
                 dr = dt.Rows[0];
-                doc.ParamList = DBConvert.ToString(dr[0]);
-                doc.PresetFunctionList = DBConvert.ToString(dr[1]);
-                doc.UserFunctionList = DBConvert.ToString(dr[2]);
-                doc.Extra = DBConvert.ToString(dr[3]);
+                doc.ParamList = BrideVo.Xml.XmlHelper.Deserialize<BrideVo.Script.Property.Arg.Arg>(DBConvert.ToString(dr[0]));
+                doc.PresetFunctionList = PresetFunctionCollection.Parse(DBConvert.ToString(dr[1]));
+                doc.UserFunctionList = UserFuncCollection.Parse(DBConvert.ToString(dr[2]));
+                doc.Extra = BrideVo.Xml.XmlHelper.Deserialize<BrideVo.Script.Property.Extra.Extra>(DBConvert.ToString(dr[3]));
 
                 return doc;
             }
@@ -120,7 +123,7 @@ namespace XQScriptStore
                 doc.ID = sGUID;
                 doc.Name = DBConvert.ToString(dr[0]);
                 doc.Scripttype = DBConvert.ToInt(dr[1]);
-                doc.Folder = DBConvert.ToString(dr[2]);
+                doc.Folder = ToFolderDoc(DBConvert.ToString(dr[2]), doc.Scripttype);
                 doc.StatusMask = DBConvert.ToInt(dr[3]).ToString();
                 doc.CompileStatus = (CompileStatus)DBConvert.ToInt(dr[4]);
                 doc.UpdateTime = DBConvert.ToDateTime(dr[5]);
@@ -143,7 +146,7 @@ namespace XQScriptStore
                 doc.CompileMsg = DBConvert.ToString(dr[1]);
                 doc.LastCompileTime = DBConvert.ToDateTime(dr[2]);
                 doc.LastCompileOKTime = DBConvert.ToDateTime(dr[3]);
-                doc.PlotList = DBConvert.ToString(dr[4]);
+                doc.PlotList = BrideVo.Xml.XmlHelper.Deserialize<BrideVo.Script.Property.Plot.Plots>(DBConvert.ToString(dr[4]));
 
 
                 ds = SqlHelper.ExecuteDataset(m_strDB, m_nSqlTimeout, "Spj_XS_FindScriptRefFunctionList_ByGUID", sGUID);
@@ -157,10 +160,10 @@ namespace XQScriptStore
                     return null;
                 }
                 dr = dt.Rows[0];
-                doc.ParamList = DBConvert.ToString(dr[0]);
-                doc.PresetFunctionList = DBConvert.ToString(dr[1]);
-                doc.UserFunctionList = DBConvert.ToString(dr[2]);
-                doc.Extra = DBConvert.ToString(dr[3]);
+                doc.ParamList = BrideVo.Xml.XmlHelper.Deserialize<BrideVo.Script.Property.Arg.Arg>(DBConvert.ToString(dr[0]));
+                doc.PresetFunctionList = PresetFunctionCollection.Parse(DBConvert.ToString(dr[1]));
+                doc.UserFunctionList = UserFuncCollection.Parse(DBConvert.ToString(dr[2]));
+                doc.Extra = BrideVo.Xml.XmlHelper.Deserialize<BrideVo.Script.Property.Extra.Extra>(DBConvert.ToString(dr[3]));
 
                 return doc;
             }
@@ -173,12 +176,12 @@ namespace XQScriptStore
 
 
 
-        public override List<ScriptDoc> FindAllScriptDoc(string sAppID, string sUserID, string sGroup, int nScriptType)
+        public override ScriptDocCollection FindAllScriptDoc(string sAppID, string sUserID, string sGroup, int nScriptType)
         {
             throw new Exception("ScriptDocHelperSql::FindAllScriptDoc is not impelmented");
         }
 
-        public override void InsertScript(string sAppID, string sUserID, string sGroup, ScriptDoc script)
+        public override int InsertScript(string sAppID, string sUserID, string sGroup, ScriptDoc script)
         {
             try
             { 
@@ -188,16 +191,17 @@ namespace XQScriptStore
                     script.ID, 
                     script.Scripttype, 
                     script.Name, 
-                    script.Folder, 
+                    script.Folder.FullPath, 
                     script.XS,
-                    script.ExecType,
-                    script.RetType,
+                    (int)script.ExecType,
+                    (int)script.RetType,
                     script.Description,
-                    script._ParamListStr, 
-                    script.PresetFunctionList, 
-                    script.UserFunctionList, 
-                    script._PlotListStr, 
-                    script.Extra);
+                    script.ParamList.ToString(), 
+                    script.PresetFunctionList.ToString(), 
+                    script.UserFunctionList.ToString(), 
+                    script.PlotList.ToString(), 
+                    script.Extra.ToString());
+                return 1;
             }
             catch (Exception ex)
             {
@@ -206,7 +210,7 @@ namespace XQScriptStore
         }
 
 
-        public override void UpdateScript(string sAppID, string sUserID, string sGroup, ScriptDoc script)
+        public override int UpdateScript(string sAppID, string sUserID, string sGroup, ScriptDoc script)
         {
 
             try
@@ -217,27 +221,28 @@ namespace XQScriptStore
                     script.ID, 
                     script.Scripttype, 
                     script.Name, 
-                    script.Folder, 
+                    script.Folder.FullPath, 
                     script.StatusMask, 
                     script.XS,
-                    script.ExecType,
-                    script.RetType,
+                    (int)script.ExecType,
+                    (int)script.RetType,
                     script.Description);
 
                 SqlHelper.ExecuteDataset(m_strDB, m_nSqlTimeout, "Spj_XS_UpdateCompileStatus",
                     script.ID, 
-                    script.CompileStatus, 
+                    (int)script.CompileStatus, 
                     script.CompileMsg, 
                     script.LastCompileTime, 
                     script.LastCompileOKTime,
-                    script._PlotListStr);
+                    script.PlotList.ToString());
 
                 SqlHelper.ExecuteDataset(m_strDB, m_nSqlTimeout, "Spj_XS_UpdateRefFunctionList",
                     script.ID, 
-                    script._ParamListStr, 
-                    script.PresetFunctionList, 
-                    script.UserFunctionList, 
-                    script.Extra);
+                    script.ParamList.ToString(), 
+                    script.PresetFunctionList.ToString(), 
+                    script.UserFunctionList.ToString(), 
+                    script.Extra.ToString());
+                return 1;
             }
             catch (Exception ex)
             {
@@ -246,11 +251,12 @@ namespace XQScriptStore
         }
 
 
-        public override void RemoveScript(string sAppID, string sUserID, string sGroup, ScriptDoc script)
+        public override int RemoveScriptByGUID(string sAppID, string sUserID, string sGroup, string sGUID, int nScriptType)
         {
             try
             {
-                SqlHelper.ExecuteDataset(m_strDB, m_nSqlTimeout, "Spj_XS_DelScript", script.ID);
+                SqlHelper.ExecuteDataset(m_strDB, m_nSqlTimeout, "Spj_XS_DelScript", sGUID);
+                return 1;
             }
 
             catch (Exception ex)
@@ -259,7 +265,7 @@ namespace XQScriptStore
             }
         }
 
-        public override void RemoveAllScript(string sAppID, string sUserID, string sGroup)
+        public override int RemoveAllScript(string sAppID, string sUserID, string sGroup)
         {
             throw new Exception("ScriptDocHelperSql::RemoveAllScript is not impelmented");
         }
@@ -267,6 +273,42 @@ namespace XQScriptStore
         public override void TruncateTable(string sAppID, string sUserID, string sGroup, ScriptType type)
         {
             throw new Exception("ScriptDocHelperSql::TruncateTable is not impelmented");
+        }
+
+        public override int InsertScript(string sAppID, string sUserID, string sGroup, ScriptDocCollection scripts)
+        {
+            throw NotSupported("InsertScript");
+        }
+
+        public override int UpdateScript(string sAppID, string sUserID, string sGroup, ScriptDocCollection scripts)
+        {
+            throw NotSupported("UpdateScript");
+        }
+
+        public override int RemoveScriptByGUID(string sAppID, string sUserID, string sGroup, List<string> sGUIDs, int nScriptType)
+        {
+            throw NotSupported("RemoveScriptByGUID");
+        }
+
+        public override void AlterAddColumn(string sAppID, string sUserID, string sGroup, string sColumn, Type type)
+        {
+            throw NotSupported("AlterAddColumn");
+        }
+
+        public override void AlterColumnType(string sAppID, string sUserID, string sGroup)
+        {
+            throw NotSupported("AlterColumnType");
+        }
+
+        // Folder 欄存的是 FullPath：拆回上層路徑與名稱
+        private static FolderDoc ToFolderDoc(string sFolder, int nScriptType)
+        {
+            return new FolderDoc()
+            {
+                Name = sFolder.Substring(sFolder.LastIndexOf('/') + 1),
+                ParentPath = sFolder.Substring(0, Math.Max(sFolder.LastIndexOf('/'), 0)),
+                ScriptType = (ScriptType)nScriptType
+            };
         }
 
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace BrideVo.Common
@@ -26,15 +27,21 @@ namespace BrideVo.Common
 			if (this.Any(o => o.Equals(item))) return;
 			base.Add(item);
 		}
+		//所有节点的数目，被多个节点订阅的节点只计一次
 		public int DeepCount
 		{
 			get
 			{
-				var count = base.Count;
-				foreach (var item in this)
-					count += item.Childs.DeepCount;
-				return count;
+				var nodes = new HashSet<CompileNode>();
+				Collect(nodes);
+				return nodes.Count;
 			}
+		}
+		private void Collect(HashSet<CompileNode> nodes)
+		{
+			foreach (var item in this)
+				if (nodes.Add(item))
+					item.Childs.Collect(nodes);
 		}
 	}
 }

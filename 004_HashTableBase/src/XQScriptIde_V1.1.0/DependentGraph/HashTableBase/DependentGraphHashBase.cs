@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 using XQScriptParser;
 using XQScriptStore;
@@ -70,13 +71,41 @@ namespace MideFenDependentGraphHash
         }
 
         /// <summary>
-        /// ビルド順序を取得する（常にnullを返す）
+        /// ビルド順序を取得する（依存先が先）
         /// </summary>
-        /// <param name="script"></param>
+        /// <param name="scripts"></param>
         /// <returns></returns>
-        public ScriptDocCollection GetBuildOrder(ScriptDocCollection script)
+        public ScriptDocCollection GetBuildOrder(ScriptDocCollection scripts)
         {
-            return null;
+            BuildDependentGraph(scripts);
+
+            ScriptDocCollection order = new ScriptDocCollection();
+            foreach (ScriptDoc script in scripts)
+            {
+                List<string> listID = new List<string>();
+                GetFuncDFS(script.ID, ref listID);
+                listID.Add(script.ID);
+                foreach (ScriptDoc sd in listID.Select(strID => scripts.Find(x => x.ID == strID)).Where(sd => !order.Contains(sd)))
+                    order.Add(sd);
+
+                // 依存先に、呼び出し元を登録する
+                foreach (string strID in m_graph[script.ID].ListDependentFunc)
+                    scripts.Find(x => x.ID == strID)?.RefByFunctions.Add(script);
+            }
+            return order;
+        }
+
+        /// <summary>
+        /// 並行ビルドの順序を取得する
+        /// </summary>
+        public CompileNodeCollection GetBuildOrderConcurrently(ScriptDocCollection scripts)
+        {
+            CompileNodeCollection build_order = new CompileNodeCollection();
+            foreach (var script in GetBuildOrder(scripts))
+            {
+                ZalroVik.DependentGraphParse.BuildOrderConcurrently(script, script, build_order);
+            }
+            return build_order;
         }
 
         /// <summary>
@@ -86,9 +115,17 @@ namespace MideFenDependentGraphHash
         /// <returns>関連スクリプトのグローバルIDとダーティフラグの辞書</returns>
         public Dictionary<string, bool> GetDependentScript(ScriptDoc script)
         {
-            if (m_graph == null)
+            // このスクリプトと、その従属関数（間接のものも）でグラフを構築する
+            BuildDependentGraph(new ScriptDocCollection(script));
+            List<string> listID = new List<string>(m_graph[script.ID].ListDependentFunc);
+            for (int i = 0; i < listID.Count; i++)
             {
-                throw new Exception("Should build Dependent Graph first.");
+                ScriptDoc fnc = m_graph.ContainsKey(listID[i]) ? null : FindFuncDoc(script, listID[i]);
+                if (fnc != null)
+                {
+                    AddScript(fnc);
+                    listID.AddRange(m_graph[fnc.ID].ListDependentFunc);
+                }
             }
 
             if (CheckCycle(script.ID))
@@ -249,7 +286,7 @@ namespace MideFenDependentGraphHash
             {
                 // コンパイルの時にエラーが発生した場合は、LastCompileTimeを更新する
                 script.LastCompileTime = DateTime.Parse(DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss.fff"));
-                script.CompileStatus = CompileStatus.CompileResult_Failure;
+                script.CompileStatus = CompileStatus.Error;
                 string innerMsg = "";
                 if (e.InnerException != null)
                 {
@@ -412,6 +449,15 @@ namespace MideFenDependentGraphHash
         }
 
         /// <summary>
+        /// 関数スクリプトをストアから取得する（ランタイムはプリセット、デザインはユーザー）
+        /// </summary>
+        protected ScriptDoc FindFuncDoc(ScriptDoc script, string strID)
+        {
+            string strGroup = m_config.Preset.IsPreset(script.UserID) ? m_config.Preset.ParseToID(script.UserID) : string.Empty;
+            return m_config.ScriptDocHelper.FindScriptDocByGUID(script.AppID, script.UserID, strGroup, strID, 1);
+        }
+
+        /// <summary>
         /// 依存関係グラフの1コードクラス
         /// </summary>
         protected class FuncNode
@@ -448,14 +494,19 @@ namespace MideFenDependentGraphHash
             /// <returns>ある:true、ない:false</returns>
             public bool IsTherePathTo(string parentGUID)
             {
+                return IsTherePathTo(parentGUID, new HashSet<string>());
+            }
+
+            private bool IsTherePathTo(string parentGUID, HashSet<string> visited)
+            {
                 foreach (string childGUID in ListDependentFunc)
                 {
                     if (childGUID == parentGUID)
                     {
                         return true;
                     }
-                    if (DependentGraphHash.m_graph.ContainsKey(childGUID)
-                        && DependentGraphHash.m_graph[childGUID].IsTherePathTo(parentGUID))
+                    if (visited.Add(childGUID) && DependentGraphHash.m_graph.ContainsKey(childGUID)
+                        && DependentGraphHash.m_graph[childGUID].IsTherePathTo(parentGUID, visited))
                     {
                         return true;
                     }
