@@ -81,5 +81,36 @@ namespace Program.Tests
                 Assert.Equal(CompileStatus.Error, config.ScriptDocHelper.FindScriptDocByGUID("APP1", "COMPILER2", "", bad.ID, bad.Scripttype).CompileStatus);
             }
         }
+
+        [Fact]
+        public void PresetFunctionsCompileIntoOnePresetDll()
+        {
+            var sBin = Path.Combine(GlobalConfig.StartingDirectory, "System", "XSSystem", "Bin", "PRESETC");
+            Directory.CreateDirectory(Path.Combine(sBin, "DLL"));
+            File.WriteAllText(Path.Combine(sBin, "Preset.xml"), @"<XSPreset><Group ID=""PRESETC"" Name=""P"" /></XSPreset>");
+            var sFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(sFolder);
+            const string Xsb = @"<Scripts><Script Type=""1"" Name=""{0}"" ID=""{0}"" ReturnType=""1""><Code><![CDATA[{1}]]></Code></Script></Scripts>";
+            File.WriteAllText(Path.Combine(sFolder, "a.xsb"), string.Format(Xsb, "PTwice", "PTwice = PAvg * 2;"));
+            File.WriteAllText(Path.Combine(sFolder, "b.xsb"), string.Format(Xsb, "PAvg", "PAvg = Average(Close, 5);"));
+            var sDll = Path.Combine(sBin, "DLL", "PRESETC_FNC.dll");
+
+            using (var config = GlobalConfig.GetConfig("", "PRESETC", "Graph.Parse.config"))
+            {
+                var files = Directory.GetFiles(sFolder);
+                Assert.Equal(CompileStatus.OK, new ScriptCompiler(config).ParseScriptHash(new ScriptCompiler.CompilerHashRequest(files, ScriptType.Function, true, "TW")).Status);
+                Assert.False(File.Exists(sDll));
+
+                var response = new ScriptCompiler(config).CompilePresetScriptHash(new ScriptCompiler.CompilerPresetRequest(ScriptType.Function, sFolder, true, "TW"));
+                Assert.True(response.Status == CompileStatus.OK, response.Message);
+                Assert.NotEqual(IntPtr.Zero, dlopen(sDll, 2));
+                var stored = config.ScriptDocHelper.FindAllScriptDoc("", "", "PRESETC", (int)ScriptType.Function);
+                Assert.Equal(new[] { "PAvg", "PTwice" }, stored.Where(x => x.CompileStatus == CompileStatus.OK).Select(x => x.Name).OrderBy(x => x));
+
+                File.WriteAllText(Path.Combine(sFolder, "c.xsb"), string.Format(Xsb, "PBad", "PBad = ;"));
+                var failed = new ScriptCompiler(config).ParseScriptHash(new ScriptCompiler.CompilerHashRequest(Directory.GetFiles(sFolder), ScriptType.Function, true, "TW"));
+                Assert.Equal(new object[] { CompileStatus.ParseError, "PBad" }, new object[] { failed.Status, failed.Exceptions.Single().ScriptName });
+            }
+        }
     }
 }
