@@ -69,7 +69,7 @@ namespace ElteLioForm
                             return;
                         }
 
-                        if (type.Is(ScriptType.All, ScriptType.Column))
+                        if (type.Is(ScriptType.None))
                         {
                             continue;
                         }
@@ -80,7 +80,7 @@ namespace ElteLioForm
                             continue;
                         }
 
-                        if (type.Is(ScriptType.ProgramScreen) && ConfigurationManager.AppSettings["CommentIndicatorSetTotalBar"] == "1")
+                        if (type.Is(ScriptType.Indicator) && ConfigurationManager.AppSettings["CommentIndicatorSetTotalBar"] == "1")
                         {
                             Regex regex = new Regex(
                                 @"[{]?(settotalbar[ \t\r\n]*\([ \t\r\n]*([^;)]|[\r\n])+[ \t\r\n]*\)[ \t\r\n]*;)[}]?",
@@ -201,7 +201,7 @@ namespace ElteLioForm
                 if (node.Done == false)
                 {
                     ScriptCompiler compiler = new ScriptCompiler(config);
-                    compiler.CompileUserScript(new ScriptCompiler.CompilerRequest(node.Script, true, GlobalConfig.ErrMsgCulture));
+                    compiler.CompileUserScript(new ScriptCompiler.CompilerRequest(node.Script, true, "TW"));
                 }
 
                 return;
