@@ -94,6 +94,7 @@ namespace Program.Tests
             File.WriteAllText(Path.Combine(sFolder, "a.xsb"), string.Format(Xsb, "PTwice", "PTwice = PAvg * 2;"));
             File.WriteAllText(Path.Combine(sFolder, "b.xsb"), string.Format(Xsb, "PAvg", "PAvg = Average(Close, 5);"));
             var sDll = Path.Combine(sBin, "DLL", "PRESETC_FNC.dll");
+            File.Delete(sDll);
 
             using (var config = GlobalConfig.GetConfig("", "PRESETC", "Graph.Parse.config"))
             {
