@@ -4,8 +4,6 @@ using System.IO;
 using DJLibrary.Log;
 using BrideVo.Common;
 using BrideVo.Script;
-using BrideVo.Expression;
-using BrideVo.Grammar;
 using BrideVo.Xml;
 using XQLynxCompile;
 
@@ -44,7 +42,7 @@ namespace XQLynx
                     ScriptDoc outputScriptDoc = config.ScriptDocHelper.FindScriptDocByGUID(param.AppID, param.UId, string.Empty, param.InputScriptID, param.Scripttype);
                     if (outputScriptDoc == null)
                     {
-                        response.Status = CompileStatus.FailScriptIDNotExist;
+                        response.Status = CompileStatus.ScriptNotExist;
                         return (int)response.Status - 1;
                     }
                     else
@@ -54,7 +52,7 @@ namespace XQLynx
                         strScriptName = outputScriptDoc.Name;
                         string strCppCode = outputScriptDoc.CPPCode;
                         string strHeadCode = outputScriptDoc.HCode;
-                        if (response.Status == CompileStatus.SuccessCompile)
+                        if (response.Status == CompileStatus.OK)
                         {
                             if (param.IsOnlyTranslate)
                             {
@@ -86,7 +84,7 @@ namespace XQLynx
                 }
                 else
                 {
-                    ScriptDocs outputScriptDocs = XmlHelper.CreateScriptDocs(File.OpenText(param.InputScriptFile).ReadToEnd());
+                    ScriptDocCollection outputScriptDocs = XmlHelper.CreateScriptDocs(File.OpenText(param.InputScriptFile).ReadToEnd());
                     ScriptDoc outputScriptDoc = outputScriptDocs[0];
                     outputScriptDoc.Scripttype = param.Scripttype;
                     outputScriptDoc.UserID = param.UId;
@@ -96,7 +94,7 @@ namespace XQLynx
                     strScriptName = outputScriptDoc.Name;
                     string strCppCode = outputScriptDoc.CPPCode;
                     string strHeadCode = outputScriptDoc.HCode;
-                    if (response.Status == CompileStatus.SuccessCompile && param.IsOnlyTranslate)
+                    if (response.Status == CompileStatus.OK && param.IsOnlyTranslate)
                     {
                         string strFilePath;
                         if (string.IsNullOrEmpty(param.Out))
@@ -134,7 +132,7 @@ namespace XQLynx
                 {
                     response = compiler.CompilePresetScriptHash(new ScriptCompiler.CompilerPresetRequest((ScriptType)param.Scripttype, string.Empty, param.IsUseShareGrammar, param.Lang));
 
-                    if (response.Status == CompileStatus.SuccessCompile)
+                    if (response.Status == CompileStatus.OK)
                         Logger.LogInfo(string.Format("-- Compilation of {0} {1} succesfull", param.PresetId, ((ScriptType)param.Scripttype).ToString()), new object[0]);
                     else
                     {
@@ -148,7 +146,7 @@ namespace XQLynx
                     ScriptDoc outputScriptDoc = config.ScriptDocHelper.FindScriptDocByGUID(param.AppID, param.UId, string.Empty, param.InputScriptID, param.Scripttype);
                     if (outputScriptDoc == null)
                     {
-                        return (int)CompileStatus.FailScriptIDNotExist;
+                        return (int)CompileStatus.ScriptNotExist - 1;
                     }
                     else
                     {
@@ -157,7 +155,7 @@ namespace XQLynx
                         string strCppCode = outputScriptDoc.CPPCode;
                         string strHeadCode = outputScriptDoc.HCode;
 
-                        if (response.Status == CompileStatus.SuccessCompile)
+                        if (response.Status == CompileStatus.OK)
                         {
                             if (param.IsOnlyTranslate)
                             {
@@ -185,7 +183,7 @@ namespace XQLynx
                 {
                     response = compiler.CompilePresetScriptHash(new ScriptCompiler.CompilerPresetRequest((ScriptType)param.Scripttype, param.PresetScriptFolder, param.IsUseShareGrammar, param.Lang));
                     
-                    if (response.Status == CompileStatus.SuccessCompile)
+                    if (response.Status == CompileStatus.OK)
                         Logger.LogInfo(string.Format("-- Compilation of {0} {1} succesfull", param.UId, ((ScriptType)param.Scripttype).ToString()), new object[0]);
                     else
                     {
@@ -195,7 +193,7 @@ namespace XQLynx
                 }
                 else if (param.InputScriptFile != string.Empty)
                 {
-                    ScriptDocs outputScriptDocs = XmlHelper.CreateScriptDocs(File.OpenText(param.InputScriptFile).ReadToEnd());
+                    ScriptDocCollection outputScriptDocs = XmlHelper.CreateScriptDocs(File.OpenText(param.InputScriptFile).ReadToEnd());
                     ScriptDoc outputScriptDoc = outputScriptDocs[0];
                     outputScriptDoc.Scripttype = param.Scripttype;
                     outputScriptDoc.UserID = param.UId;
@@ -204,7 +202,7 @@ namespace XQLynx
                     strScriptName = outputScriptDoc.Name;
                     string strCppCode = outputScriptDoc.CPPCode;
                     string strHeadCode = outputScriptDoc.HCode;
-                    if (response.Status == CompileStatus.SuccessCompile && param.IsOnlyTranslate)
+                    if (response.Status == CompileStatus.OK && param.IsOnlyTranslate)
                     {
                         string strFilePath;
                         if (string.IsNullOrEmpty(param.Out))

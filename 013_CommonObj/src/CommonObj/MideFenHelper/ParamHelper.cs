@@ -1,7 +1,5 @@
 using System;
 using BrideVo.Common;
-using BrideVo.Expression;
-using BrideVo.Grammar;
 using BrideVo.Script;
 
 namespace XQLynx
@@ -26,7 +24,7 @@ namespace XQLynx
                     nScriptType = (int)ScriptType.Filter;
                     break;
                 default:
-                    nScriptType = (int)ScriptType.Other;
+                    nScriptType = (int)ScriptType.None;
                     break;
             }
             return nScriptType;

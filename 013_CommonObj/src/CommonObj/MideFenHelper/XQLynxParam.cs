@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Text;
 using BrideVo.Script;
-using BrideVo.Expression;
-using BrideVo.Grammar;
 
 namespace XQLynx
 {
@@ -219,7 +217,7 @@ namespace XQLynx
             bool bFind = false;
             foreach (ScriptType item in Enum.GetValues(typeof(ScriptType)))
             {
-                if (item != ScriptType.Other && param.Scripttype == (int)item)
+                if (item != ScriptType.None && param.Scripttype == (int)item)
                 {
                     bFind = true;
                     break;
@@ -337,7 +335,8 @@ namespace XQLynx
         }
         public void SetScriptType(string strScriptType)
         {
-            m_nScriptType = int.Parse(strScriptType);
+            int nScriptType;
+            m_nScriptType = int.TryParse(strScriptType, out nScriptType) ? nScriptType : ParamHelper.ConvertToScriptType(strScriptType);
         }
         public bool IsUseShareGrammar
         {

@@ -5,16 +5,16 @@ using Newtonsoft.Json.Linq;
 
 namespace CompileServer
 {
-    class XmlHelperExt
+    static class XmlHelperExt
     {
-        public static XmlDocument SerializeToXML(XmlHelper.XmlSerializable obj, string lang = null)
+        public static XmlDocument SerializeToXML(this XmlHelper.XmlSerializable obj, string lang = null)
         {
             System.Xml.XmlDocument xmlResult = XmlHelper.Serialize(obj);
             XmlHelper.CreateXMLDecl(ref xmlResult, lang);
             return xmlResult;
         }
 
-        public static JObject SerializeToJSON(XmlHelper.XmlSerializable obj)
+        public static JObject SerializeToJSON(this XmlHelper.XmlSerializable obj)
         {
             if (obj == null)
                 return null;
@@ -25,7 +25,7 @@ namespace CompileServer
             return newRoot;
         }
 
-        protected static JToken SerializeToJSONInner(XmlHelper.XmlSerializable obj, JObject target)
+        private static JToken SerializeToJSONInner(XmlHelper.XmlSerializable obj, JObject target)
         {
             if (obj == null)
                 return null;
@@ -41,11 +41,17 @@ namespace CompileServer
                     SerializeToJSONInner(child, newObj);
                 }
             }
-            target.Add(newProp);
+            JToken sameName = target[newProp.Name]; //同名的子物件或欄位 放進同一個陣列
+            if (sameName == null)
+                target.Add(newProp);
+            else if (sameName.Type == JTokenType.Array)
+                ((JArray)sameName).Add(newObj);
+            else
+                sameName.Replace(new JArray(sameName, newObj));
             return newProp;
         }
 
-        protected static void MappingFieldToJProperty(XmlHelper.XmlSerializable obj, JObject jobj)
+        private static void MappingFieldToJProperty(XmlHelper.XmlSerializable obj, JObject jobj)
         {
             IEnumerable<System.Reflection.PropertyInfo> fields = obj.GetType().GetProperties(
                 System.Reflection.BindingFlags.DeclaredOnly

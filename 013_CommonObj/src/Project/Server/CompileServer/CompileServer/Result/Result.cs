@@ -1,8 +1,7 @@
 using DJLibrary;
 using BrideVo.Common;
-using DJLibrary.Util;
 using HttpSvc.Httpd;
-using BrideVo.Xml.XmlHelper;
+using static BrideVo.Xml.XmlHelper;
 namespace CompileServer.Result
 {
     public class Result : XmlSerializable

@@ -1,9 +1,7 @@
 using BrideVo.Common;
-using BrideVo.RAWData.MappingTable;
-using BrideVo.Xml.XmlHelper;
+using static BrideVo.Xml.XmlHelper;
 using DJLibrary;
 using DJLibrary.Log;
-using DJLibrary.Util;
 using System;
 using System.Xml;
 namespace CompileServer
@@ -23,27 +21,27 @@ namespace CompileServer
             {
                 Result.Result res = new Result.Result();
                 Result.Status status = res.Query<Result.Status>();
-                status.Code = (byte) ReqStatus.WARN_OK;
+                status.Code = (byte) ReqStatus.SUCCESS;
                 BrideVo.Script.CompileExceptionGroup exceptionGroup = null;
                 try
                 {
                     res.AppID = param.AppID;
                     res.UID = param.UId;
 
-                    if (string.IsNullOrEmpty(param.AppID) && string.IsNullOrEmpty(param.UId))
-                        throw new ReqTaskException(ReqStatus.ERR_INVALID_PARAM);
+                    if (string.IsNullOrEmpty(param.AppID) || string.IsNullOrEmpty(param.UId))
+                        throw new ReqTaskException(ReqStatus.NOT_DEFINE_INPUT);
 
                     if (string.IsNullOrEmpty(param.InputScriptID) && string.IsNullOrEmpty(param.PresetScriptFolder))
-                        throw new ReqTaskException(ReqStatus.ERR_INVALID_PARAM);
+                        throw new ReqTaskException(ReqStatus.NOT_DEFINE_INPUT);
 
 
                     res.Type = param.Scripttype;
                     using (GlobalConfig config = GlobalConfig.GetConfig(param.AppID, param.UId, null))
                     {
-                        if (!string.IsNullOrEmpty(param.PresetScriptFolder) && config.UserLevel != GlobalConfig.USERLEVEL.EDITOR)
+                        if (!string.IsNullOrEmpty(param.PresetScriptFolder) && config.UserLevel != GlobalConfig.USERLEVEL.Preset)
                         {
                             //Preset must use editor
-                            throw new ReqTaskException(ReqStatus.ERR_PERMMITION_DENIED);
+                            throw new ReqTaskException(ReqStatus.ERROR_URL);
                         }
 
                         if (string.IsNullOrEmpty(param.InputScriptID))
@@ -57,7 +55,7 @@ namespace CompileServer
 
 
                         if (scriptDoc == null)
-                            throw new ReqTaskException(ReqStatus.ERR_EMTPY);
+                            throw new ReqTaskException(ReqStatus.SCRIPT_NOT_EXIST);
 
                         if(scriptDoc.Folder.IsRoot())
                             res.Script = string.Format(@"\User\{0}", scriptDoc.Name);
@@ -66,22 +64,22 @@ namespace CompileServer
 
 
 
-                        switch ((BrideVo.Script.CompileStatus)XQLynx.XQLynxCompileHelper.Compile(param, config,out exceptionGroup))
+                        switch ((BrideVo.Script.CompileStatus)(XQLynx.XQLynxCompileHelper.Compile(param, config,out exceptionGroup) + 1))
                         {
 
-                            case BrideVo.Script.CompileStatus.CP_LOCK_FAIL:
-                                throw new ReqTaskException(ReqStatus.ERR_UNABLE_TO_BEGIN);
-                            case BrideVo.Script.CompileStatus.CP_WRITE_OBJ_FAIL:
-                                throw new ReqTaskException(ReqStatus.ERR_CANNOT_CREATE);
-                            case BrideVo.Script.CompileStatus.CP_NEED_CPL:
-                                throw new ReqTaskException(ReqStatus.ERR_CPL_EXCEPTION);
-                            case BrideVo.Script.CompileStatus.CP_SRC_NOT_FOUND:
-                                throw new ReqTaskException(ReqStatus.ERR_CPLSRC_NOT_EXIST);
-                            case BrideVo.Script.CompileStatus.CP_NEED_CPL_RELATE_OBJ:
-                                throw new ReqTaskException(ReqStatus.ERR_CPL_NOT_FOUND);
+                            case BrideVo.Script.CompileStatus.ParseError:
+                                throw new ReqTaskException(ReqStatus.PARSE_ERROR);
+                            case BrideVo.Script.CompileStatus.DLLError:
+                                throw new ReqTaskException(ReqStatus.DELETE_DLL_ERROR);
+                            case BrideVo.Script.CompileStatus.CompileError:
+                                throw new ReqTaskException(ReqStatus.COMPILE_ERROR);
+                            case BrideVo.Script.CompileStatus.TranslateError:
+                                throw new ReqTaskException(ReqStatus.TRANSLATATION_ERROR);
+                            case BrideVo.Script.CompileStatus.ScriptNotExist:
+                                throw new ReqTaskException(ReqStatus.SCRIPT_NOT_EXIST);
                             default:
-                                throw new ReqTaskException(ReqStatus.ERR);
-                            case BrideVo.Script.CompileStatus.CP_NO_ERROR:
+                                throw new ReqTaskException(ReqStatus.FAIL);
+                            case BrideVo.Script.CompileStatus.OK:
                                 break;
                         }
                     }
@@ -99,7 +97,7 @@ namespace CompileServer
                     }
                     else
                     {
-                        status.Code = (ushort)ReqStatus.ERR;
+                        status.Code = (ushort)ReqStatus.FAIL;
                         status.ErrMsg = CompileStatusMsg.GetMsg("STATUS0001");
                     }
                     if (exceptionGroup != null)
@@ -136,34 +134,34 @@ namespace CompileServer
                 Result.Result res = new Result.Result();
                
                 Result.Status status = res.Query<Result.Status>();
-                status.Code = (byte)ReqStatus.WARN_OK;
+                status.Code = (byte)ReqStatus.SUCCESS;
                 BrideVo.Script.CompileExceptionGroup exceptionGroup = null;
                 try
                 {
 
                     using (GlobalConfig config = GlobalConfig.GetConfig(string.Empty, param.PresetId, null))
                     {
-                        if (config.UserLevel != GlobalConfig.USERLEVEL.EDITOR)
+                        if (config.UserLevel != GlobalConfig.USERLEVEL.Preset)
                         {
                             //Preset must use editor
-                            throw new ReqTaskException(ReqStatus.ERR_PERMMITION_DENIED);
+                            throw new ReqTaskException(ReqStatus.ERROR_URL);
                         }
-                        switch ((BrideVo.Script.CompileStatus)XQLynx.XQLynxCompileHelper.Compile(param, config,out exceptionGroup))
+                        switch ((BrideVo.Script.CompileStatus)(XQLynx.XQLynxCompileHelper.Compile(param, config,out exceptionGroup) + 1))
                         {
 
-                            case BrideVo.Script.CompileStatus.CP_LOCK_FAIL:
-                                throw new ReqTaskException(ReqStatus.ERR_UNABLE_TO_BEGIN);
-                            case BrideVo.Script.CompileStatus.CP_WRITE_OBJ_FAIL:
-                                throw new ReqTaskException(ReqStatus.ERR_CANNOT_CREATE);
-                            case BrideVo.Script.CompileStatus.CP_NEED_CPL:
-                                throw new ReqTaskException(ReqStatus.ERR_CPL_EXCEPTION);
-                            case BrideVo.Script.CompileStatus.CP_SRC_NOT_FOUND:
-                                throw new ReqTaskException(ReqStatus.ERR_CPLSRC_NOT_EXIST);
-                            case BrideVo.Script.CompileStatus.CP_NEED_CPL_RELATE_OBJ:
-                                throw new ReqTaskException(ReqStatus.ERR_CPL_NOT_FOUND);
+                            case BrideVo.Script.CompileStatus.ParseError:
+                                throw new ReqTaskException(ReqStatus.PARSE_ERROR);
+                            case BrideVo.Script.CompileStatus.DLLError:
+                                throw new ReqTaskException(ReqStatus.DELETE_DLL_ERROR);
+                            case BrideVo.Script.CompileStatus.CompileError:
+                                throw new ReqTaskException(ReqStatus.COMPILE_ERROR);
+                            case BrideVo.Script.CompileStatus.TranslateError:
+                                throw new ReqTaskException(ReqStatus.TRANSLATATION_ERROR);
+                            case BrideVo.Script.CompileStatus.ScriptNotExist:
+                                throw new ReqTaskException(ReqStatus.SCRIPT_NOT_EXIST);
                             default:
-                                throw new ReqTaskException(ReqStatus.ERR);
-                            case BrideVo.Script.CompileStatus.CP_NO_ERROR:
+                                throw new ReqTaskException(ReqStatus.FAIL);
+                            case BrideVo.Script.CompileStatus.OK:
                                 break;
                         }
                     }
@@ -181,7 +179,7 @@ namespace CompileServer
                     }
                     else
                     {
-                        status.Code = (byte)ReqStatus.ERR;
+                        status.Code = (byte)ReqStatus.FAIL;
                         status.ErrMsg = CompileStatusMsg.GetMsg("STATUS0001");
                     }
                     if (exceptionGroup != null)
@@ -214,7 +212,7 @@ namespace CompileServer
             {
                 Result.Result res = new Result.Result();
 
-                res.Status = (byte)ReqStatus.WARN_OK;
+                res.Status = (byte)ReqStatus.SUCCESS;
 
                 string Lang = null;
 
@@ -225,12 +223,12 @@ namespace CompileServer
                     res.AppID = param.AppID;
                     res.UID = param.UId;
 
-                    if (string.IsNullOrEmpty(res.AppID) && string.IsNullOrEmpty(res.UID))
-                        throw new ReqTaskException(ReqStatus.ERR_INVALID_PARAM);
+                    if (string.IsNullOrEmpty(res.AppID) || string.IsNullOrEmpty(res.UID))
+                        throw new ReqTaskException(ReqStatus.NOT_DEFINE_INPUT);
 
                     res.ScriptID = param.InputScriptID;
                     if (string.IsNullOrEmpty(res.ScriptID))
-                        throw new ReqTaskException(ReqStatus.ERR_INVALID_PARAM);
+                        throw new ReqTaskException(ReqStatus.NOT_DEFINE_INPUT);
                     res.Type = param.Scripttype;
                     Lang = param.Lang;
                     if (string.IsNullOrEmpty(Lang))
@@ -241,7 +239,7 @@ namespace CompileServer
                         BrideVo.Script.ScriptDoc scriptDoc = config.ScriptDocHelper.FindScriptDocByGUID(res.AppID, res.UID, string.Empty, res.ScriptID, res.Type);
                   
                         if (scriptDoc == null)
-                            throw new ReqTaskException(ReqStatus.ERR_EMTPY);
+                            throw new ReqTaskException(ReqStatus.SCRIPT_NOT_EXIST);
 
                         foreach (var depend in  config.DependentGraphHelper.GetDependentScript(scriptDoc))
                         {
@@ -262,11 +260,11 @@ namespace CompileServer
                     status.Time = measurer.GetStopwatch().ElapsedMilliseconds;
                     status.ErrMsg = e.Message;
                     
-                    res.Status = (byte)ReqStatus.ERR;
+                    res.Status = (byte)ReqStatus.FAIL;
                     if (e is ReqTaskException)
                         status.Code = (ushort)((ReqTaskException)e).CompileStatus;
                     else
-                        status.Code = (byte)ReqStatus.ERR;
+                        status.Code = (byte)ReqStatus.FAIL;
                     measurer.Add(e.Message);
                 }
                 if (bXml)
@@ -310,7 +308,7 @@ namespace CompileServer
 
                     XmlElement status = doc.CreateElement("Status");
                     Attribute = doc.CreateAttribute("Code");
-                    Attribute.Value = ((int)ReqStatus.ERR_INVALID_PARAM).ToString();
+                    Attribute.Value = ((int)ReqStatus.NOT_DEFINE_INPUT).ToString();
                     status.SetAttributeNode(Attribute);
                     Attribute = doc.CreateAttribute("Time");
                     Attribute.Value = "0";
@@ -326,7 +324,7 @@ namespace CompileServer
                     Newtonsoft.Json.Linq.JObject doc = new Newtonsoft.Json.Linq.JObject();
                  
                     
-                    doc.Add(new Newtonsoft.Json.Linq.JProperty("Status", (int)ReqStatus.ERR));
+                    doc.Add(new Newtonsoft.Json.Linq.JProperty("Status", (int)ReqStatus.FAIL));
                     doc.Add(new Newtonsoft.Json.Linq.JProperty("Msg", "Not define input"));
                     return doc.ToString();
                 }
@@ -365,7 +363,7 @@ namespace CompileServer
 
                              XmlElement status = doc.CreateElement("Status");
                              Attribute = doc.CreateAttribute("Code");
-                             Attribute.Value = ((int)ReqStatus.ERR_PRESET_NOT_ALLOWED).ToString();
+                             Attribute.Value = ((int)ReqStatus.ERROR_URL).ToString();
                              status.SetAttributeNode(Attribute);
                              Attribute = doc.CreateAttribute("Time");
                              Attribute.Value = "0";
@@ -378,7 +376,7 @@ namespace CompileServer
                          }
 
                      }
-                     int ret = (int)ReqStatus.ERR;
+                     int ret = (int)ReqStatus.FAIL;
                      if (param.InputScriptID != string.Empty)
                      {
                          string ScriptName = "";
@@ -416,7 +414,7 @@ namespace CompileServer
 
                                      XmlElement status = resDoc.CreateElement("Status");
                                      Attribute = resDoc.CreateAttribute("Code");
-                                     Attribute.Value = ((int)ReqStatus.ERR_WRONG_SCRIPT_ID).ToString();
+                                     Attribute.Value = ((int)ReqStatus.SCRIPT_NOT_EXIST).ToString();
                                      status.SetAttributeNode(Attribute);
                                      Attribute = resDoc.CreateAttribute("Time");
                                      Attribute.Value = measurer.GetStopwatch().ElapsedMilliseconds.ToString();
@@ -435,7 +433,7 @@ namespace CompileServer
                                      JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("UID", param.UId));
                                      JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Type", ((int)param.Scripttype).ToString()));
                                      JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Script", ScriptName));
-                                     JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Code", ((int)ReqStatus.ERR_WRONG_SCRIPT_ID).ToString()));
+                                     JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Code", ((int)ReqStatus.SCRIPT_NOT_EXIST).ToString()));
                                      JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Time", measurer.GetStopwatch().ElapsedMilliseconds.ToString()));
                                      JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("ErrMsg", CompileStatusMsg.GetMsg("STATUS0010")));
 
@@ -478,7 +476,7 @@ namespace CompileServer
                                  
                                  XmlElement status = resDoc.CreateElement("Status");
                                  Attribute = resDoc.CreateAttribute("Code");
-                                 Attribute.Value = ((int)ReqStatus.ERR).ToString();
+                                 Attribute.Value = ((int)ReqStatus.FAIL).ToString();
                                  status.SetAttributeNode(Attribute);
                                  Attribute = resDoc.CreateAttribute("Time");
                                  Attribute.Value = measurer.GetStopwatch().ElapsedMilliseconds.ToString();
@@ -496,7 +494,7 @@ namespace CompileServer
                                  JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("UID", param.UId));
                                  JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Type", ((int)param.Scripttype).ToString()));
                                  JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Script", ScriptName));
-                                 JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Code", ((int)ReqStatus.ERR_WRONG_SCRIPT_ID).ToString()));
+                                 JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Code", ((int)ReqStatus.SCRIPT_NOT_EXIST).ToString()));
                                  JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Time", measurer.GetStopwatch().ElapsedMilliseconds.ToString()));
                                  JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("ErrMsg", CompileStatusMsg.GetMsg("STATUS0001")));
 
@@ -533,11 +531,11 @@ namespace CompileServer
 
                              XmlElement status = resDoc.CreateElement("Status");
                              XmlNode newLine;
-                             switch ((BrideVo.Script.CompileStatus)ret)
+                             switch ((BrideVo.Script.CompileStatus)(ret + 1))
                              {
-                                 case BrideVo.Script.CompileStatus.CP_NO_ERROR:
+                                 case BrideVo.Script.CompileStatus.OK:
                                      Attribute = resDoc.CreateAttribute("Code");
-                                     Attribute.Value = ((int)ReqStatus.WARN_OK).ToString();
+                                     Attribute.Value = ((int)ReqStatus.SUCCESS).ToString();
                                      status.SetAttributeNode(Attribute);
                                      Attribute = resDoc.CreateAttribute("Time");
                                      Attribute.Value = measurer.GetStopwatch().ElapsedMilliseconds.ToString();
@@ -547,9 +545,9 @@ namespace CompileServer
                                      status.SetAttributeNode(Attribute);
                                      measurer.Add(CompileStatusMsg.GetMsg("STATUS0000"));
                                      break;
-                                 case BrideVo.Script.CompileStatus.CP_LOCK_FAIL:
+                                 case BrideVo.Script.CompileStatus.ParseError:
                                      Attribute = resDoc.CreateAttribute("Code");
-                                     Attribute.Value = ((int)ReqStatus.ERR_UNABLE_TO_BEGIN).ToString();
+                                     Attribute.Value = ((int)ReqStatus.PARSE_ERROR).ToString();
                                      status.SetAttributeNode(Attribute);
                                      Attribute = resDoc.CreateAttribute("Time");
                                      Attribute.Value = measurer.GetStopwatch().ElapsedMilliseconds.ToString();
@@ -559,9 +557,9 @@ namespace CompileServer
                                      status.SetAttributeNode(Attribute);
                                      measurer.Add(CompileStatusMsg.GetMsg("STATUS0002"), exceptionGroup.GetExceptionMsg(0));
                                      break;
-                                 case BrideVo.Script.CompileStatus.CP_NEED_CPL_RELATE_OBJ:
+                                 case BrideVo.Script.CompileStatus.ScriptNotExist:
                                      Attribute = resDoc.CreateAttribute("Code");
-                                     Attribute.Value = ((int)ReqStatus.ERR_WRONG_SCRIPT_ID).ToString();
+                                     Attribute.Value = ((int)ReqStatus.SCRIPT_NOT_EXIST).ToString();
                                      status.SetAttributeNode(Attribute);
                                      Attribute = resDoc.CreateAttribute("Time");
                                      Attribute.Value = measurer.GetStopwatch().ElapsedMilliseconds.ToString();
@@ -573,7 +571,7 @@ namespace CompileServer
                                      break;
                                  default:
                                      Attribute = resDoc.CreateAttribute("Code");
-                                     Attribute.Value = ((int)ReqStatus.ERR).ToString();
+                                     Attribute.Value = ((int)ReqStatus.FAIL).ToString();
                                      status.SetAttributeNode(Attribute);
                                      Attribute = resDoc.CreateAttribute("Time");
                                      Attribute.Value = measurer.GetStopwatch().ElapsedMilliseconds.ToString();
@@ -616,7 +614,7 @@ namespace CompileServer
                              JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Code", ret.ToString()));
                              JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Time", measurer.GetStopwatch().ElapsedMilliseconds.ToString()));
 
-                          if (exceptionGroup != null)
+                          if (exceptionGroup != null && exceptionGroup.Count > 0)
                              {
                                  Newtonsoft.Json.Linq.JObject NewLine = new
                                  Newtonsoft.Json.Linq.JObject

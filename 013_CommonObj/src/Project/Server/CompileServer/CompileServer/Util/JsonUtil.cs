@@ -12,7 +12,7 @@ namespace CompileServer.Util
 
         public static string GetNodeValue_String(JObject doc, string strPattern)
         {
-            return ((JObject)doc.SelectToken(strPattern)).ToString();
+            return (string)doc.SelectToken(strPattern) ?? "";
         }
 
         public static int GetNodeValue_Int(JObject doc, string strPattern)
