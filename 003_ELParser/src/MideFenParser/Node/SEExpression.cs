@@ -230,10 +230,7 @@ namespace XQScriptParser.Node
 
         public override SENode NodeToBackRef(ELParserImp Parser, SENode nodeBB)
         {
-            if (BackReference is SENumber && nodeBB is SENumber)
-                BackReference = new SENumber(Parser, (((SENumber)BackReference).Value + ((SENumber)nodeBB).Value).ToString());
-            else
-                BackReference = BackReference == null ? nodeBB : new SEBinaryExpression(Parser, BackReference, "+", nodeBB);
+            BackReference = SEVarRefNode.AddOffset(Parser, BackReference, nodeBB);
             return this;
         }
 
@@ -297,10 +294,7 @@ namespace XQScriptParser.Node
             if (!m_var.IsArray)
                 m_var.IsSerial = true;
 
-            if (BB is SENumber && nodeBB is SENumber)
-                BB = new SENumber(Parser, (((SENumber)BB).Value + ((SENumber)nodeBB).Value).ToString());
-            else
-                BB = BB == null ? nodeBB : new SEBinaryExpression(Parser, BB, "+", nodeBB);
+            BB = AddOffset(Parser, BB, nodeBB);
             return this;
         }
 
@@ -314,6 +308,16 @@ namespace XQScriptParser.Node
                     strGet += ", " + Index(index, translator, bBreak, nTab);
             }
             return strGet + ")";
+        }
+
+        /// <summary>
+        /// 再往前引用 nodeBB 根時的位移：常數相加，其餘以 + 連接
+        /// </summary>
+        internal static SENode AddOffset(ELParserImp Parser, SENode nodeOffset, SENode nodeBB)
+        {
+            if (nodeOffset is SENumber && nodeBB is SENumber)
+                return new SENumber(Parser, (((SENumber)nodeOffset).Value + ((SENumber)nodeBB).Value).ToString());
+            return nodeOffset == null ? nodeBB : new SEBinaryExpression(Parser, nodeOffset, "+", nodeBB);
         }
 
         /// <summary>
