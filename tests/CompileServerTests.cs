@@ -103,8 +103,9 @@ namespace Program.Tests
             var json = JObject.Parse(Get("Compile.xs", "appid=APP1&uid=SERVER1&type=2&scriptID=Bad&format=json"));
             Assert.Equal(new[] { 1, 2 }, new[] { JsonUtil.GetNodeValue_Int(json, "Result.Status[1].Code"), JsonUtil.GetNodeValue_Int(json, "Result.Status[1].Line.Num") });
 
-            Assert.Equal(Expected("STATUS0005"), Status(Xml("Compile.xs", "uid=SERVER1&type=2&scriptID=Good")));
-            Assert.Equal(Expected("STATUS0005"), Status(Xml("Compile.xs", "appid=APP1&type=2&scriptID=Good")));
+            Assert.Equal(Expected("STATUS0005"), Status(Xml("Compile.xs", "type=2&scriptID=Good")));
+            Assert.Equal(Expected("STATUS0010"), Status(Xml("Compile.xs", "uid=SYSTEM&type=2&scriptID=Good")));
+            Assert.StartsWith(@"<?xml version=""1.0"" encoding=""gb2312""?>", Get("Compile.xs", "appid=APP1&uid=SERVER1&type=2&scriptID=Nothing&lang=CN"));
             Assert.Equal(Expected("STATUS0010"), Status(Xml("Compile.xs", "appid=APP1&uid=SERVER1&type=2&scriptID=Nothing")));
         }
 
@@ -121,6 +122,7 @@ namespace Program.Tests
 
             var depends = Xml("GetDependency.xs", "appid=APP1&uid=SERVER2&type=2&scriptID=I1").Elements("Depend");
             Assert.Equal(new[] { "F1:0", "F2:1" }, depends.Select(d => d.Attribute("ScriptID").Value + ":" + d.Attribute("IsDirty").Value).OrderBy(s => s));
+            Assert.Equal(Expected("STATUS0010"), Status(Xml("GetDependency.xs", "uid=SYSTEM&type=2&scriptID=I1")));
         }
 
         [Fact]
@@ -136,7 +138,7 @@ namespace Program.Tests
             var sBin = Path.Combine(GlobalConfig.StartingDirectory, "System", "XSSystem", "Bin", "PRESETS");
             if (Directory.Exists(sBin))
                 Directory.Delete(sBin, true);
-            Directory.CreateDirectory(Path.Combine(sBin, "DLL"));
+            Directory.CreateDirectory(sBin);
             File.WriteAllText(Path.Combine(sBin, "Preset.xml"), @"<XSPreset><Group ID=""PRESETS"" Name=""P"" /></XSPreset>");
             var sFolder = NewDir();
             File.WriteAllText(Path.Combine(sFolder, "a.xsb"), string.Format(Xsb, "PTwice", "PTwice = PAvg * 2;"));

@@ -86,7 +86,9 @@ namespace Program.Tests
         public void PresetFunctionsCompileIntoOnePresetDll()
         {
             var sBin = Path.Combine(GlobalConfig.StartingDirectory, "System", "XSSystem", "Bin", "PRESETC");
-            Directory.CreateDirectory(Path.Combine(sBin, "DLL"));
+            if (Directory.Exists(sBin))
+                Directory.Delete(sBin, true);
+            Directory.CreateDirectory(sBin);
             File.WriteAllText(Path.Combine(sBin, "Preset.xml"), @"<XSPreset><Group ID=""PRESETC"" Name=""P"" /></XSPreset>");
             var sFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(sFolder);
@@ -94,7 +96,6 @@ namespace Program.Tests
             File.WriteAllText(Path.Combine(sFolder, "a.xsb"), string.Format(Xsb, "PTwice", "PTwice = PAvg * 2;"));
             File.WriteAllText(Path.Combine(sFolder, "b.xsb"), string.Format(Xsb, "PAvg", "PAvg = Average(Close, 5);"));
             var sDll = Path.Combine(sBin, "DLL", "PRESETC_FNC.dll");
-            File.Delete(sDll);
 
             using (var config = GlobalConfig.GetConfig("", "PRESETC", "Graph.Parse.config"))
             {

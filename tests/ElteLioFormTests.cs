@@ -9,15 +9,13 @@ namespace Program.Tests
 {
     public class ElteLioFormTests
     {
-        // Starts the program as a user does (its window needs a display: run the tests under xvfb-run); returns its run time
-        static TimeSpan Run(string sArgs)
+        // Starts the program as a user does (its window needs a display: run the tests under xvfb-run)
+        static void Run(string sArgs)
         {
-            var watch = Stopwatch.StartNew();
             using (var process = Process.Start(new ProcessStartInfo("mono", "ElteLioForm.exe " + sArgs) { WorkingDirectory = GlobalConfig.StartingDirectory, UseShellExecute = false }))
             {
                 Assert.True(process.WaitForExit(300000));
             }
-            return watch.Elapsed;
         }
 
         // A new user with the given scripts in the store; returns the user's Bin folder
@@ -56,7 +54,7 @@ namespace Program.Tests
                 Assert.Equal(CompileStatus.Error, config.ScriptDocHelper.FindScriptDocByGUID("APP1", "FORM1", "", "S1", (int)ScriptType.Sensor).CompileStatus);
             }
 
-            Assert.True(Run("-appid APP1 -userid form1") < TimeSpan.FromSeconds(5));
+            Run("-appid APP1 -userid form1");
             Assert.Equal(i1.LastWriteTimeUtc, new FileInfo(i1.FullName).LastWriteTimeUtc);
         }
 

@@ -86,8 +86,15 @@ namespace HttpSvc.Httpd
             }
             catch (Exception ex)
             {
-                context.Response.StatusCode = 500;
-                response.Write(ex.Message, "text/plain", Encoding.UTF8);
+                try
+                {
+                    context.Response.StatusCode = 500;
+                    response.Write(ex.Message, "text/plain", Encoding.UTF8);
+                }
+                catch (Exception)
+                {
+                    // the response is already gone (e.g. the client's request was refused): one request must not end the server
+                }
             }
             finally
             {

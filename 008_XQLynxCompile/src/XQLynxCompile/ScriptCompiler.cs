@@ -704,6 +704,8 @@ namespace XQLynxCompile
 
                         using (CompileProcess process = ProcessFactory.CreateCompileProcess(m_config, request.Lang))
                         {
+                            Utils.CreateDir(m_config.UserDllDir);
+
                             ProcessExecResult exec_result = process.CompilePreset(m_config.UserID, request.Type, info.ReferenceFiles, request.Lang);
 
                             string identify = string.Empty;

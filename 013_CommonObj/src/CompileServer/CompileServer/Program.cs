@@ -50,6 +50,8 @@ namespace CompileServer
             param.InputScriptID = RequestParam.GetString(request, "scriptID");
             param.PresetScriptFolder = RequestParam.GetString(request, "inputpresetscriptfolder");
             param.PresetId = RequestParam.GetString(request, "presetid");
+            param.Lang = RequestParam.GetString(request, "lang", param.Lang);
+            param.SetIsUseShareGrammar(RequestParam.GetInt(request, "sharegrammar", 1).ToString());
             bool bXml = !RequestParam.GetString(request, "format").Equals("json", StringComparison.OrdinalIgnoreCase);
 
             string sResult = task(param, bXml);

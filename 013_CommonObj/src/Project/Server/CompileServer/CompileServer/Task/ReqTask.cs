@@ -28,7 +28,7 @@ namespace CompileServer
                     res.AppID = param.AppID;
                     res.UID = param.UId;
 
-                    if (string.IsNullOrEmpty(param.AppID) || string.IsNullOrEmpty(param.UId))
+                    if (string.IsNullOrEmpty(param.AppID) && string.IsNullOrEmpty(param.UId))
                         throw new ReqTaskException(ReqStatus.NOT_DEFINE_INPUT);
 
                     if (string.IsNullOrEmpty(param.InputScriptID) && string.IsNullOrEmpty(param.PresetScriptFolder))
@@ -223,7 +223,7 @@ namespace CompileServer
                     res.AppID = param.AppID;
                     res.UID = param.UId;
 
-                    if (string.IsNullOrEmpty(res.AppID) || string.IsNullOrEmpty(res.UID))
+                    if (string.IsNullOrEmpty(res.AppID) && string.IsNullOrEmpty(res.UID))
                         throw new ReqTaskException(ReqStatus.NOT_DEFINE_INPUT);
 
                     res.ScriptID = param.InputScriptID;
