@@ -6,6 +6,7 @@ using System.Security.Cryptography;
 using BrideVo.Common;
 using BrideVo.Script;
 using XQLynxCompile;
+using XQScriptParser;
 using Xunit;
 
 namespace Program.Tests
@@ -63,6 +64,28 @@ namespace Program.Tests
                 Assert.Equal(new[] { 2, 15 }, new[] { failed.Exceptions.GetLine(0), failed.Exceptions.GetPos(0) });
                 Assert.Equal(CompileStatus.Error, config.ScriptDocHelper.FindScriptDocByGUID("APP1", "COMPILER1", "", bad.ID, bad.Scripttype).CompileStatus);
                 Assert.False(File.Exists(Path.Combine(sDllDir, bad.DLLName)));
+            }
+        }
+
+        [Fact]
+        public void FieldStateAndOrderSystemFunctionsBuildIntoDlls()
+        {
+            var ind = Script("COMPILER3", ScriptType.Indicator, "BSInd", @"if GetFieldOK(""Close"") then Plot1(GetBS(1, ""House"", ""Bid"") - GetSymbolBS(""2330.TW"", 1, ""House"", ""Bid"")[1]);");
+            var sensor = Script("COMPILER3", ScriptType.Sensor, "OKSensor", @"if GetQuoteOK(""Close"") then RetVal = 1;");
+            using (var config = GlobalConfig.GetConfig("APP1", "COMPILER3", Config))
+            {
+                foreach (var script in new[] { ind, sensor })
+                {
+                    var response = new ScriptCompiler(config).CompileUserScript(new ScriptCompiler.CompilerRequest(script, true, "TW"));
+                    Assert.True(response.Status == CompileStatus.OK, script.Name + ": " + response.Message + script.CPPCode);
+                }
+                Assert.Contains("F_DBL_OK(TA_Close, 0, FREQ::None)", ind.CPPCode);
+                Assert.Contains("F_BS_DBL(1, \"House\", BS_Bid, 0)", ind.CPPCode);
+                Assert.Contains("F_BS_Symbol_DBL(\"2330.TW\", 1, \"House\", BS_Bid, 1)", ind.CPPCode);
+                Assert.Contains("FQ_DBL_OK(QT_Close)", sensor.CPPCode);
+
+                var bad = Script("COMPILER3", ScriptType.Indicator, "BadBS", @"value1 = GetBS(""1"", ""House"", ""Bid"");");
+                Assert.Equal("E1037", Assert.Throws<ELException>(() => new ParseHelper(config).ParseScript(bad, null, true)).ErrorCode);
             }
         }
 

@@ -53,6 +53,7 @@ if Close > Close[1] then diff = Close - Close[1] else diff = 0;
 for i = 1 to 10 begin arr[i] = Average(Close, Length); end;
 switch (diff) begin case 1, 2: diff = 2; case > 5: diff = 5; default: diff = 0; end;
 Value1 = MyAvg(Close, Length) * Ratio;
+Value2 = Array_Sum(arr, 1, 10);
 Plot1(Average(Close, Length), ""MA"");");
 
             using (var config = Login())
@@ -69,6 +70,7 @@ Plot1(Average(Close, Length), ""MA"");");
                 Assert.Contains("else if (((Greater(sVar[0],5))))", cpp);
                 Assert.Contains("fnc_1->SetArgumentCount(2);", cpp);
                 Assert.Contains("_Value1.Set(0, (fnc_1->Get(0) * _Ratio->Get(0)));", cpp);
+                Assert.Contains("_Value2.Set(0, BIF::Array_Sum(_arr,(double)1,(double)10));", cpp);
                 Assert.Contains("plotData1->SetPoint(", cpp);
                 Assert.Equal(new[] { "Length", "Ratio" }, script.ParamList.GetChilds<Param>().Select(p => p.name));
                 Assert.Equal("MA", script.PlotList.GetPlotCollection().Single().name);

@@ -1865,6 +1865,14 @@ namespace XQScriptParser
                     return new SEGetSymbolInfo(this, args, (ScriptType)script.Scripttype);
                 case "GETSYMBOLFIELDDATE":
                     return new SEGetSymbolFieldDate(this, args, (ScriptType)script.Scripttype);
+                case "GETFIELDOK":
+                    return new SEGetFieldOK(this, args, (ScriptType)script.Scripttype);
+                case "GETQUOTEOK":
+                    return new SEGetQuoteOK(this, args, (ScriptType)script.Scripttype);
+                case "GETBS":
+                    return new SEGetBS(this, args, (ScriptType)script.Scripttype);
+                case "GETSYMBOLBS":
+                    return new SEGetSymbolBS(this, args, (ScriptType)script.Scripttype);
                 default:
 
                     if (BIFNameParser.Global.IsDefined(strIdentifier))

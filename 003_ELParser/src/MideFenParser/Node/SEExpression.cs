@@ -300,6 +300,8 @@ namespace XQScriptParser.Node
 
         public override string NodeTranslate(IELTranslator translator, bool bBreak, int nTab)
         {
+            if (m_var.IsArray && GetListIndices == null) // 整個陣列（傳給內建函數）：陣列物件本身
+                return (m_var.IsInput ? "*" : "") + UtilityTranslate.cppName(m_var);
             string strGet = UtilityTranslate.cppName(m_var) + (m_var.IsInput ? "->Get(" : ".Get(") + Index(BB, translator, bBreak, nTab);
             if (m_var.IsArray && GetListIndices != null)
             {
