@@ -77,7 +77,8 @@ namespace XQScriptParser.Node
         {
         }
 
-        protected void TranslateLoop(IELTranslator translator, int nTab, string strLoop, SEStatement stmt)
+        //第一個迴圈取得 m_extSvcLoop
+        protected static void InitExtSvcLoop(IELTranslator translator)
         {
             if (translator.IsGetExtSvcLoop == false)
             {
@@ -87,7 +88,11 @@ namespace XQScriptParser.Node
                 translator.AddCPPEvalInitStatement("\tthrow std::exception(); // m_extSvcLoop is null");
                 translator.IsGetExtSvcLoop = true;
             }
+        }
 
+        protected void TranslateLoop(IELTranslator translator, int nTab, string strLoop, SEStatement stmt)
+        {
+            InitExtSvcLoop(translator);
             string tap = new string('\t', nTab);
             translator.AddCPPEvalBarStatement(tap + "m_extSvcLoop->BeginLoop();");
             translator.AddCPPEvalBarStatement(tap + strLoop);

@@ -4,7 +4,7 @@ using BrideVo.Common;
 
 namespace XQScriptParser.Node
 {
-    class SERepeatStatement : SEStatement
+    class SERepeatStatement : SELoopStatement
     {
         private SENode m_nodeCondition;
         private SEStatement m_stmtBlock;
@@ -21,14 +21,7 @@ namespace XQScriptParser.Node
 
         public override string NodeTranslate(IELTranslator translator, bool bBreak, int nTab)
         {
-            if (translator.IsGetExtSvcLoop == false)
-            {
-                translator.AddHMemberStatement("IScriptRuntimeExtSvcLoop* m_extSvcLoop;");
-                translator.AddCPPEvalInitStatement("m_extSvcLoop = (IScriptRuntimeExtSvcLoop*)GetCtx()->GetExtService(EXTSVCTYPE::$Loop);");
-                translator.AddCPPEvalInitStatement("if(NULL == m_extSvcLoop)");
-                translator.AddCPPEvalInitStatement("\tthrow std::exception(); // m_extSvcLoop is null");
-                translator.IsGetExtSvcLoop = true;
-            }
+            InitExtSvcLoop(translator);
             
 
             string tap = string.Empty;
