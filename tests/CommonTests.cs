@@ -97,6 +97,46 @@ namespace Program.Tests
             Assert.Equal("Syntax error: unexpected ;, expected \"THEN\".", new ELException("E0004", ";", new[] { "THEN" }, 2, 1).Message);
         }
 
+        [Fact]
+        public void ABadSettingFailsTheLogin()
+        {
+            try
+            {
+                Assert.Throws<FormatException>(() => GlobalConfig.GetConfig("APP1", "BADSETTING", "BadSetting.config"));
+            }
+            finally
+            {
+                GlobalConfig.GetConfig("", "", "ErrorMsgEN.config").Dispose();
+            }
+        }
+
+        public class Tagged
+        {
+            public string _Tag_ { get; set; }
+        }
+
+        [Fact]
+        public void AMemberNamedInUnderscoresIsWrittenAndReadUnderItsStrippedName()
+        {
+            var doc = new XmlDocument();
+            var node = (XmlElement)doc.AppendChild(doc.CreateElement("Tagged"));
+            XmlHelper.MappingFieldsToAttributes(new Tagged { _Tag_ = "x" }, node, doc);
+
+            Assert.Equal("x", node.GetAttribute("Tag"));
+            Assert.Equal("x", XmlHelper.MappingAttributesToFields(node, new Tagged())._Tag_);
+        }
+
+        [Theory]
+        [InlineData("<FieldSec><Field ELId=\"Close\" /></FieldSec>")]
+        [InlineData("<?xml version=\"1.0\"?><FieldSec><Field ELId=\"Close\" /></FieldSec>")]
+        public void AnXmlFileWithoutADeclaredEncodingLoadsAsUtf8(string sXml)
+        {
+            var sFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(sFile, sXml);
+
+            Assert.Equal("Close", XmlHelper.LoadXmlWithEncoding(sFile).SelectSingleNode("/FieldSec/Field/@ELId").Value);
+        }
+
         static ScriptDoc Script(string sID)
         {
             return new ScriptDoc { ID = sID, Name = sID, UserID = "U1", Scripttype = (int)ScriptType.Function };

@@ -74,6 +74,7 @@ Plot1(Average(Close, Length), ""MA"");");
                 Assert.Contains("plotData1->SetPoint(", cpp);
                 Assert.Equal(new[] { "Length", "Ratio" }, script.ParamList.GetChilds<Param>().Select(p => p.name));
                 Assert.Equal("MA", script.PlotList.GetPlotCollection().Single().name);
+                Assert.Equal(0u, script.PlotList.GetPlotCollection().Single().width);
                 Assert.True(script.UserFunctionList.Contains("MyAvg"));
             }
         }
@@ -103,6 +104,30 @@ Plot1(Average(Close, Length), ""MA"");");
                 ex = Assert.Throws<ELException>(() => new ParseHelper(config).ParseScript(Script(ScriptType.Indicator, "I", "input: Length(numeric);"), null, true));
                 Assert.Equal("E1022", ex.ErrorCode);
             }
+        }
+
+        [Fact]
+        public void NestedOnceStatementsEachMarkTheirOwnFlagDone()
+        {
+            using (var config = Login())
+            {
+                var cpp = Translate(config, Script(ScriptType.Indicator, "I", "once (Close > 0) begin value1 = 1; once (Close > 1) value2 = 2; end; Plot1(value1);"), null);
+
+                Assert.Contains("if (!OnceVar_0[0]&&(", cpp);
+                Assert.Contains("OnceVar_0[0]=true;", cpp);
+                Assert.Contains("OnceVar_1[0]=true;", cpp);
+            }
+        }
+
+        // The argument after the frequency is the field's param, which Close has none of
+        [Theory]
+        [InlineData(@"value1 = GetField(""Close"", ""D"", 1);")]
+        [InlineData(@"value1 = GetFieldDate(""Close"", ""D"", 1);")]
+        [InlineData(@"value1 = GetSymbolField(""2330.TW"", ""Close"", ""D"", 1);")]
+        public void APositionalParamOfAFieldFunctionIsChecked(string sXS)
+        {
+            using (var config = Login())
+                Assert.Equal("E1071", Assert.Throws<ELException>(() => new ParseHelper(config).ParseScript(Script(ScriptType.Indicator, "I", sXS + " Plot1(value1);"), null, true)).ErrorCode);
         }
 
         [Theory]

@@ -218,6 +218,25 @@ namespace Program.Tests
             Assert.Equal(new object[] { sDb, "INSERT INTO Nowhere VALUES (?)", "1" }, new object[] { ex.DBName, ex.Command, ex.Param });
         }
 
+        public class FlagRow
+        {
+            public string ID { get; set; }
+            public bool IsOn { get; set; }
+        }
+
+        [Fact]
+        public void SQLiteHelperReadsABoolColumnBackIntoItsProperty()
+        {
+            using (var db = new System.Data.SQLite.SQLiteConnection(SQLiteDBHelper.GetDSN(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".sqlite"))))
+            {
+                db.Open();
+                XQScriptStore.SQLiteHelper.CreateTable<FlagRow>(db, "Flag", "ID");
+                XQScriptStore.SQLiteHelper.Insert(db, "Flag", new FlagRow { ID = "A", IsOn = true });
+
+                Assert.True(XQScriptStore.SQLiteHelper.FindOne<FlagRow>(db, "Flag", "ID", "A").IsOn);
+            }
+        }
+
         // Reads a result of the native library, then frees it
         static byte[] Take(IntPtr pResult, int nLength)
         {

@@ -34,7 +34,7 @@ namespace XQScriptParser.Node
             nSymbolIdx = (iParamListLen >= 1) ? 0 : -1;
             nFieldIdx = (iParamListLen >= 2) ? 1 : -1;
             nFreqIdx = (iParamListLen >= 3) ? 2 : -1;
-            nParamIdx = -1;
+            nParamIdx = (iParamListLen >= 4) ? 3 : -1;
 
             if (iNamedParamStartIndex != -1)
             {

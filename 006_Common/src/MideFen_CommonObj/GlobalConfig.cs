@@ -96,6 +96,10 @@ namespace BrideVo.Common
                     var cookie = s_rw_lock.UpgradeToWriterLock(LoginTimeout);
                     try
                     {
+                        // the upgrade let go of the reader lock: another login may have added the user meanwhile
+                        if (s_managed_configs.ContainsKey(kUser))
+                            return s_managed_configs.Query(kUser);
+
                         var kRtn = string.IsNullOrEmpty(kUser.AppID) ? GlobalConfig.InitPreset(kUser.UserID) : InitUser(kUser.AppID, kUser.UserID);
 
                         s_managed_configs[kUser] = kRtn;
@@ -329,21 +333,30 @@ namespace BrideVo.Common
         {
             if (IsDisposed) return;
 
-            lock (LifeMutex)
+            // the registry's lock before LifeMutex, as GetConfig takes them: Eradicate needs its writer lock
+            s_rw_lock.AcquireWriterLock(LoginTimeout);
+            try
             {
-                if (--ReferenceCount > 0) return;
-
-                IsDisposed = true;
-                using (new Utils.TimeMeasureLogger("logout", AppID, UserID))
+                lock (LifeMutex)
                 {
-                    if (disposing)
+                    if (--ReferenceCount > 0) return;
+
+                    IsDisposed = true;
+                    using (new Utils.TimeMeasureLogger("logout", AppID, UserID))
                     {
-                        ScriptDocHelper?.Dispose();
-                        FolderDocHelper?.Dispose();
-                        VersionDocHelper?.Dispose();
-                        GlobalConfig.Eradicate(this.AppID, this.UserID);
+                        if (disposing)
+                        {
+                            ScriptDocHelper?.Dispose();
+                            FolderDocHelper?.Dispose();
+                            VersionDocHelper?.Dispose();
+                            GlobalConfig.Eradicate(this.AppID, this.UserID);
+                        }
                     }
                 }
+            }
+            finally
+            {
+                s_rw_lock.ReleaseWriterLock();
             }
         }
         #endregion #region Dispose Pattern
@@ -809,8 +822,10 @@ namespace BrideVo.Common
                     }
 
                 }
-                catch (System.Exception)
+                catch (System.Exception ex)
                 {
+                    Logger.LogException(ex);
+                    throw;
                 }
             }
 

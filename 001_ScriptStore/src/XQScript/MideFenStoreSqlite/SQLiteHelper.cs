@@ -162,6 +162,8 @@ namespace XQScriptStore
                         {
                             if (typeof(DateTime) == member.PropertyType)
                                 member.SetValue(script, DateTime.Parse(dbValue.ToString()), null);
+                            else if (typeof(bool) == member.PropertyType)
+                                member.SetValue(script, Convert.ToBoolean(dbValue), null);
                             else if (member.PropertyType.IsEnum || member.PropertyType.IsValueType)
                                 member.SetValue(script, int.Parse(dbValue.ToString()), null);
                             else

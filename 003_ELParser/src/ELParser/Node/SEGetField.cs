@@ -39,7 +39,7 @@ namespace XQScriptParser.Node
             int nMaxPositionalCount = nStartIndex != -1 ? nStartIndex : args.Count;
             nFieldIdx = nMaxPositionalCount >= 1 ? 0 : -1;
             nFreqIdx = nMaxPositionalCount >= 2 ? 1 : -1;
-            nParamIdx = -1;
+            nParamIdx = nMaxPositionalCount >= 3 ? 2 : -1;
             if (nStartIndex != -1)
             {
                 for (int i = nStartIndex; i < args.Count; ++i)
@@ -153,6 +153,12 @@ namespace XQScriptParser.Node
         public SEGetField(SEGetField node) : base(node)
         {
             Freq = node.Freq;
+            nFreq = node.nFreq;
+            Param = node.Param;
+            varmap = node.varmap;
+            nFieldIdx = node.nFieldIdx;
+            nParamIdx = node.nParamIdx;
+            nFreqIdx = node.nFreqIdx;
         }
 
         public override SENode Clone()
@@ -235,24 +241,25 @@ namespace XQScriptParser.Node
 
         public override string GetELCode()
         {
+            string sParam = nParamIdx != -1 ? ",param:=" + Arguments[nParamIdx].TokenText : "";
             if (nFreqIdx != -1)
             {
                 if (BackReference == null)
                 {
-                    return "GetField(" + Arguments[nFieldIdx].TokenText + "," + Arguments[nFreqIdx].TokenText + ")";
+                    return "GetField(" + Arguments[nFieldIdx].TokenText + "," + Arguments[nFreqIdx].TokenText + sParam + ")";
                 }
                 else
                 {
-                    return "GetField(" + Arguments[nFieldIdx].TokenText + "," + Arguments[nFreqIdx].TokenText + ")[" + BackReference.GetELCode() + "]";
+                    return "GetField(" + Arguments[nFieldIdx].TokenText + "," + Arguments[nFreqIdx].TokenText + sParam + ")[" + BackReference.GetELCode() + "]";
                 }
             }
             else if (BackReference == null)
             {
-                return "GetField(" + Arguments[nFieldIdx].TokenText + ")";
+                return "GetField(" + Arguments[nFieldIdx].TokenText + sParam + ")";
             }
             else
             {
-                return "GetField(" + Arguments[nFieldIdx].TokenText + ")[" + BackReference.GetELCode() + "]";
+                return "GetField(" + Arguments[nFieldIdx].TokenText + sParam + ")[" + BackReference.GetELCode() + "]";
             }
         }
     }

@@ -153,6 +153,12 @@ namespace XQScriptParser.Node
             m_nodeIndex = plot.m_nodeIndex;
             m_strFuncName = plot.m_strFuncName;
             m_nodeOffset = plot.m_nodeOffset;
+            m_nNum = plot.m_nNum;
+            m_nPositionArgCount = plot.m_nPositionArgCount;
+            m_plot = plot.m_plot;
+            m_strPlotNum = plot.m_strPlotNum;
+            IsPlotN = plot.IsPlotN;
+            m_ArgIndex = plot.m_ArgIndex;
         }
 
         public int GetNamedParamStartIndex(SENodeList args)
@@ -214,7 +220,6 @@ namespace XQScriptParser.Node
             }
 
             wColor = PlotColorParser.Global.GetColor(m_strFuncName);
-            wWidth = PlotColorParser.Global.GetColor(m_strFuncName);
             strNumFormat = "-1,-1";
             if (m_ArgIndex.CheckBox != -1)
             {

@@ -52,7 +52,7 @@ namespace XQScriptParser.Node
             int nSentinal = startNamedParam == -1 ? args.Count : startNamedParam;
             nFieldIdx = nSentinal >= 1 ? 0 : -1;
             nFreqIdx = nSentinal >= 2 ? 1 : -1;
-            nParamIdx = -1;
+            nParamIdx = nSentinal >= 3 ? 2 : -1;
 
             if (startNamedParam != -1)
             {
@@ -144,6 +144,12 @@ namespace XQScriptParser.Node
             : base(node)
         {
             Freq = node.Freq;
+            nFreq = node.nFreq;
+            Param = node.Param;
+            varmap = node.varmap;
+            nFieldIdx = node.nFieldIdx;
+            nFreqIdx = node.nFreqIdx;
+            nParamIdx = node.nParamIdx;
         }
 
         public override SENode Clone()
@@ -200,19 +206,20 @@ namespace XQScriptParser.Node
         
         public override string GetELCode()
         {
+            string sParam = nParamIdx != -1 ? ",param:=" + Arguments[nParamIdx].TokenText : "";
             if (nFreqIdx != -1)
             {
                 if (BackReference == null)
-                    return "GetFieldDate(" + Arguments[nFieldIdx].TokenText + "," + Arguments[nFreqIdx].TokenText + ")";
+                    return "GetFieldDate(" + Arguments[nFieldIdx].TokenText + "," + Arguments[nFreqIdx].TokenText + sParam + ")";
                 else
-                    return "GetFieldDate(" + Arguments[nFieldIdx].TokenText + "," + Arguments[nFreqIdx].TokenText + ")[" + BackReference.GetELCode() + "]";
+                    return "GetFieldDate(" + Arguments[nFieldIdx].TokenText + "," + Arguments[nFreqIdx].TokenText + sParam + ")[" + BackReference.GetELCode() + "]";
             }
             else
             {
                 if (BackReference == null)
-                    return "GetFieldDate(" + Arguments[nFieldIdx].TokenText + ")";
+                    return "GetFieldDate(" + Arguments[nFieldIdx].TokenText + sParam + ")";
                 else
-                    return "GetFieldDate(" + Arguments[nFieldIdx].TokenText + ")[" + BackReference.GetELCode() + "]";
+                    return "GetFieldDate(" + Arguments[nFieldIdx].TokenText + sParam + ")[" + BackReference.GetELCode() + "]";
             }
         }
     }

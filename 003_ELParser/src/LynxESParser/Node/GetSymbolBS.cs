@@ -176,6 +176,14 @@ namespace XQScriptParser.Node
 
             nBSType = node.nBSType;
             strBSName = node.strBSName;
+            strSymbolID = node.strSymbolID;
+            FieldID = node.FieldID;
+            FieldLiteral = node.FieldLiteral;
+            varmap = node.varmap;
+            nSymbolIdx = node.nSymbolIdx;
+            nBSTypeIdx = node.nBSTypeIdx;
+            nBSNameIdx = node.nBSNameIdx;
+            nFieldIdx = node.nFieldIdx;
         }
         public override SENode Clone()
         {

@@ -31,7 +31,7 @@ namespace XQScriptParser.Node
                 tap += "\t";
             }
 
-            ++m_nCount;
+            int nCount = ++m_nCount; // the body's once statements advance m_nCount
             string strHVar = "BoolSimpleVar OnceVar_" + m_nCount.ToString() + ";";
             string strConstructor = "OnceVar_" + m_nCount.ToString() + ".SetScriptBase(this);";
             string strEvalInit = "OnceVar_" + m_nCount.ToString() + ".Set(0, false);";
@@ -53,7 +53,7 @@ namespace XQScriptParser.Node
 
             m_stmt.NodeTranslate(translator, bBreak, nTab + 1);
 
-            translator.AddCPPEvalBarStatement(tap + "\tOnceVar_" + m_nCount.ToString() + "[0]=true;");
+            translator.AddCPPEvalBarStatement(tap + "\tOnceVar_" + nCount.ToString() + "[0]=true;");
             translator.AddCPPEvalBarStatement(tap + "}");
             return null;
         }        

@@ -193,7 +193,7 @@ namespace XQScriptParser.Object
                 return f;
             }
             finally {
-                s_lock.ReleaseLock();
+                s_lock.ReleaseReaderLock(); // IsSupportedByAbbrAndScriptType calls this under its own reader lock
             }
         }
 

@@ -54,8 +54,9 @@ namespace BrideVo.Common
             var bUnix = Path.DirectorySeparatorChar == '/';
             if (bUnix)
                 StartInfo.FileName = StartInfo.FileName.Replace('\\', '/');
-            // Mono splits Arguments like a POSIX shell, where only single quotes keep '\' as is
-            StartInfo.Arguments = string.Join(" ", args.Select(a => bUnix ? "'" + a.Replace("'", "'\\''") + "'" : "\"" + a + "\"").ToArray());
+            // Mono splits Arguments like a POSIX shell, where only single quotes keep '\' as is;
+            // Windows reads "\\" before the closing quote as one '\', so trailing backslashes are doubled
+            StartInfo.Arguments = string.Join(" ", args.Select(a => bUnix ? "'" + a.Replace("'", "'\\''") + "'" : "\"" + a + a.Substring(a.TrimEnd('\\').Length) + "\"").ToArray());
             StartInfo.UseShellExecute = false;
             StartInfo.RedirectStandardOutput = true;
             StartInfo.RedirectStandardError = true;

@@ -319,7 +319,8 @@ namespace BrideVo.Xml
             {
                 var doc = new XmlDocument();
                 doc.LoadXml(r.ReadToEnd());
-                var encoding = Encoding.GetEncoding(doc.ChildNodes.OfType<XmlDeclaration>().FirstOrDefault().Encoding);
+                var decl = doc.ChildNodes.OfType<XmlDeclaration>().FirstOrDefault();
+                var encoding = decl == null || string.IsNullOrEmpty(decl.Encoding) ? enc : Encoding.GetEncoding(decl.Encoding);
                 if (encoding == enc)
                     return doc;
                 enc = encoding;
@@ -847,7 +848,7 @@ namespace BrideVo.Xml
                 {
                     xname = xmlname.Name;
                 }
-                if (TargetNode.HasAttribute(xname))
+                if (TargetNode.HasAttribute(FieldNameStandardization(xname)))
                     property.SetValue(obj, CustomConversion(TargetNode.GetAttribute(FieldNameStandardization(xname)), property.PropertyType), null);
             }
             foreach (var field in obj.GetType()
@@ -860,7 +861,7 @@ namespace BrideVo.Xml
                 {
                     xname = xmlname.Name;
                 }
-                if (TargetNode.HasAttribute(xname))
+                if (TargetNode.HasAttribute(FieldNameStandardization(xname)))
                     field.SetValue(obj, CustomConversion(TargetNode.GetAttribute(FieldNameStandardization(xname)), field.FieldType));
             }
             return obj;

@@ -36,9 +36,9 @@ namespace XQScriptParser.Object
 
                 XmlNodeList listControlFlow = docKeywordParser.SelectNodes("/KeyWord/ControlFlow");
                 XmlNodeList listDeclaration = docKeywordParser.SelectNodes("/KeyWord/Declaration");
-                XmlNodeList listField = docKeywordParser.SelectNodes("/FieldSec/Field");
+                XmlNodeList listField = docKeywordParser.SelectNodes("/KeyWord/Field");
                 XmlNodeList listType = docKeywordParser.SelectNodes("/KeyWord/DeclarationType");
-                XmlNodeList listBIF = docKeywordParser.SelectNodes("/BIFSec/BIF");
+                XmlNodeList listBIF = docKeywordParser.SelectNodes("/KeyWord/BIF");
 
                 foreach (XmlElement p in listControlFlow)
                 {

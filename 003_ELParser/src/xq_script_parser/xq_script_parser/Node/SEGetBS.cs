@@ -115,6 +115,12 @@ namespace XQScriptParser.Node
             this.BackReference = node.BackReference;
             this.nBSType = node.nBSType;
             this.strBSName = node.strBSName;
+            this.FieldID = node.FieldID;
+            this.FieldLiteral = node.FieldLiteral;
+            this.varmap = node.varmap;
+            this.nBSTypeIdx = node.nBSTypeIdx;
+            this.nBSNameIdx = node.nBSNameIdx;
+            this.nFieldIdx = node.nFieldIdx;
         }
 
         public override SENode Clone()

@@ -37,7 +37,7 @@ namespace XQScriptParser.Node
             this.nSymbolIdx = nStartPos2 >= 1 ? 0 : -1;
             this.nFieldIdx = nStartPos2 >= 2 ? 1 : -1;
             this.nFreqIdx = nStartPos2 >= 3 ? 2 : -1;
-            this.nParamIdx = -1;
+            this.nParamIdx = nStartPos2 >= 4 ? 3 : -1;
 
             if (nStartPos1 != -1)
             {

@@ -33,6 +33,9 @@ namespace XQScriptParser.Node
         public SEGetSymbolInfo(SEGetSymbolInfo node)
             : base(node)
         {
+            this.FieldID = node.FieldID;
+            this.FieldLiteral = node.FieldLiteral;
+            this.FieldName = node.FieldName;
         }
         public override String NodeTranslate(IELTranslator translator, bool bBreak, int nTab)
         {

@@ -41,6 +41,10 @@ namespace XQScriptParser.Node
         public SESetAlign(SESetAlign node)
             : base(node)
         {
+            FncName = node.FncName;
+            FieldName = node.FieldName;
+            Alignmode = node.Alignmode;
+            AlignNode = node.AlignNode;
         }
 
         public override String NodeTranslate(BrideVo.Common.IELTranslator translator, Boolean bBreak, int nTab)
