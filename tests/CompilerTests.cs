@@ -135,6 +135,10 @@ namespace Program.Tests
                 File.WriteAllText(Path.Combine(sFolder, "c.xsb"), string.Format(Xsb, "PBad", "PBad = ;"));
                 var failed = new ScriptCompiler(config).ParseScriptHash(new ScriptCompiler.CompilerHashRequest(Directory.GetFiles(sFolder), ScriptType.Function, true, "TW"));
                 Assert.Equal(new object[] { CompileStatus.ParseError, "PBad" }, new object[] { failed.Status, failed.Exceptions.Single().ScriptName });
+
+                var missing = new ScriptCompiler(config).CompilePresetScriptHash(new ScriptCompiler.CompilerPresetRequest(ScriptType.Function, sFolder + "x", true, "TW"));
+                Assert.Equal(CompileStatus.Error, missing.Status);
+                Assert.Contains(sFolder + "x", missing.Message);
             }
         }
     }

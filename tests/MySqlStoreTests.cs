@@ -8,6 +8,7 @@ using BrideVo.Script.Property.Extra;
 using BrideVo.Script.Property.Plot;
 using BrideVo.Xml;
 using XQLynxCompile;
+using XQScriptStore;
 using Xunit;
 
 namespace Program.Tests
@@ -45,14 +46,33 @@ namespace Program.Tests
                 Assert.Equal(1, store.UpdateScript(App, "MYSQL1", "", script));
 
                 foreach (var found in new[] { store.FindScriptDocByName(App, "MYSQL1", "", "MyAvg", 1), store.FindScriptDocByGUID(App, "MYSQL1", "", "MY1", 1) })
-                    Assert.Equal(new object[] { "MY1", "MyAvg", 1, "B", "/A", "2", script.XS, ELType.Numeric, CompileStatus.OK, "done", script.LastCompileOKTime,
+                    Assert.Equal(new object[] { App, "MYSQL1", "MY1", "MyAvg", 1, "B", "/A", "2", script.XS, ELType.Numeric, CompileStatus.OK, "done", script.LastCompileOKTime,
                             script.ParamList.ToString(), script.PlotList.ToString(), script.Extra.ToString(), "SYS.Average", "F1;F2" },
-                        new object[] { found.ID, found.Name, found.Scripttype, found.Folder.Name, found.Folder.ParentPath, found.StatusMask, found.XS, found.RetType,
+                        new object[] { found.AppID, found.UserID, found.ID, found.Name, found.Scripttype, found.Folder.Name, found.Folder.ParentPath, found.StatusMask, found.XS, found.RetType,
                             found.CompileStatus, found.CompileMsg, found.LastCompileOKTime, found.ParamList.ToString(), found.PlotList.ToString(), found.Extra.ToString(),
                             found.PresetFunctionList.ToString(), found.UserFunctionList.ToString() });
 
+                var map = new FuncDocMapImp(config);
+                Assert.Same(map.GetFunc("MyAvg", "MYSQL1"), map.GetFunc("MyAvg", "MYSQL1"));
+
                 Assert.Equal(1, store.RemoveScriptByGUID(App, "MYSQL1", "", "MY1", 1));
                 Assert.Null(store.FindScriptDocByGUID(App, "MYSQL1", "", "MY1", 1));
+            }
+        }
+
+        [Fact]
+        public void AUserFindsAFunctionOfItsPresetGroup()
+        {
+            using (var config = GlobalConfig.GetConfig(App, "MYSQL4", Config))
+            {
+                var store = config.ScriptDocHelper;
+                store.RemoveScriptByGUID("", "SYSTEM", "", "MYP1", 1);
+                store.InsertScript("", "SYSTEM", "", new ScriptDoc { ID = "MYP1", Name = "MyPresetAvg", Scripttype = (int)ScriptType.Function, XS = "MyPresetAvg = Average(Close, 5);", RetType = ELType.Numeric });
+
+                var fnc = new FuncDocMapImp(config).GetFunc("MyPresetAvg", "MYSQL4");
+
+                Assert.Equal(new object[] { "MYP1", "", "SYSTEM" }, new object[] { fnc?.ID, fnc?.AppID, fnc?.UserID });
+                store.RemoveScriptByGUID("", "SYSTEM", "", "MYP1", 1);
             }
         }
 

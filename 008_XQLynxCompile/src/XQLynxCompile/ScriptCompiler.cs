@@ -733,6 +733,12 @@ namespace XQLynxCompile
                     catch (Exception ex)
                     {
                         Logger.LogException(ex);
+
+                        if (response.Status == CompileStatus.OK || response.Status == CompileStatus.None)
+                        {
+                            response.Status = CompileStatus.Error;
+                            response.Message = ex.Message;
+                        }
                     }
                 }
             }

@@ -33,6 +33,13 @@ namespace XQScriptStore
 
         public override ScriptDoc FindScriptDocByName(string sAppID, string sUserID, string sGroup, string sScriptName, int nScriptType)
         {
+            // a preset group's scripts are stored under the group's ID, with no app
+            if (!string.IsNullOrEmpty(sGroup))
+            {
+                sAppID = string.Empty;
+                sUserID = sGroup;
+            }
+
             try
             {
                 ScriptDoc doc = new ScriptDoc();
@@ -49,6 +56,8 @@ namespace XQScriptStore
                     return null;
                 }
                 DataRow dr = dt.Rows[0];
+                doc.AppID = sAppID;
+                doc.UserID = sUserID;
                 doc.Name = sScriptName;
                 doc.Scripttype = nScriptType;
                 doc.ID = DBConvert.ToString(dr[0]);
@@ -105,6 +114,12 @@ namespace XQScriptStore
 
         public override ScriptDoc FindScriptDocByGUID(string sAppID, string sUserID, string sGroup, string sGUID, int nScriptType)
         {
+            if (!string.IsNullOrEmpty(sGroup))
+            {
+                sAppID = string.Empty;
+                sUserID = sGroup;
+            }
+
             try
             {
                 ScriptDoc doc = new ScriptDoc();
@@ -120,6 +135,8 @@ namespace XQScriptStore
                     return null;
                 }
                 DataRow dr = dt.Rows[0];
+                doc.AppID = sAppID;
+                doc.UserID = sUserID;
                 doc.ID = sGUID;
                 doc.Name = DBConvert.ToString(dr[0]);
                 doc.Scripttype = DBConvert.ToInt(dr[1]);
