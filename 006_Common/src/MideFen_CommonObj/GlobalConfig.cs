@@ -822,9 +822,8 @@ namespace BrideVo.Common
                     }
 
                 }
-                catch (System.Exception ex)
+                catch (System.Exception)
                 {
-                    Logger.LogException(ex);
                     throw;
                 }
             }
