@@ -144,7 +144,7 @@ namespace XQScriptStore
                 sql = string.Format("SELECT * FROM {0} WHERE {1} COLLATE NOCASE", sTable,
                     string.Join(" and ",
                         Enumerable.Range(0, queries.Length).Where(i => (i & 1) == 0).Select(i => string.Format("{0}=?", queries[i])).ToArray()));
-                arrValues = Enumerable.Range(0, queries.Length).Where(i => (i & 1) != 0).Select(i => (object)queries[i]).ToArray();
+                arrValues = Enumerable.Range(0, queries.Length).Where(i => (i & 1) != 0).Select(i => queries[i]).ToArray();
             }
 
             using (var reader = SQLiteDBHelper.ExecuteReader(db, sql, arrValues))
@@ -255,7 +255,7 @@ namespace XQScriptStore
             // 連同 where 的值一起傳遞
             arrValues.AddRange(Enumerable.Range(0, queries.Length)
                 .Where(i => (i & 1) != 0)
-                .Select(i => (object)queries[i])
+                .Select(i => queries[i])
                 .ToArray());
 
             // 萃取出 sql
@@ -288,7 +288,7 @@ namespace XQScriptStore
                     Enumerable.Range(0, queries.Length).Where(i => (i & 1) == 0).Select(i => string.Format("{0}=?", queries[i])).ToArray()));
 
             return SQLiteDBHelper.ExecuteNonQuery(db, sql,
-                Enumerable.Range(0, queries.Length).Where(i => (i & 1) != 0).Select(i => (object)queries[i]).ToArray());
+                Enumerable.Range(0, queries.Length).Where(i => (i & 1) != 0).Select(i => queries[i]).ToArray());
         }
 
         /// <summary>

@@ -123,7 +123,7 @@ namespace XQScriptStore
         public void RemoveScriptDocByGUID(string sAppID, string sUserID, string sGroup, string sGUID, int nScriptType)
         {
             var helper = HelperFactory.CreateScriptDocHelper(sAppID, sUserID, sGroup);
-            int num = helper.RemoveScriptByGUID(sAppID, sUserID, sGroup, sGUID, (int)nScriptType);
+            int num = helper.RemoveScriptByGUID(sAppID, sUserID, sGroup, sGUID, nScriptType);
             SendStoreChanged(m_CmdQueue.Count, m_CmdQueue.Capacity, "RemoveScriptDocByGUID", sGUID, EnumHelper.GetDescriptionValue((ScriptType)nScriptType), num.ToString(), string.Empty);
         }
 
@@ -138,7 +138,7 @@ namespace XQScriptStore
         public void RemoveScriptDocByGUID(string sAppID, string sUserID, string sGroup, List<string> sGUIDs, int nScriptType)
         {
             var helper = HelperFactory.CreateScriptDocHelper(sAppID, sUserID, sGroup);
-            int num = helper.RemoveScriptByGUID(sAppID, sUserID, sGroup, sGUIDs, (int)nScriptType);
+            int num = helper.RemoveScriptByGUID(sAppID, sUserID, sGroup, sGUIDs, nScriptType);
             SendStoreChanged(m_CmdQueue.Count, m_CmdQueue.Capacity, "RemoveScriptDocByGUID", sGUIDs.Count, EnumHelper.GetDescriptionValue((ScriptType)nScriptType), num.ToString(), string.Empty);
         }
         #endregion
@@ -157,7 +157,7 @@ namespace XQScriptStore
         public ScriptDoc FindScriptDocByName(string sAppID, string sUserID, string sGroup, string sScriptName, int nScriptType)
         {
             var helper = HelperFactory.CreateScriptDocHelper(sAppID, sUserID, sGroup);
-            return helper.FindScriptDocByName(sAppID, sUserID, sGroup, sScriptName, (int)nScriptType);
+            return helper.FindScriptDocByName(sAppID, sUserID, sGroup, sScriptName, nScriptType);
         }
 
         /// <summary>
@@ -189,7 +189,7 @@ namespace XQScriptStore
         public ScriptDocCollection FindAllScriptDoc(string sAppID, string sUserID, string sGroup, string sParentPath, int nScriptType)
         {
             var helper = HelperFactory.CreateScriptDocHelper(sAppID, sUserID, sGroup);
-            return helper.FindAllScriptDoc(sAppID, sUserID, sGroup, (int)nScriptType);
+            return helper.FindAllScriptDoc(sAppID, sUserID, sGroup, nScriptType);
         }
         #endregion
 
@@ -215,8 +215,7 @@ namespace XQScriptStore
         {
             var helper = HelperFactory.CreateScriptDocHelper(sAppID, sUserID, sGroup);
             helper.TruncateTable(sAppID, sUserID, sGroup, type);
-            string successString = "sucess";
-            SendStoreChanged(m_CmdQueue.Count, m_CmdQueue.Capacity, "TruncateScriptDoc", string.Empty, string.Empty, successString, string.Empty);
+            SendStoreChanged(m_CmdQueue.Count, m_CmdQueue.Capacity, "TruncateScriptDoc", string.Empty, string.Empty, "sucess", string.Empty);
         }
 
         #endregion
@@ -271,9 +270,8 @@ namespace XQScriptStore
         public void RemoveFolderByType(string AppID, string UserID, string GroupID, ScriptType nScriptType)
         {
             var helper = HelperFactory.CreateFolderDocHelper(AppID, UserID, GroupID);
-            int num = helper.RemoveFolderByType(AppID, UserID, GroupID, nScriptType);
-            string successString = "sucess";
-            SendStoreChanged(m_CmdQueue.Count, m_CmdQueue.Capacity, "RemoveFolderByType", string.Empty, string.Empty, successString, string.Empty);
+            helper.RemoveFolderByType(AppID, UserID, GroupID, nScriptType);
+            SendStoreChanged(m_CmdQueue.Count, m_CmdQueue.Capacity, "RemoveFolderByType", string.Empty, string.Empty, "sucess", string.Empty);
         }
 
         #endregion
