@@ -136,7 +136,7 @@ namespace MideFenDependentGraphHash
             List<string> dependentFuncList = new List<string>();
             GetFuncDFS(script.ID, ref dependentFuncList);
 
-            Dictionary<string, bool> gfuslist = new Dictionary<string,bool>();
+            Dictionary<string, bool> dirtyFlags = new Dictionary<string,bool>();
 
             ScriptDoc scriptDoc;
             foreach (string strID in dependentFuncList)
@@ -151,7 +151,7 @@ namespace MideFenDependentGraphHash
                         script.UserID,
                         m_config.Preset.ParseToID(script.UserID),
                         strID,
-                        1);
+                        (int)ScriptType.Function);
                 }
                 else
                 {
@@ -161,12 +161,12 @@ namespace MideFenDependentGraphHash
                         script.UserID,
                         string.Empty,
                         strID,
-                        1);
+                        (int)ScriptType.Function);
                 }
 
-                gfuslist.Add(strID, IsScriptDirty(scriptDoc));
+                dirtyFlags.Add(strID, IsScriptDirty(scriptDoc));
             }
-            return gfuslist;
+            return dirtyFlags;
         }
 
         /// <summary>
@@ -426,7 +426,7 @@ namespace MideFenDependentGraphHash
                         script.UserID,
                         m_config.Preset.ParseToID(script.UserID),
                         strID,
-                        1);
+                        (int)ScriptType.Function);
                 }
                 else
                 {
@@ -436,7 +436,7 @@ namespace MideFenDependentGraphHash
                         script.UserID,
                         string.Empty,
                         strID,
-                        1);
+                        (int)ScriptType.Function);
                 } 
 
                 if (IsScriptDirty(sd))
@@ -454,7 +454,7 @@ namespace MideFenDependentGraphHash
         protected ScriptDoc FindFuncDoc(ScriptDoc script, string strID)
         {
             string strGroup = m_config.Preset.IsPreset(script.UserID) ? m_config.Preset.ParseToID(script.UserID) : string.Empty;
-            return m_config.ScriptDocHelper.FindScriptDocByGUID(script.AppID, script.UserID, strGroup, strID, 1);
+            return m_config.ScriptDocHelper.FindScriptDocByGUID(script.AppID, script.UserID, strGroup, strID, (int)ScriptType.Function);
         }
 
         /// <summary>
