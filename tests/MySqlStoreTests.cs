@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Program.Tests
 {
-    // Needs the MariaDB that .ci/run starts on 127.0.0.1:3306 with the database XSUser (009_MideFenStoreMySql/sql/XSUser.sql) and the login xs/xs
+    // Needs the MariaDB that .ci/run starts on 127.0.0.1:3306 with the database XSUser (MideFenStoreMySql/sql/XSUser.sql) and the login xs/xs
     public class MySqlStoreTests
     {
         const string Config = "MySqlStore.config";

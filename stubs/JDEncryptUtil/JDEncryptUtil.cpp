@@ -1,4 +1,4 @@
-// Stand-in for the native JDEncryptUtil.dll (unpublished), written from its caller 011_WindowsDll/JDEncryptUtilWrap.cs.
+// Stand-in for the native JDEncryptUtil.dll (unpublished), written from its caller JDEncryptUtilWrap/JDEncryptUtilWrap.cs.
 // AES-256-GCM from OpenSSL's libcrypto; the key is the SHA-256 of the password (a fixed built-in one for the password-less calls).
 // A message comes back as Base64(IV | ciphertext | tag); the AES calls work on bytes. Results are malloc'ed: free them with
 // JDEncryptUtil_FreeBuffer. The strings arrive as the platform's multibyte text, which is UTF-8 here, so the *WithUTF8 calls
