@@ -159,7 +159,7 @@ namespace ElteLioForm
         bool ConfirmCancel()
         {
             DialogResult result = MessageBox.Show(this, "升級編譯工作進行中，確定要離開？", "", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
-            return (result == DialogResult.Yes) ? true : false;
+            return result == DialogResult.Yes;
         }
         protected void OnCancel()
         {
