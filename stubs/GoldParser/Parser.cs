@@ -1,5 +1,5 @@
 // Stand-in for the GOLD Parser engine, written from its callers in this repository
-// (003_ELParser: ELParserImp, DependencyParser, SyntaxParser, SENode). A pull parser: each call of
+// (XQScriptParser: ELParserImp, DependencyParser, SyntaxParser, SENode). A pull parser: each call of
 // Parse() returns the next event (token read, comment read, reduction, accept or error).
 // Besides the classic members it has those the callers need: the text and position of each child
 // of a reduction (GetReductionToken*), CharIndex and HasLiteralFunctionName.
