@@ -54,11 +54,9 @@ namespace XQScriptParser
             {
                 try
                 {
-                    string strResourceName = "XQScriptParser.Grammar.EL.cgt";
-                    using (BinaryReader reader = new BinaryReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(strResourceName)))
+                    using (BinaryReader reader = new BinaryReader(Assembly.GetExecutingAssembly().GetManifestResourceStream("XQScriptParser.Grammar.EL.cgt")))
                     {
-                        Grammar g = new Grammar(reader);
-                        return g;
+                        return new Grammar(reader);
                     }
                 }
                 catch (Exception e)

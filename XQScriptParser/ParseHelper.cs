@@ -22,7 +22,7 @@ namespace XQScriptParser
                 try
                 {
                     ELParserImp parser = new ELParserImp(grammar, fncMap, config);
-                    IELTree eltree = parser.Parse(script);
+                    parser.Parse(script);
                     return true;
                 }
                 catch (Exception)

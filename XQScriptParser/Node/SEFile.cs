@@ -21,7 +21,7 @@ namespace XQScriptParser.Node
                 string strPath = System.IO.Path.GetDirectoryName(se.Value);
                 if (!strPath.EndsWith("\\",StringComparison.OrdinalIgnoreCase))
                     strPath += "\\";
-                string[] arrPath = se.TokenText.ToString().Replace("\"", "").Replace(System.IO.Path.GetPathRoot(strPath), "").Split(new char[] { '\\' });
+                string[] arrPath = se.TokenText.Replace("\"", "").Replace(System.IO.Path.GetPathRoot(strPath), "").Split(new char[] { '\\' });
                 char[] InvalidFileNameChars = System.IO.Path.GetInvalidFileNameChars();
                 if ((from x in (from x in arrPath from p in x where InvalidFileNameChars.Contains(p) select p) select x).Any())
                     throw new Exception();

@@ -70,7 +70,7 @@ namespace XQScriptParser.Node
         {
             if (string.IsNullOrEmpty(strBSName))
             {
-                strBSName = Arguments[nBSNameIdx].TokenText.ToString().Replace("\"", "");
+                strBSName = Arguments[nBSNameIdx].TokenText.Replace("\"", "");
                 strBSName = "_" + varmap.GetInputIndex(strBSName);
             }
             AddTranslatorBSBroker(translator, nBSType, strBSName, FieldID.XQTAId);

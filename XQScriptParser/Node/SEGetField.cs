@@ -178,7 +178,7 @@ namespace XQScriptParser.Node
             {
                 if (Param is SEVarRefNode)
                 {
-                    sAddParam = string.Format(", \"{0}\", {1}", "_" + varmap.GetInputIndex(Param.TokenText.ToString().Replace("\"", "")), (int)Param.Type);
+                    sAddParam = string.Format(", \"{0}\", {1}", "_" + varmap.GetInputIndex(Param.TokenText.Replace("\"", "")), (int)Param.Type);
                 }
                 else
                 {

@@ -119,7 +119,7 @@ namespace XQScriptParser.Node
                 if (Param != null && Param.GetELCode() != "")
                 {
                     if (Param is SEVarRefNode)
-                        pts = "_" + Parser.m_varmap.GetInputIndex(Param.TokenText.ToString().Replace("\"", ""));
+                        pts = "_" + Parser.m_varmap.GetInputIndex(Param.TokenText.Replace("\"", ""));
                     else
                         pts = Param.NodeTranslate(translator, false, 0).Replace("\"", "");                           
 

@@ -166,7 +166,7 @@ namespace XQScriptParser.Node
             if (Param != null && Param.GetELCode() != "")
             {
                 if (Param is SEVarRefNode)
-                    paramStr = ", \"" + "_" + varmap.GetInputIndex(Param.TokenText.ToString().Replace("\"", "")) + "\", " + (int)Param.Type;
+                    paramStr = ", \"" + "_" + varmap.GetInputIndex(Param.TokenText.Replace("\"", "")) + "\", " + (int)Param.Type;
                 else
                 {
                     switch (Param.Type)

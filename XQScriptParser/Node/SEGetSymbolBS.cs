@@ -131,12 +131,12 @@ namespace XQScriptParser.Node
         {
             if (string.IsNullOrEmpty(strSymbolID))
             {
-                strSymbolID = Arguments[nSymbolIdx].TokenText.ToString().Replace("\"", "");
+                strSymbolID = Arguments[nSymbolIdx].TokenText.Replace("\"", "");
                 strSymbolID = "_" + varmap.GetInputIndex(strSymbolID);
             }
             if (string.IsNullOrEmpty(strBSName))
             {
-                strBSName = Arguments[nBSNameIdx].TokenText.ToString().Replace("\"", "");
+                strBSName = Arguments[nBSNameIdx].TokenText.Replace("\"", "");
                 strBSName = "_" + varmap.GetInputIndex(strBSName);
             }
 

@@ -192,7 +192,7 @@ namespace XQScriptParser.Node
             String sSym = string.Empty;
             if (Arguments[nSymbolIdx] is SEVarRefNode)
             {
-                sSym = "_" + varmap.GetInputIndex(Arguments[nSymbolIdx].TokenText.ToString().Replace("\"", ""));
+                sSym = "_" + varmap.GetInputIndex(Arguments[nSymbolIdx].TokenText.Replace("\"", ""));
             }
             else
             {
@@ -231,7 +231,7 @@ namespace XQScriptParser.Node
                 }
                 else
                 {
-                    sParam = String.Format(", \"{0}\", {1}", "_" + varmap.GetInputIndex(Param.TokenText.ToString().Replace("\"", "")), (int)Param.Type);
+                    sParam = String.Format(", \"{0}\", {1}", "_" + varmap.GetInputIndex(Param.TokenText.Replace("\"", "")), (int)Param.Type);
                 }
             }
 

@@ -298,13 +298,13 @@ namespace XQScriptParser.Node
                 m_plot.IsSetAxis = true;
             }
 
-            Plot plot = ((XmlSerializable)script.PlotList).Find(m_plot) as Plot;
+            Plot plot = script.PlotList.Find(m_plot) as Plot;
             if (plot != null)
             {
                 m_plot.offset = plot.offset || m_plot.offset;   // in SV7.x, Offset field of s-file is unified
             }
 
-            ((XmlSerializable)script.PlotList).Set(m_plot);
+            script.PlotList.Set(m_plot);
         }
 
         public override SENode Clone()

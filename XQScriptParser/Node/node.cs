@@ -178,7 +178,7 @@ namespace XQScriptParser.Node
             string strSymbol = string.Empty;
             if (Arguments[nSymbolIdx] as SEVarRefNode != null)
             {
-                strSymbol = "_" + varmap.GetInputIndex(Arguments[nSymbolIdx].TokenText.ToString().Replace("\"", ""));
+                strSymbol = "_" + varmap.GetInputIndex(Arguments[nSymbolIdx].TokenText.Replace("\"", ""));
             }
             else if (ExceptionSIDParser.Global.IsDefined(Arguments[nSymbolIdx].GetELCode()))
             {
@@ -215,7 +215,7 @@ namespace XQScriptParser.Node
                 }
                 else
                 {
-                    param_str = string.Format(", \"{0}\", {1}", "_" + varmap.GetInputIndex(Param.TokenText.ToString().Replace("\"", "")), (int)Param.Type);
+                    param_str = string.Format(", \"{0}\", {1}", "_" + varmap.GetInputIndex(Param.TokenText.Replace("\"", "")), (int)Param.Type);
                 }
             }
             if (Type==ELType.Numeric)

@@ -24,9 +24,8 @@ namespace XQScriptParser.Object
             {
                 Assembly asm = Assembly.GetExecutingAssembly();
                 String strSource;
-                String file = "XQScriptParser.Config.BIF.xml";
 
-                using (StreamReader sr = new StreamReader(asm.GetManifestResourceStream(file), Encoding.Default))
+                using (StreamReader sr = new StreamReader(asm.GetManifestResourceStream("XQScriptParser.Config.BIF.xml"), Encoding.Default))
                 {
                     strSource = sr.ReadToEnd();
                 }

@@ -22,8 +22,7 @@ namespace XQScriptParser.Object
             {
                 Assembly myAssembly = Assembly.GetExecutingAssembly();
                 string strResult;
-                string strResourceName = @"XQScriptParser.Config.Constant.xml";
-                using (StreamReader sr = new StreamReader(myAssembly.GetManifestResourceStream(strResourceName)))
+                using (StreamReader sr = new StreamReader(myAssembly.GetManifestResourceStream(@"XQScriptParser.Config.Constant.xml")))
                 {
                     strResult = sr.ReadToEnd();
                 }

@@ -16,8 +16,7 @@ namespace XQScriptParser.Object
             {
                 Assembly myAssembly = Assembly.GetExecutingAssembly();
                 string strResult;
-                string strResourceName = @"XQScriptParser.Config.ExceptionSID.xml";
-                using (StreamReader sr = new StreamReader(myAssembly.GetManifestResourceStream(strResourceName), Encoding.Default))
+                using (StreamReader sr = new StreamReader(myAssembly.GetManifestResourceStream(@"XQScriptParser.Config.ExceptionSID.xml"), Encoding.Default))
                 {
                     strResult = sr.ReadToEnd();
                 }

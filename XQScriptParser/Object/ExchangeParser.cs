@@ -17,8 +17,7 @@ namespace XQScriptParser.Object
             {
                 Assembly myAssembly = Assembly.GetExecutingAssembly();
                 string strResult;
-                string strResourceName = @"XQScriptParser.Config.Exchange.xml";
-                using (StreamReader sr = new StreamReader(myAssembly.GetManifestResourceStream(strResourceName), Encoding.Default))
+                using (StreamReader sr = new StreamReader(myAssembly.GetManifestResourceStream(@"XQScriptParser.Config.Exchange.xml"), Encoding.Default))
                 {
                     strResult = sr.ReadToEnd();
                 }

@@ -46,13 +46,7 @@ namespace XQScriptParser.Object
 
         public SENodeList GetListIndices()
         {
-            SENodeList Retval = m_listIndices;
-            if(Retval == null)
-            {
-                Retval = null;
-            }
-
-            return Retval;
+            return m_listIndices;
         }
 
 

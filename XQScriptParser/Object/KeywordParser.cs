@@ -26,9 +26,8 @@ namespace XQScriptParser.Object
                 XmlDocument docKeywordParser = new XmlDocument();
                 String strSource;
                 Assembly asm = Assembly.GetExecutingAssembly();
-                String file = "XQScriptParser.Config.Keyword.xml";
 
-                using (StreamReader sr = new StreamReader(asm.GetManifestResourceStream(file), Encoding.Default))
+                using (StreamReader sr = new StreamReader(asm.GetManifestResourceStream("XQScriptParser.Config.Keyword.xml"), Encoding.Default))
                 {
                     strSource = sr.ReadToEnd();
                 }
@@ -66,9 +65,8 @@ namespace XQScriptParser.Object
                 }
 
                 docKeywordParser = new XmlDocument();
-                file = "XQScriptParser.Config.SystemFunc.xml";
 
-                using (StreamReader sr = new StreamReader(asm.GetManifestResourceStream(file), Encoding.Default))
+                using (StreamReader sr = new StreamReader(asm.GetManifestResourceStream("XQScriptParser.Config.SystemFunc.xml"), Encoding.Default))
                 {
                     strSource = sr.ReadToEnd();
                 }

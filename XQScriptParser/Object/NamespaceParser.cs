@@ -17,8 +17,7 @@ namespace XQScriptParser.Object
             {
                 Assembly myAssembly = Assembly.GetExecutingAssembly();
                 string strResult;
-                string strResourceName = @"XQScriptParser.Config.Namespace.xml";
-                using (StreamReader sr = new StreamReader(myAssembly.GetManifestResourceStream(strResourceName), Encoding.Default))
+                using (StreamReader sr = new StreamReader(myAssembly.GetManifestResourceStream(@"XQScriptParser.Config.Namespace.xml"), Encoding.Default))
                 {
                     strResult = sr.ReadToEnd();
                 }

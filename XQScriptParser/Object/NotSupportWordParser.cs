@@ -22,9 +22,8 @@ namespace XQScriptParser.Object
                 XmlDocument docNotSupportWordParser = new XmlDocument();
                 String strSource;
                 Assembly asm = Assembly.GetExecutingAssembly();
-                String file = "XQScriptParser.Config.NotSupport.xml";
 
-                using (StreamReader sr = new StreamReader(asm.GetManifestResourceStream(file), Encoding.Default))
+                using (StreamReader sr = new StreamReader(asm.GetManifestResourceStream("XQScriptParser.Config.NotSupport.xml"), Encoding.Default))
                 {
                     strSource = sr.ReadToEnd();
                 }

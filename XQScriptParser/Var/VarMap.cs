@@ -15,8 +15,7 @@ namespace XQScriptParser.Var
 
         public IVarBase CreateVar(string strName, ELType elType, bool IsSeries, bool IsArray, bool IsRef, bool IsInput, int ArrayDim, bool bIsIntrabarpersist)
         {
-            IVarBase vb = null;
-            vb = new VarBase(strName, elType, IsSeries, IsArray, IsRef, IsInput, ArrayDim, bIsIntrabarpersist);
+            IVarBase vb = new VarBase(strName, elType, IsSeries, IsArray, IsRef, IsInput, ArrayDim, bIsIntrabarpersist);
             this[strName] = vb;
             return vb;
         }
@@ -72,7 +71,7 @@ namespace XQScriptParser.Var
                     IVarBase varBase = var.Value;
                     if (result.GetVar(var.Key) == null)
                     {
-                        IVarBase varCreate = result.CreateVar(varBase.Name, varBase.BaseType, varBase.IsSerial, varBase.IsArray, varBase.IsRef, varBase.IsInput, varBase.ArrayDim, varBase.IsIntrabarpersist);
+                        result.CreateVar(varBase.Name, varBase.BaseType, varBase.IsSerial, varBase.IsArray, varBase.IsRef, varBase.IsInput, varBase.ArrayDim, varBase.IsIntrabarpersist);
                     }
                 }
             }

@@ -129,9 +129,9 @@ namespace XQScriptParser.Object.XmlSerializable.FieldID
 
         public override void Add(XmlSerializable item)
         {
-            if ((item as XmlSerializable) is Field)
+            if (item is Field)
             {
-                Field f = (item as XmlSerializable) as Field;
+                Field f = item as Field;
                 foreach (Field xqscript_field in this.GetChilds<Field>())
                 {
                     foreach (ScriptType st in xqscript_field.GetScriptTypeCollection())
