@@ -141,7 +141,7 @@ namespace XQScriptParser
     }
     public class UnityWord : Dictionary<string, string>
     {
-        private System.Text.RegularExpressions.Regex m_declaraed;
+        private System.Text.RegularExpressions.Regex m_declared;
 
         public UnityWord() : base(StringComparer.CurrentCultureIgnoreCase)
         {
@@ -149,7 +149,7 @@ namespace XQScriptParser
             Add("bars", "bar");
             Add("days", "day");
 
-            m_declaraed = new System.Text.RegularExpressions.Regex(@"variables[\s]*:|var[\s]*:|vars[\s]*:|inputs[\s]*:|arrays[\s]*:|" + string.Join("|", Keys.Select(key => string.Format(@"[^""\w]{0}[^""\w]", key)).ToArray()), System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            m_declared = new System.Text.RegularExpressions.Regex(@"variables[\s]*:|var[\s]*:|vars[\s]*:|inputs[\s]*:|arrays[\s]*:|" + string.Join("|", Keys.Select(key => string.Format(@"[^""\w]{0}[^""\w]", key)).ToArray()), System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
             Add("variables", "variable");
             Add("var", "variable");
@@ -166,13 +166,13 @@ namespace XQScriptParser
             }
             try
             {
-                System.Text.RegularExpressions.Match mat = m_declaraed.Match(strText);
+                System.Text.RegularExpressions.Match mat = m_declared.Match(strText);
                 while (System.Text.RegularExpressions.Match.Empty != mat)
                 {
                     System.Text.RegularExpressions.Match word = System.Text.RegularExpressions.Regex.Match(mat.Value, @"[\w]+");
                     int offset = mat.Index + word.Index;
                     strText = strText.Remove(offset, word.Value.Length).Insert(offset, this[word.Value]);
-                    mat = m_declaraed.Match(strText);
+                    mat = m_declared.Match(strText);
                 }
             }
             catch (Exception e)

@@ -197,12 +197,12 @@ namespace XQScriptParser.Object
             }
         }
 
-        public static int IsSupportedByAbbrAndScriptType(string abbr, ScriptType scrript_type)
+        public static int IsSupportedByAbbrAndScriptType(string abbr, ScriptType script_type)
         {
             try {
                 s_lock.AcquireReaderLock(s_lock_timeout);
 
-                if (FieldIDParser.QueryByAbbr(abbr, scrript_type) != null)
+                if (FieldIDParser.QueryByAbbr(abbr, script_type) != null)
                 {
                     return 1;
                 }
@@ -211,7 +211,7 @@ namespace XQScriptParser.Object
 
                 foreach (ScriptType stype in Enum.GetValues(typeof(ScriptType)).Cast<ScriptType>().Where(st => !st.Is(ScriptType.None)))
                 {
-                    if (stype != scrript_type)
+                    if (stype != script_type)
                     {
                         foreach (BrideVo.Xml.XmlHelper.XmlSerializable field in Global.ScriptTypeCache[stype])
                         {

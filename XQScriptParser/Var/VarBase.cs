@@ -16,7 +16,7 @@ namespace XQScriptParser.Var
 
     public class VarBase : IVarBase
     {
-        public VarBase(string strName, ELType type, bool bIsSerial, bool IsArray, bool IsRef, bool IsInput, int nArrayDim, bool bIsIntrabarpersisit)
+        public VarBase(string strName, ELType type, bool bIsSerial, bool IsArray, bool IsRef, bool IsInput, int nArrayDim, bool bIsIntrabarpersist)
         {
             m_strName = strName;
             m_type = type;
@@ -25,7 +25,7 @@ namespace XQScriptParser.Var
             m_bIsRef = IsRef;
             m_IsInput = IsInput;
             m_nArrayDim = nArrayDim;
-            m_bIsIntrabarpersist = bIsIntrabarpersisit;
+            m_bIsIntrabarpersist = bIsIntrabarpersist;
         }
         
         public string Name { get { return m_strName; } }
