@@ -153,8 +153,7 @@ namespace XQScriptTranslator
 
         public void AddTAField(int nXQField, int nFreq, String strSymbolID=null)
         {
-            String strNew = String.Empty;
-            strNew = String.Format("{0},{1};", nXQField, nFreq);
+            String strNew = String.Format("{0},{1};", nXQField, nFreq);
             if (strSymbolID != null)
                 strNew = strSymbolID + "," + strNew;
             if (!m_listTAField.Contains(strNew))
@@ -166,8 +165,7 @@ namespace XQScriptTranslator
 
         public void AddTAField(int nXQField, string sParam, int nFreq, String strSymbolID=null)
         {
-            String strNew = String.Empty;
-            strNew = String.Format("{0}^{1},{2};", nXQField, sParam, nFreq);
+            String strNew = String.Format("{0}^{1},{2};", nXQField, sParam, nFreq);
             if (strSymbolID != null)
                 strNew = strSymbolID + "," + strNew;
             if (!m_listTAField.Contains(strNew))

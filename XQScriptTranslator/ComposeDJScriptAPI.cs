@@ -30,7 +30,7 @@ namespace XQScriptTranslator
             m_ScriptType = strScriptType;
             m_config = config;
 
-            m_strRelease.Append(string.Format("pScriptObj->Release();"));
+            m_strRelease.Append("pScriptObj->Release();");
         }
 
         public void AppendAPI(

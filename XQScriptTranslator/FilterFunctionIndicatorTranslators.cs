@@ -233,9 +233,9 @@ namespace XQScriptTranslator
 			if (m_listBSBroker.Count > 0)
 			{
 				AddHMemberStatement("IScriptRuntimeExtSvcBS* m_extSvcBS;");
-				AddCPPConstructorStatement(string.Format("m_extSvcBS = (IScriptRuntimeExtSvcBS*)GetCtx()->GetExtService(EXTSVCTYPE::$BS);"));
-				AddCPPConstructorStatement(string.Format("if(NULL == m_extSvcBS)"));
-				AddCPPConstructorStatement(string.Format("\tthrow std::exception(); // m_extSvcBS is null"));
+				AddCPPConstructorStatement("m_extSvcBS = (IScriptRuntimeExtSvcBS*)GetCtx()->GetExtService(EXTSVCTYPE::$BS);");
+				AddCPPConstructorStatement("if(NULL == m_extSvcBS)");
+				AddCPPConstructorStatement("\tthrow std::exception(); // m_extSvcBS is null");
 				AddCPPConstructorStatement(string.Format("m_extSvcBS->SubscribeBS({0});", @sBSBroker));
 			}
 
@@ -440,9 +440,9 @@ namespace XQScriptTranslator
 			if (m_listBSBroker.Count > 0)
 			{
 				AddHMemberStatement("IScriptRuntimeExtSvcBS* m_extSvcBS;");
-				AddCPPConstructorStatement(string.Format("m_extSvcBS = (IScriptRuntimeExtSvcBS*)GetCtx()->GetExtService(EXTSVCTYPE::$BS);"));
-				AddCPPConstructorStatement(string.Format("if(NULL == m_extSvcBS)"));
-				AddCPPConstructorStatement(string.Format("\tthrow std::exception(); // m_extSvcBS is null"));
+				AddCPPConstructorStatement("m_extSvcBS = (IScriptRuntimeExtSvcBS*)GetCtx()->GetExtService(EXTSVCTYPE::$BS);");
+				AddCPPConstructorStatement("if(NULL == m_extSvcBS)");
+				AddCPPConstructorStatement("\tthrow std::exception(); // m_extSvcBS is null");
 				AddCPPConstructorStatement(string.Format("m_extSvcBS->SubscribeBS({0});", @sBSBroker));
 			}
 
@@ -677,9 +677,9 @@ namespace XQScriptTranslator
 			if (m_listBSBroker.Count > 0)
 			{
 				AddHMemberStatement("IScriptRuntimeExtSvcBS* m_extSvcBS;");
-				AddCPPConstructorStatement(string.Format("m_extSvcBS = (IScriptRuntimeExtSvcBS*)GetCtx()->GetExtService(EXTSVCTYPE::$BS);"));
-				AddCPPConstructorStatement(string.Format("if(NULL == m_extSvcBS)"));
-				AddCPPConstructorStatement(string.Format("\tthrow std::exception(); // m_extSvcBS is null"));
+				AddCPPConstructorStatement("m_extSvcBS = (IScriptRuntimeExtSvcBS*)GetCtx()->GetExtService(EXTSVCTYPE::$BS);");
+				AddCPPConstructorStatement("if(NULL == m_extSvcBS)");
+				AddCPPConstructorStatement("\tthrow std::exception(); // m_extSvcBS is null");
 				AddCPPConstructorStatement(string.Format("m_extSvcBS->SubscribeBS({0});", @sBSBroker));
 			}
 

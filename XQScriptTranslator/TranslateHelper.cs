@@ -123,9 +123,8 @@ namespace XQScriptTranslator
 
 			Translate(script, elTree, strLang);
 
-			string strApiPath = "";
 			m_api_composer.AppendAPI(script);
-			strApiPath = string.Format("{0}\\{1}_Api.cpp", m_config.CurrentWork.WorkingDirectory, m_config.CurrentWork.UniformResourceIdentifier);
+			string strApiPath = string.Format("{0}\\{1}_Api.cpp", m_config.CurrentWork.WorkingDirectory, m_config.CurrentWork.UniformResourceIdentifier);
 
 			using (StreamWriter sw = new StreamWriter(strApiPath))
 				sw.Write(m_api_composer.ComposeDJScriptAPICPP());
@@ -147,8 +146,7 @@ namespace XQScriptTranslator
 
 		public void EndTranslateScripts()
 		{
-			string strApiPath = "";
-			strApiPath = string.Format("{0}\\{1}_Api.cpp", m_config.CurrentWork.WorkingDirectory, m_config.CurrentWork.UniformResourceIdentifier);
+			string strApiPath = string.Format("{0}\\{1}_Api.cpp", m_config.CurrentWork.WorkingDirectory, m_config.CurrentWork.UniformResourceIdentifier);
 
 			using (StreamWriter sw = new StreamWriter(strApiPath))
 				sw.Write(m_api_composer.ComposeDJScriptAPICPP());
