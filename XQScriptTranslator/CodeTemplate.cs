@@ -22,11 +22,11 @@ namespace XQScriptTranslator
         {
             try
             {
-                Assembly __a = Assembly.GetExecutingAssembly();
+                Assembly __assembly = Assembly.GetExecutingAssembly();
                 string xmlContent;
                 string __filename = "XQScriptTranslator.Config.CodeTemplate.cpp.xml";
                 using (StreamReader _reader = new StreamReader(
-                    __a.GetManifestResourceStream(__filename)))
+                    __assembly.GetManifestResourceStream(__filename)))
                 {
                     xmlContent = _reader.ReadToEnd();
                 }
@@ -42,7 +42,7 @@ namespace XQScriptTranslator
 
                 __filename = "XQScriptTranslator.Config.CodeTemplate.h.xml";
                 using (StreamReader _reader = new StreamReader(
-                    __a.GetManifestResourceStream(__filename)))
+                    __assembly.GetManifestResourceStream(__filename)))
                 {
                     xmlContent = _reader.ReadToEnd();
                 }

@@ -22,12 +22,12 @@ namespace XQScriptTranslator
 
         protected GlobalConfig m_config = null;
 
-        public ComposeDJScriptAPI(ScriptType strScriptType, GlobalConfig config)
+        public ComposeDJScriptAPI(ScriptType scriptType, GlobalConfig config)
         {
             m_strInclude = new StringBuilder();
             m_strCreate = new StringBuilder();
             m_strRelease = new StringBuilder();
-            m_ScriptType = strScriptType;
+            m_ScriptType = scriptType;
             m_config = config;
 
             m_strRelease.Append("pScriptObj->Release();");
@@ -72,11 +72,11 @@ namespace XQScriptTranslator
         public string ComposeDJScriptAPICPP()
         {
             // 讀出Xml檔 ScriptAPICpp
-            Assembly __a = Assembly.GetExecutingAssembly();
+            Assembly __assembly = Assembly.GetExecutingAssembly();
             string xmlContent;
             string __filename = "XQScriptTranslator.Config.DJScriptAPI.cpp.xml";
             using (StreamReader _reader = new StreamReader(
-                __a.GetManifestResourceStream(__filename)))
+                __assembly.GetManifestResourceStream(__filename)))
             {
                 xmlContent = _reader.ReadToEnd();
             }

@@ -268,10 +268,10 @@ namespace XQScriptTranslator
             if (string.IsNullOrEmpty(m_Template.CodeCPP))
                 return "";
 
-            string sFireName = "__" + ClassName.ToUpper() + "_H__";
+            string sIncludeGuard = "__" + ClassName.ToUpper() + "_H__";
 
             return string.Format(m_Template.CodeH,
-                sFireName,
+                sIncludeGuard,
                 @"Filter", @ClassName, @"ScriptBase",
                 m_builderHMember.ToString());
         }
@@ -477,12 +477,12 @@ namespace XQScriptTranslator
 
 			string sRetType = @"ScriptFnc<" + this.m_sRetType + @">";
 
-			string sFireName = "__" + ClassName.ToUpper() + "_H__";
+			string sIncludeGuard = "__" + ClassName.ToUpper() + "_H__";
 
 			m_builderHMember.AppendLine("\t\tvirtual bool IsBackRefRetVal();");
 
 			return string.Format(m_Template.CodeH,
-				sFireName,
+				sIncludeGuard,
 				@"Function", @ClassName, sRetType,
 				m_builderHMember.ToString());		
 		}
@@ -712,10 +712,10 @@ namespace XQScriptTranslator
 			if (string.IsNullOrEmpty(m_Template.CodeCPP))
 				return "";
 
-			string sFireName = "__" + ClassName.ToUpper() + "_H__";
+			string sIncludeGuard = "__" + ClassName.ToUpper() + "_H__";
 
 			return string.Format(m_Template.CodeH,
-								sFireName,
+								sIncludeGuard,
 								@"Indicator", @ClassName, @"ScriptBase",
 								m_builderHMember.ToString());
 		}

@@ -160,8 +160,8 @@ namespace XQScriptTranslator
 			if (string.IsNullOrEmpty(m_Template.CodeCPP))
 				return "";
 
-			string strFuncGuardCPP = "__" + ClassName.ToUpper() + "_H__";
-			return string.Format(m_Template.CodeH, strFuncGuardCPP, "Sensor", ClassName, "ScriptBase", m_builderHMember.ToString());
+			string strIncludeGuard = "__" + ClassName.ToUpper() + "_H__";
+			return string.Format(m_Template.CodeH, strIncludeGuard, "Sensor", ClassName, "ScriptBase", m_builderHMember.ToString());
 		}
 	}
 }
