@@ -191,7 +191,7 @@ namespace XQLynxCompile
 
             try
             {
-                if (request.Script.Scripttype == 0)
+                if (request.Script.Scripttype == (int)ScriptType.None)
                 {
                     throw new Exception("No Script Type.");
                 }
@@ -215,7 +215,7 @@ namespace XQLynxCompile
 
                 request.Script.Clear();
 
-                IELTree treeExp = m_parse_helper.ParseScript(request.Script, m_funcMap, request.GrammarUsage);
+                m_parse_helper.ParseScript(request.Script, m_funcMap, request.GrammarUsage);
 
                 request.Script.CompileStatus = CompileStatus.OK;
 
@@ -362,7 +362,7 @@ namespace XQLynxCompile
                         {
                             GlobalConfig.CompileEvents.PreEvent(m_config);
                         }
-                        if (request.Script.Scripttype == 0)
+                        if (request.Script.Scripttype == (int)ScriptType.None)
                         {
                             throw new Exception("Script type is None.");
                         }

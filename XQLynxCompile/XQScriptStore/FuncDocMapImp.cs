@@ -49,7 +49,7 @@ namespace XQScriptStore
 
             if (m_config.Preset.GetUserLevel(sUserID) == GlobalConfig.USERLEVEL.User)
             {
-                fd = m_config.ScriptDocHelper.FindScriptDocByName(m_config.AppID, m_config.UserID, string.Empty, sFuncName, 1);
+                fd = m_config.ScriptDocHelper.FindScriptDocByName(m_config.AppID, m_config.UserID, string.Empty, sFuncName, (int)ScriptType.Function);
             }
 
             if (fd == null)
@@ -62,7 +62,7 @@ namespace XQScriptStore
                     }
                     else
                     {
-                        fd = m_config.ScriptDocHelper.FindScriptDocByName(string.Empty, string.Empty, sTmpUserID, sFuncName, 1);
+                        fd = m_config.ScriptDocHelper.FindScriptDocByName(string.Empty, string.Empty, sTmpUserID, sFuncName, (int)ScriptType.Function);
                         if (fd != null)
                         {
                             break;
