@@ -41,7 +41,7 @@ namespace XQLynxCompile
 
         protected static bool InitGCC(GlobalConfig config)
         {
-            Assembly aes = Assembly.GetExecutingAssembly();
+            Assembly assembly = Assembly.GetExecutingAssembly();
 
             string sTempDir = GlobalConfig.TempDir;
 
@@ -61,7 +61,7 @@ namespace XQLynxCompile
 
             string res = "XQScriptCompile.InitGCC.DJScriptAPI.cpp";
 
-            using (StreamReader sr = new StreamReader(aes.GetManifestResourceStream(res)))
+            using (StreamReader sr = new StreamReader(assembly.GetManifestResourceStream(res)))
             {
                 sw.Write(sr.ReadToEnd().Replace("{0}", sIntegratedHeader));
                 sw.Close();
@@ -69,7 +69,7 @@ namespace XQLynxCompile
 
             res = "XQScriptCompile.InitGCC.script.cpp";
 
-            using (StreamReader sr = new StreamReader(aes.GetManifestResourceStream(res)))
+            using (StreamReader sr = new StreamReader(assembly.GetManifestResourceStream(res)))
             {
                 sw = new StreamWriter(sScriptPath);
                 sw.Write(sr.ReadToEnd().Replace("{0}", sIntegratedHeader));
@@ -78,7 +78,7 @@ namespace XQLynxCompile
 
             res = "XQScriptCompile.InitGCC.script.h";
 
-            using (StreamReader sr = new StreamReader(aes.GetManifestResourceStream(res)))
+            using (StreamReader sr = new StreamReader(assembly.GetManifestResourceStream(res)))
             {
                 sw = new StreamWriter(sIntegratedHeaderPath);
                 sw.Write(sr.ReadToEnd());
@@ -123,7 +123,7 @@ namespace XQLynxCompile
                     using (GlobalConfig config = GlobalConfig.GetConfig(string.Empty, "System", m_sConfigFileName))
                     {
                         Utils.CreateDir(GlobalConfig.TempDir);
-                        Assembly aes = Assembly.GetExecutingAssembly();
+                        Assembly assembly = Assembly.GetExecutingAssembly();
 
                         // Init Parser
                         GoldParser.Grammar grammar = GrammarFactory.GetGrammar(true);
@@ -136,7 +136,7 @@ namespace XQLynxCompile
 
                         // Init ParserHelper
                         FuncDocMap docMap = new FuncDocMap();
-                        string strXmlPreparseContent = new StreamReader(aes.GetManifestResourceStream("XQScriptCompile.InitGCC.Preparsed.xml")).ReadToEnd();
+                        string strXmlPreparseContent = new StreamReader(assembly.GetManifestResourceStream("XQScriptCompile.InitGCC.Preparsed.xml")).ReadToEnd();
                         ScriptDocCollection sdc = XmlHelper.CreateScriptDocs(strXmlPreparseContent);
 
                         bool isParseHelper = ParseHelper.InitParser(sdc.FirstOrDefault(), grammar, docMap, config);
