@@ -23,21 +23,21 @@ namespace WPFMsgPanel.Utilities
             geo.RadiusX = 20;
             geo.RadiusY = 20;
 
-            GeometryDrawing drawingGroup = new GeometryDrawing();
+            GeometryDrawing geometryDrawing = new GeometryDrawing();
             //綁訊息屬性
-            BindingOperations.SetBinding(drawingGroup,GeometryDrawing.BrushProperty,new Binding("LogoBrush"));
-            drawingGroup.Pen = new Pen { Thickness =3 };
+            BindingOperations.SetBinding(geometryDrawing,GeometryDrawing.BrushProperty,new Binding("LogoBrush"));
+            geometryDrawing.Pen = new Pen { Thickness =3 };
             //綁訊息屬性
-            BindingOperations.SetBinding(drawingGroup.Pen, Pen.BrushProperty, new Binding("LogoForeground"));
-            drawingGroup.Geometry = geo;
+            BindingOperations.SetBinding(geometryDrawing.Pen, Pen.BrushProperty, new Binding("LogoForeground"));
+            geometryDrawing.Geometry = geo;
 
-            DrawingGroup g_out = new DrawingGroup();
-            g_out.Children.Add(drawingGroup);
+            DrawingGroup drawingGroup = new DrawingGroup();
+            drawingGroup.Children.Add(geometryDrawing);
 
-            DrawingImage DynamicBitmap = new DrawingImage();
-            DynamicBitmap.SetValue(DrawingImage.DrawingProperty, g_out);
+            DrawingImage drawingImage = new DrawingImage();
+            drawingImage.SetValue(DrawingImage.DrawingProperty, drawingGroup);
             
-            img.Source = DynamicBitmap;
+            img.Source = drawingImage;
             img.Stretch = Stretch.Fill;
             return img;
         }
@@ -49,18 +49,18 @@ namespace WPFMsgPanel.Utilities
             geo.RadiusX = 20;
             geo.RadiusY = 20;
 
-            GeometryDrawing drawingGroup = new GeometryDrawing();
-            drawingGroup.Brush = GenerateCenter.HexColor("#1DE9B6");
-            drawingGroup.Geometry = geo;
+            GeometryDrawing geometryDrawing = new GeometryDrawing();
+            geometryDrawing.Brush = GenerateCenter.HexColor("#1DE9B6");
+            geometryDrawing.Geometry = geo;
 
-            DrawingGroup g_out = new DrawingGroup();
-            g_out.Children.Add(drawingGroup);
+            DrawingGroup drawingGroup = new DrawingGroup();
+            drawingGroup.Children.Add(geometryDrawing);
 
-            DrawingImage DynamicBitmap = new DrawingImage();
-            DynamicBitmap.SetValue(DrawingImage.DrawingProperty, g_out);
+            DrawingImage drawingImage = new DrawingImage();
+            drawingImage.SetValue(DrawingImage.DrawingProperty, drawingGroup);
             FrameworkElementFactory factoryImage = new FrameworkElementFactory(typeof(Image));
             factoryImage.SetValue(Image.StretchProperty, Stretch.Fill);
-            factoryImage.SetValue(Image.SourceProperty, DynamicBitmap);
+            factoryImage.SetValue(Image.SourceProperty, drawingImage);
 
             FrameworkElementFactory factoryGrid = new FrameworkElementFactory(typeof(Grid));
             factoryGrid.AppendChild(factoryImage);
