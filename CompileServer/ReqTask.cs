@@ -404,7 +404,7 @@ namespace CompileServer
                                      Attribute.Value = param.UId;
                                      ResultNode.SetAttributeNode(Attribute);
                                      Attribute = resDoc.CreateAttribute("Type");
-                                     Attribute.Value = ((int)param.Scripttype).ToString();
+                                     Attribute.Value = param.Scripttype.ToString();
                                      ResultNode.SetAttributeNode(Attribute);
                                      Attribute = resDoc.CreateAttribute("Script");
                                      Attribute.Value = ScriptName;
@@ -431,7 +431,7 @@ namespace CompileServer
                                      Newtonsoft.Json.Linq.JObject JResultNode = new Newtonsoft.Json.Linq.JObject();
                                      JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("AppID", param.AppID));
                                      JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("UID", param.UId));
-                                     JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Type", ((int)param.Scripttype).ToString()));
+                                     JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Type", param.Scripttype.ToString()));
                                      JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Script", ScriptName));
                                      JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Code", ((int)ReqStatus.SCRIPT_NOT_EXIST).ToString()));
                                      JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Time", measurer.GetStopwatch().ElapsedMilliseconds.ToString()));
@@ -466,7 +466,7 @@ namespace CompileServer
                                  Attribute.Value = param.UId;
                                  ResultNode.SetAttributeNode(Attribute);
                                  Attribute = resDoc.CreateAttribute("Type");
-                                 Attribute.Value = ((int)param.Scripttype).ToString();
+                                 Attribute.Value = param.Scripttype.ToString();
                                  ResultNode.SetAttributeNode(Attribute);
                                  Attribute = resDoc.CreateAttribute("Script");
                                  Attribute.Value = ScriptName;
@@ -492,7 +492,7 @@ namespace CompileServer
                                  Newtonsoft.Json.Linq.JObject JResultNode = new Newtonsoft.Json.Linq.JObject();
                                  JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("AppID", param.AppID));
                                  JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("UID", param.UId));
-                                 JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Type", ((int)param.Scripttype).ToString()));
+                                 JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Type", param.Scripttype.ToString()));
                                  JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Script", ScriptName));
                                  JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Code", ((int)ReqStatus.SCRIPT_NOT_EXIST).ToString()));
                                  JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Time", measurer.GetStopwatch().ElapsedMilliseconds.ToString()));
@@ -521,7 +521,7 @@ namespace CompileServer
                              Attribute.Value = param.UId;
                              ResultNode.SetAttributeNode(Attribute);
                              Attribute = resDoc.CreateAttribute("Type");
-                             Attribute.Value = ((int)param.Scripttype).ToString();
+                             Attribute.Value = param.Scripttype.ToString();
                              ResultNode.SetAttributeNode(Attribute);
                              Attribute = resDoc.CreateAttribute("Script");
                              Attribute.Value = ScriptName;
@@ -609,7 +609,7 @@ namespace CompileServer
                              Newtonsoft.Json.Linq.JObject JResultNode = new Newtonsoft.Json.Linq.JObject();
                              JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("AppID", param.AppID));
                              JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("UID", param.UId));
-                             JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Type", ((int)param.Scripttype).ToString()));
+                             JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Type", param.Scripttype.ToString()));
                              JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Script", ScriptName));
                              JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Code", ret.ToString()));
                              JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Time", measurer.GetStopwatch().ElapsedMilliseconds.ToString()));

@@ -133,11 +133,11 @@ namespace XQLynx
                     response = compiler.CompilePresetScriptHash(new ScriptCompiler.CompilerPresetRequest((ScriptType)param.Scripttype, string.Empty, param.IsUseShareGrammar, param.Lang));
 
                     if (response.Status == CompileStatus.OK)
-                        Logger.LogInfo(string.Format("-- Compilation of {0} {1} succesfull", param.PresetId, ((ScriptType)param.Scripttype).ToString()), new object[0]);
+                        Logger.LogInfo(string.Format("-- Compilation of {0} {1} succesfull", param.PresetId, ((ScriptType)param.Scripttype).ToString()));
                     else
                     {
-                        Logger.LogInfo(string.Format("-- Compilation of {0} {1} fail", param.PresetId, ((ScriptType)param.Scripttype).ToString()), new object[0]);
-                        Logger.LogInfo(response.Message, new object[0]);
+                        Logger.LogInfo(string.Format("-- Compilation of {0} {1} fail", param.PresetId, ((ScriptType)param.Scripttype).ToString()));
+                        Logger.LogInfo(response.Message);
                     }
                 }
 
@@ -184,11 +184,11 @@ namespace XQLynx
                     response = compiler.CompilePresetScriptHash(new ScriptCompiler.CompilerPresetRequest((ScriptType)param.Scripttype, param.PresetScriptFolder, param.IsUseShareGrammar, param.Lang));
                     
                     if (response.Status == CompileStatus.OK)
-                        Logger.LogInfo(string.Format("-- Compilation of {0} {1} succesfull", param.UId, ((ScriptType)param.Scripttype).ToString()), new object[0]);
+                        Logger.LogInfo(string.Format("-- Compilation of {0} {1} succesfull", param.UId, ((ScriptType)param.Scripttype).ToString()));
                     else
                     {
-                        Logger.LogInfo(string.Format("-- Compilation of {0} {1} fail", param.UId, ((ScriptType)param.Scripttype).ToString()), new object[0]);
-                        Logger.LogInfo(response.Message, new object[0]);
+                        Logger.LogInfo(string.Format("-- Compilation of {0} {1} fail", param.UId, ((ScriptType)param.Scripttype).ToString()));
+                        Logger.LogInfo(response.Message);
                     }
                 }
                 else if (param.InputScriptFile != string.Empty)
