@@ -84,7 +84,7 @@ namespace CompileServer
                         }
                     }
 
-                    measurer.Add(CompileStatusMsg.GetMsg("STATUS0000"), res.AppID, res.UID, res.Type, res.Script);
+                    measurer.Add(CompileStatusMsg.GetMsg(CompileStatusMsgTable.STATUS_SUCCESS), res.AppID, res.UID, res.Type, res.Script);
 
                 }
                 catch (Exception e)
@@ -98,7 +98,7 @@ namespace CompileServer
                     else
                     {
                         status.Code = (ushort)ReqStatus.FAIL;
-                        status.ErrMsg = CompileStatusMsg.GetMsg("STATUS0001");
+                        status.ErrMsg = CompileStatusMsg.GetMsg(CompileStatusMsgTable.STATUS_FAIL);
                     }
                     if (exceptionGroup != null)
                     {
@@ -166,7 +166,7 @@ namespace CompileServer
                         }
                     }
 
-                    measurer.Add(CompileStatusMsg.GetMsg("STATUS0000"), res.PreserID, res.Type);
+                    measurer.Add(CompileStatusMsg.GetMsg(CompileStatusMsgTable.STATUS_SUCCESS), res.PreserID, res.Type);
 
                 }
                 catch (Exception e)
@@ -180,7 +180,7 @@ namespace CompileServer
                     else
                     {
                         status.Code = (byte)ReqStatus.FAIL;
-                        status.ErrMsg = CompileStatusMsg.GetMsg("STATUS0001");
+                        status.ErrMsg = CompileStatusMsg.GetMsg(CompileStatusMsgTable.STATUS_FAIL);
                     }
                     if (exceptionGroup != null)
                     {
@@ -249,7 +249,7 @@ namespace CompileServer
                             res.Add(d);
                         }
                     }
-                    measurer.Add(CompileStatusMsg.GetMsg("STATUS0000"));
+                    measurer.Add(CompileStatusMsg.GetMsg(CompileStatusMsgTable.STATUS_SUCCESS));
 
                 }
                 catch (Exception e)
@@ -282,7 +282,7 @@ namespace CompileServer
 
             if (string.IsNullOrEmpty(strScriptID))
             {
-                Logger.LogInfo("CompileServer:" + CompileStatusMsg.GetMsg("STATUS0005"));
+                Logger.LogInfo("CompileServer:" + CompileStatusMsg.GetMsg(CompileStatusMsgTable.STATUS_NOT_DEFINE_INPUT));
                 if (bXml)
                 {
 
@@ -314,7 +314,7 @@ namespace CompileServer
                     Attribute.Value = "0";
                     status.SetAttributeNode(Attribute);
                     Attribute = doc.CreateAttribute("ErrMsg");
-                    Attribute.Value = CompileStatusMsg.GetMsg("STATUS0005");
+                    Attribute.Value = CompileStatusMsg.GetMsg(CompileStatusMsgTable.STATUS_NOT_DEFINE_INPUT);
                     status.SetAttributeNode(Attribute);
                     ResultNode.AppendChild(status);
                     return doc.OuterXml;
@@ -369,7 +369,7 @@ namespace CompileServer
                              Attribute.Value = "0";
                              status.SetAttributeNode(Attribute);
                              Attribute = doc.CreateAttribute("ErrMsg");
-                             Attribute.Value = CompileStatusMsg.GetMsg("STATUS0008");
+                             Attribute.Value = CompileStatusMsg.GetMsg(CompileStatusMsgTable.STATUS_ERROR_URL);
                              status.SetAttributeNode(Attribute);
                              ResultNode.AppendChild(status);
                              return doc.OuterXml;
@@ -389,7 +389,7 @@ namespace CompileServer
                              
                              if (doc == null)
                              {
-                                 measurer.Add(CompileStatusMsg.GetMsg("STATUS0010"));
+                                 measurer.Add(CompileStatusMsg.GetMsg(CompileStatusMsgTable.STATUS_SCRIPT_NOT_EXIST));
                                  if (bXml)
                                  {
 
@@ -420,7 +420,7 @@ namespace CompileServer
                                      Attribute.Value = measurer.GetStopwatch().ElapsedMilliseconds.ToString();
                                      status.SetAttributeNode(Attribute);
                                      Attribute = resDoc.CreateAttribute("ErrMsg");
-                                     Attribute.Value = CompileStatusMsg.GetMsg("STATUS0010");
+                                     Attribute.Value = CompileStatusMsg.GetMsg(CompileStatusMsgTable.STATUS_SCRIPT_NOT_EXIST);
                                      status.SetAttributeNode(Attribute);
                                      ResultNode.AppendChild(status);
                                      return resDoc.OuterXml;
@@ -435,7 +435,7 @@ namespace CompileServer
                                      JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Script", ScriptName));
                                      JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Code", ((int)ReqStatus.SCRIPT_NOT_EXIST).ToString()));
                                      JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Time", measurer.GetStopwatch().ElapsedMilliseconds.ToString()));
-                                     JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("ErrMsg", CompileStatusMsg.GetMsg("STATUS0010")));
+                                     JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("ErrMsg", CompileStatusMsg.GetMsg(CompileStatusMsgTable.STATUS_SCRIPT_NOT_EXIST)));
 
 
                                      return JResultNode.ToString();
@@ -482,7 +482,7 @@ namespace CompileServer
                                  Attribute.Value = measurer.GetStopwatch().ElapsedMilliseconds.ToString();
                                  status.SetAttributeNode(Attribute);
                                  Attribute = resDoc.CreateAttribute("ErrMsg");
-                                 Attribute.Value = CompileStatusMsg.GetMsg("STATUS0001");
+                                 Attribute.Value = CompileStatusMsg.GetMsg(CompileStatusMsgTable.STATUS_FAIL);
                                  status.SetAttributeNode(Attribute);
                                  ResultNode.AppendChild(status);
                                  return resDoc.OuterXml;
@@ -496,7 +496,7 @@ namespace CompileServer
                                  JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Script", ScriptName));
                                  JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Code", ((int)ReqStatus.SCRIPT_NOT_EXIST).ToString()));
                                  JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Time", measurer.GetStopwatch().ElapsedMilliseconds.ToString()));
-                                 JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("ErrMsg", CompileStatusMsg.GetMsg("STATUS0001")));
+                                 JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("ErrMsg", CompileStatusMsg.GetMsg(CompileStatusMsgTable.STATUS_FAIL)));
 
 
                                  return JResultNode.ToString();
@@ -543,7 +543,7 @@ namespace CompileServer
                                      Attribute = resDoc.CreateAttribute("ErrMsg");
                                      Attribute.Value = "";
                                      status.SetAttributeNode(Attribute);
-                                     measurer.Add(CompileStatusMsg.GetMsg("STATUS0000"));
+                                     measurer.Add(CompileStatusMsg.GetMsg(CompileStatusMsgTable.STATUS_SUCCESS));
                                      break;
                                  case BrideVo.Script.CompileStatus.ParseError:
                                      Attribute = resDoc.CreateAttribute("Code");
@@ -553,9 +553,9 @@ namespace CompileServer
                                      Attribute.Value = measurer.GetStopwatch().ElapsedMilliseconds.ToString();
                                      status.SetAttributeNode(Attribute);
                                      Attribute = resDoc.CreateAttribute("ErrMsg");
-                                     Attribute.Value = CompileStatusMsg.GetMsg("STATUS0002");
+                                     Attribute.Value = CompileStatusMsg.GetMsg(CompileStatusMsgTable.STATUS_PARSE_ERROR);
                                      status.SetAttributeNode(Attribute);
-                                     measurer.Add(CompileStatusMsg.GetMsg("STATUS0002"), exceptionGroup.GetExceptionMsg(0));
+                                     measurer.Add(CompileStatusMsg.GetMsg(CompileStatusMsgTable.STATUS_PARSE_ERROR), exceptionGroup.GetExceptionMsg(0));
                                      break;
                                  case BrideVo.Script.CompileStatus.ScriptNotExist:
                                      Attribute = resDoc.CreateAttribute("Code");
@@ -565,9 +565,9 @@ namespace CompileServer
                                      Attribute.Value = measurer.GetStopwatch().ElapsedMilliseconds.ToString();
                                      status.SetAttributeNode(Attribute);
                                      Attribute = resDoc.CreateAttribute("ErrMsg");
-                                     Attribute.Value = CompileStatusMsg.GetMsg("STATUS0010");
+                                     Attribute.Value = CompileStatusMsg.GetMsg(CompileStatusMsgTable.STATUS_SCRIPT_NOT_EXIST);
                                      status.SetAttributeNode(Attribute);
-                                     measurer.Add(CompileStatusMsg.GetMsg("STATUS0010"), exceptionGroup.GetExceptionMsg(0));
+                                     measurer.Add(CompileStatusMsg.GetMsg(CompileStatusMsgTable.STATUS_SCRIPT_NOT_EXIST), exceptionGroup.GetExceptionMsg(0));
                                      break;
                                  default:
                                      Attribute = resDoc.CreateAttribute("Code");
@@ -577,9 +577,9 @@ namespace CompileServer
                                      Attribute.Value = measurer.GetStopwatch().ElapsedMilliseconds.ToString();
                                      status.SetAttributeNode(Attribute);
                                      Attribute = resDoc.CreateAttribute("ErrMsg");
-                                     Attribute.Value = CompileStatusMsg.GetMsg("STATUS0001");
+                                     Attribute.Value = CompileStatusMsg.GetMsg(CompileStatusMsgTable.STATUS_FAIL);
                                      status.SetAttributeNode(Attribute);
-                                     measurer.Add(CompileStatusMsg.GetMsg("STATUS0001"));
+                                     measurer.Add(CompileStatusMsg.GetMsg(CompileStatusMsgTable.STATUS_FAIL));
                                      break;
                              }
                              if (exceptionGroup != null && exceptionGroup.Count > 0)
