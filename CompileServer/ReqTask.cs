@@ -21,7 +21,7 @@ namespace CompileServer
             {
                 Result.Result res = new Result.Result();
                 Result.Status status = res.Query<Result.Status>();
-                status.Code = (byte) ReqStatus.SUCCESS;
+                status.Code = (ushort)ReqStatus.SUCCESS;
                 BrideVo.Script.CompileExceptionGroup exceptionGroup = null;
                 try
                 {
@@ -134,7 +134,7 @@ namespace CompileServer
                 Result.Result res = new Result.Result();
                
                 Result.Status status = res.Query<Result.Status>();
-                status.Code = (byte)ReqStatus.SUCCESS;
+                status.Code = (ushort)ReqStatus.SUCCESS;
                 BrideVo.Script.CompileExceptionGroup exceptionGroup = null;
                 try
                 {
@@ -179,7 +179,7 @@ namespace CompileServer
                     }
                     else
                     {
-                        status.Code = (byte)ReqStatus.FAIL;
+                        status.Code = (ushort)ReqStatus.FAIL;
                         status.ErrMsg = CompileStatusMsg.GetMsg(CompileStatusMsgTable.STATUS_FAIL);
                     }
                     if (exceptionGroup != null)
@@ -212,7 +212,7 @@ namespace CompileServer
             {
                 Result.Result res = new Result.Result();
 
-                res.Status = (byte)ReqStatus.SUCCESS;
+                res.Status = (ushort)ReqStatus.SUCCESS;
 
                 string Lang = null;
 
@@ -260,11 +260,11 @@ namespace CompileServer
                     status.Time = measurer.GetStopwatch().ElapsedMilliseconds;
                     status.ErrMsg = e.Message;
                     
-                    res.Status = (byte)ReqStatus.FAIL;
+                    res.Status = (ushort)ReqStatus.FAIL;
                     if (e is ReqTaskException)
                         status.Code = (ushort)((ReqTaskException)e).CompileStatus;
                     else
-                        status.Code = (byte)ReqStatus.FAIL;
+                        status.Code = (ushort)ReqStatus.FAIL;
                     measurer.Add(e.Message);
                 }
                 if (bXml)
