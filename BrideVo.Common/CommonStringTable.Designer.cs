@@ -6,7 +6,7 @@ using System.Resources;
 
 namespace BrideVo.Common
 {
-    // Public properties: StringTable (MideFen_CommonObj/CommonStringTable.cs) looks them up by
+    // Public properties: StringTable (StringTable.cs) looks them up by
     // XSFreq member name with BindingFlags.Public | Static. ResourceManager/Culture stay internal
     // so that StringTable.GetEnum does not see them.
     [GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
