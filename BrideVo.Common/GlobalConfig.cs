@@ -71,7 +71,6 @@ namespace BrideVo.Common
             }
         }
 
-        //config.GetConfig
         public static GlobalConfig GetConfig(string sAppId, string sUserId, string sConfigFileName = null)
         {
             try
@@ -123,7 +122,6 @@ namespace BrideVo.Common
                 throw;
             }
         }
-        //config.InitUser
         protected static GlobalConfig InitUser(string sAppID, string sUserID)
         {
             GlobalConfig config = new GlobalConfig(sAppID, sUserID);
@@ -135,7 +133,6 @@ namespace BrideVo.Common
 
             return config;
         }
-        //config.InitPreset
         protected static GlobalConfig InitPreset(string PresetName)
         {
             GlobalConfig config = new GlobalConfig(string.Empty, PresetName);
@@ -145,7 +142,6 @@ namespace BrideVo.Common
 
             return config;
         }
-        //config.Eradicate
         public static void Eradicate(string app_id, string user_id)
         {
             try
@@ -294,10 +290,8 @@ namespace BrideVo.Common
         #endregion
 
         #region Preset database
-        //config.m_PresetDB
         Dictionary<string, string> m_PresetDB = new Dictionary<string, string>(StringComparer.CurrentCultureIgnoreCase);
 
-        //config.InitConfig()
         private void InitConfig()
         {
             try
@@ -322,7 +316,6 @@ namespace BrideVo.Common
 
         #region #region Dispose Pattern
 
-        //config.Dispose$Pattern
         public bool IsDisposed { get; protected set; }
         public void Dispose()
         {
@@ -363,7 +356,6 @@ namespace BrideVo.Common
 
         #region Login user
 
-        //config..ctor
         private GlobalConfig(string sAppId, string sUserId)
         {
             // init 3 helpers
@@ -390,7 +382,6 @@ namespace BrideVo.Common
             }
         }
 
-        //config.InitAsUser
         protected void InitAsUser()
         {
             var target_path = UserDataDir;
@@ -417,7 +408,6 @@ namespace BrideVo.Common
             FolderDocHelper = CreateInstance<IFolderDocHelper>(FolderStoreImpAssembly, FolderStoreImpClassName);
             VersionDocHelper = CreateInstance<IVersionDocHelper>(VersionStoreImpAssembly, VersionStoreImpClassName);
         }
-        //config.InitAsPreset
         protected void InitAsPreset()
         {
             // login three helpers
@@ -443,7 +433,6 @@ namespace BrideVo.Common
         public enum USERLEVEL : UInt16 { None = 0, Preset = 1, User = 2 };
         public USERLEVEL UserLevel
         {
-            //config.UserLevel
             get
             {
                 // 除了登入 v0 DLL 的情境, 所有情境 User/Preset AppID, UserID 均不爲空.
@@ -456,7 +445,6 @@ namespace BrideVo.Common
             }
         }
 
-        //config.UserDataDir
         public string UserDataDir
         {
             get
@@ -476,7 +464,6 @@ namespace BrideVo.Common
             }
         }
 
-        //config.UserBinDir
         public string UserBinDir
         {
             get
@@ -498,7 +485,6 @@ namespace BrideVo.Common
             }
         }
 
-        //config.UserDllDir
         public string UserDllDir
         {
             get
@@ -508,7 +494,6 @@ namespace BrideVo.Common
         }
 
 
-        //config.UserTempDir
         public string UserTempDir
         {
             get
@@ -517,7 +502,6 @@ namespace BrideVo.Common
             }
         }
 
-        //config.UserDbPath
         public string UserDbPath
         {
             get
@@ -541,29 +525,22 @@ namespace BrideVo.Common
             }
         }
 
-        //config.ScriptDocHelper
         public IScriptDocHelper ScriptDocHelper { get; protected set; }
-        //config.FolderDocHelper
         public IFolderDocHelper FolderDocHelper { get; protected set; }
-        //config.VersionDocHelper
         public IVersionDocHelper VersionDocHelper { get; protected set; }
-        // config.DependentGraphHelper
         public IDependentGraph DependentGraphHelper { get; protected set; }
 
-        //config.UserSqliteVersion
         public int UserSqliteVersion { get; protected set; }
 
         #endregion
 
         #region # Functions
 
-        //config.GetPresetDbPath
         public string GetPresetDbPath(string sGroupName)
         {
             return m_PresetDB[sGroupName];
         }
 
-        //config.AddPresetDB
         private void AddPresetDB(string sGroupName, string sPath)
         {
             if (!m_PresetDB.ContainsKey(sGroupName))
@@ -572,7 +549,6 @@ namespace BrideVo.Common
 
         // since the config object is a singleton,
         // the WorkInfo needs to be Thread-bound.
-        //config.CreateWorkStage
         public WorkInfo CreateWorkStage()
         {
             try
@@ -614,7 +590,6 @@ namespace BrideVo.Common
             }
         }
 
-        //config.CreateWorkStage
         public WorkInfo CreateWorkStage(string sWorkDirectory)
         {
             var PageStep = CreateWorkStage();
@@ -624,7 +599,6 @@ namespace BrideVo.Common
             return PageStep;
         }
 
-        //config.EradicateWorkStage
         public void EradicateWorkStage()
         {
             try
@@ -664,7 +638,6 @@ namespace BrideVo.Common
 
         #region Thread <-> PageStep
 
-        //config.CurrentWork
         public WorkInfo CurrentWork
         {
             get
@@ -709,7 +682,6 @@ namespace BrideVo.Common
         private class ConfigBase : IDisposable
         {
             protected bool disposed;
-            //config.ConfigBase()
             public ConfigBase(string m_ConfigFileName = null)
             {
                 try
@@ -828,14 +800,12 @@ namespace BrideVo.Common
                 }
             }
 
-            //config.Dispose
             public void Dispose()
             {
                 Dispose(true);
                 GC.SuppressFinalize(this);
             }
 
-            //config.Dispose
             protected virtual void Dispose(bool disposing)
             {
                 if (disposed)

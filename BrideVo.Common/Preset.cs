@@ -17,7 +17,6 @@ namespace BrideVo.Common
         {
             LoadXml(string.Format(string.Format("{0}\\Preset.xml", config.UserDataDir))); 
         }
-        // config.LoadXml
         private void LoadXml(string strPresetPath)
         {
             // 初始化
@@ -40,19 +39,16 @@ namespace BrideVo.Common
                 // End of using (StreamReader srr = new StreamReader(strPresetPath, Encoding.GetEncoding(950)))
             }
         }
-        // config.Add
         public override void Add(string key, string value)
         {
             if (ContainsKey(key))
                 return;
             base.Add(key, value);
         }
-        // config.ParseToID
         public string ParseToID(string sKey)
         {
             return this.FirstOrDefault(pair => pair.Key.Equals(sKey, StringComparison.OrdinalIgnoreCase)).Key;
         }
-        // config.ParseToName
         public string ParseToName(string sKey)
         {
             if (ContainsKey(sKey))
@@ -60,12 +56,10 @@ namespace BrideVo.Common
             else
                 return null;
         }
-        // config.IsPreset
         public bool IsPreset(string ID)
         {
             return ContainsKey(ID);
         }
-        // config.GetUserLevel
         public GlobalConfig.USERLEVEL GetUserLevel(string user_name)
         {
             if (string.IsNullOrEmpty(user_name))
@@ -76,7 +70,6 @@ namespace BrideVo.Common
 
             return GlobalConfig.USERLEVEL.User;
         }
-        // config.GetIDList
         public List<string> GetIDList
         {
             get
