@@ -65,9 +65,9 @@ namespace BrideVo.Common.FieldType
             get
             {
                 string s = m_Fields[2];
-                if (s.Equals("Double", StringComparison.Ordinal) || s.Equals("Numeric", StringComparison.Ordinal)) return 1;
-                if (s.Equals("String", StringComparison.Ordinal)) return 3;
-                return 0;
+                if (s.Equals("Double", StringComparison.Ordinal) || s.Equals("Numeric", StringComparison.Ordinal)) return (int)ELType.Numeric;
+                if (s.Equals("String", StringComparison.Ordinal)) return (int)ELType.String;
+                return (int)ELType.None;
             }
             set { m_Fields[2] = ((ELType) value).ToString(); }
         }

@@ -84,11 +84,11 @@ namespace XQScriptParser
             }
             if (strUnexpectedToc == "(EOF)")
             {
-                return string.Format(GetErrMsg("E1041"), expectedSymbolSB);
+                return string.Format(GetErrMsg(ErrorCodeTable.ERR_SYNTAX_EOF), expectedSymbolSB);
             }
             else
             {
-                return string.Format(GetErrMsg("E0004"), strUnexpectedToc, expectedSymbolSB);
+                return string.Format(GetErrMsg(ErrorCodeTable.ERR_SYNTAX), strUnexpectedToc, expectedSymbolSB);
             }
         }
 

@@ -47,7 +47,7 @@ namespace BrideVo.Xml
         {
             var type = obj.GetType();
             if (type.Equals(typeof(DateTime)))
-                return Convert.ToDateTime(obj).ToString("yyyyMMdd-HHmmss");
+                return Convert.ToDateTime(obj).ToString(Utils.DateTimeFormat);
             if (type.IsEnum)
                 return ((int)obj).ToString();
             if (type.Equals(typeof(bool)))
@@ -674,7 +674,7 @@ namespace BrideVo.Xml
             }
 
             if ((nodes & ScriptNodes.Plots) != 0 ||
-                Convert.ToInt16(newNode.GetAttribute("Type")) == 2)
+                Convert.ToInt16(newNode.GetAttribute("Type")) == (int)ScriptType.Indicator)
             {
                 if ((format & ScriptFormat.XSB) != 0)
                     newNode.AppendChild(doc.CreateElement("Plots"))
@@ -747,7 +747,7 @@ namespace BrideVo.Xml
                 if ((bool)obj) return "1";
                 else return "0";
             if (type == typeof(DateTime))
-                return Convert.ToDateTime(obj).ToString("yyyyMMdd-HHmmss");
+                return Convert.ToDateTime(obj).ToString(Utils.DateTimeFormat);
             return Convert.ChangeType(obj, Nullable.GetUnderlyingType(type) ?? type).ToString();
         }
         private static object CustomConversion(string value, Type type)
