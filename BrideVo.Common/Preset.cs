@@ -65,7 +65,7 @@ namespace BrideVo.Common
             if (string.IsNullOrEmpty(user_name))
                 return GlobalConfig.USERLEVEL.None;
 
-            if (IsPreset((user_name)))
+            if (IsPreset(user_name))
                 return GlobalConfig.USERLEVEL.Preset;
 
             return GlobalConfig.USERLEVEL.User;

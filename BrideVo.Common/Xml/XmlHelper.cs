@@ -785,8 +785,7 @@ namespace BrideVo.Xml
                 .GetProperties(flags)
                 .Where(prop => prop.GetCustomAttributes(typeof(XmlIgnore), false).FirstOrDefault() == null))
             {
-                var props = string.Empty;
-                props = CustomConversion(property.GetValue(obj, null), property.PropertyType);
+                var props = CustomConversion(property.GetValue(obj, null), property.PropertyType);
 
                 if (!string.IsNullOrEmpty(props))
                 {
@@ -803,8 +802,7 @@ namespace BrideVo.Xml
                .GetFields(flags)
                 .Where(field => field.GetCustomAttributes(typeof(XmlIgnore), false).FirstOrDefault() == null))
             {
-                var fields = string.Empty;
-                fields = CustomConversion(field.GetValue(obj), field.FieldType);
+                var fields = CustomConversion(field.GetValue(obj), field.FieldType);
                 if (!string.IsNullOrEmpty(fields))
                 {
 
@@ -1004,7 +1002,7 @@ namespace BrideVo.Xml
 
             foreach (var childNode in parent_node.ChildNodes)
             {
-                var node = childNode as XmlNode as XmlElement;
+                var node = childNode as XmlElement;
                 if (node != null)
                 {
                     var child_node_type = parent_type.Assembly.GetType(
