@@ -409,12 +409,12 @@ namespace BrideVo.Xml
                 return Scripts;
             var FuncDoc = new XmlDocument();
             FuncDoc.LoadXml(sFuncXML);
-            var sLanguage = FuncDoc.SelectSingleNode("/Scripts") as XmlElement;
-            var newAppID = sLanguage.GetAttribute("AppID");
-            var newUserID = sLanguage.GetAttribute("UserID");
+            var scriptsNode = FuncDoc.SelectSingleNode("/Scripts") as XmlElement;
+            var newAppID = scriptsNode.GetAttribute("AppID");
+            var newUserID = scriptsNode.GetAttribute("UserID");
             var newStatusMask = "2";
-            if (sLanguage.GetAttributeNode("StatusMask") != null)
-                newStatusMask = sLanguage.GetAttribute("StatusMask");
+            if (scriptsNode.GetAttributeNode("StatusMask") != null)
+                newStatusMask = scriptsNode.GetAttribute("StatusMask");
             var nodes = FuncDoc.SelectNodes("/Scripts/Script");
             foreach (XmlElement ScrNode in nodes)
             {
