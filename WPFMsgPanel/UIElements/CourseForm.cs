@@ -49,7 +49,7 @@ namespace WPFMsgPanel.UIElements
             can.Children.Add(LogoText);
             defaultPanel.Children.Add(can);
 
-            TextBlock name = new TextBlock { Text = "警示通知", Margin = new Thickness(5, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center };
+            TextBlock name = new TextBlock { Text = "課程通知", Margin = new Thickness(5, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center };
             defaultPanel.Children.Add(name);
             Grid.SetRow(defaultPanel, 0);
             _contentGrid.Children.Add(defaultPanel);
