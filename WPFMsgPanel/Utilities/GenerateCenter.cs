@@ -152,7 +152,7 @@ namespace WPFMsgPanel.Utilities
         }
         public static string StripHTML(string input)
         {
-            return Regex.Replace(Regex.Replace(input, @"(script).*?(script)", string.Empty), "<.*?>", string.Empty);
+            return Regex.Replace(Regex.Replace(input, @"<script.*?</script>", string.Empty, RegexOptions.Singleline), "<.*?>", string.Empty);
         }
     }
 }
