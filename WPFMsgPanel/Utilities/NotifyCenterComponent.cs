@@ -111,6 +111,8 @@ namespace WPFMsgPanel.Utilities
             {
                 ExampleInfo info = new ExampleInfo { listContent = new List<string> { $" 序號 {notifyData.nIndex}",notifyData.listContent[2] } };
                     _tempCollection.Add(info);
+                    _lastDataList.Add(info);
+                    _forWardDataList.Add(info);
             });
             _waitPanel.Visibility = Visibility.Collapsed;
         }
