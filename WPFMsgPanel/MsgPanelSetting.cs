@@ -4,8 +4,8 @@ namespace WPFMsgPanel
     public class MsgPanelSetting
     {
         public bool ShowOrder { get; set; }
-        private bool ShowDeal { get; set; }
-        private bool ShowAlert { get; set; }
-        private bool ShowBulletin { get; set; }
+        public bool ShowDeal { get; set; }
+        public bool ShowAlert { get; set; }
+        public bool ShowBulletin { get; set; }
     }
 }
