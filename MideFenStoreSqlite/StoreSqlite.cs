@@ -184,12 +184,15 @@ namespace XQScriptStore
         /// <param name="sGroup">目标用户组ID</param>
         /// <param name="sParentPath">脚本所属目录</param>
         /// <param name="nScriptType">脚本类型</param>
-        /// <returns>符合要求的脚本文件.,若options为空，则返回所有脚本</returns>
+        /// <returns>符合要求的脚本文件.,若sParentPath为空，则返回所有脚本</returns>
         /// <remarks>当UserID == Empty, 则AppID，UserID全部为空时，为全局数据库</remarks>
         public ScriptDocCollection FindAllScriptDoc(string sAppID, string sUserID, string sGroup, string sParentPath, int nScriptType)
         {
             var helper = HelperFactory.CreateScriptDocHelper(sAppID, sUserID, sGroup);
-            return helper.FindAllScriptDoc(sAppID, sUserID, sGroup, nScriptType);
+            ScriptDocCollection scripts = helper.FindAllScriptDoc(sAppID, sUserID, sGroup, nScriptType);
+            if (string.IsNullOrEmpty(sParentPath))
+                return scripts;
+            return new ScriptDocCollection(scripts.Where(x => x.Folder.FullPath == sParentPath));
         }
         #endregion
 

@@ -188,6 +188,8 @@ namespace Program.Tests
             var script = Script("F7", ScriptType.Function, "MyFunc");
             engine.InsertScriptDoc(App, "STORE7", "", script, "");
             Assert.Equal("MyFunc", engine.FindScriptDocByGUID(App, "STORE7", "", "F7", (int)ScriptType.Function).Name);
+            Assert.Equal("MyFunc", engine.FindAllScriptDoc(App, "STORE7", "", "/A/B", (int)ScriptType.Function).Single().Name);
+            Assert.Empty(engine.FindAllScriptDoc(App, "STORE7", "", "/C/B", (int)ScriptType.Function));
             engine.RemoveScriptDocByGUID(App, "STORE7", "", "F7", (int)ScriptType.Function);
             engine.InsertFolderDoc(App, "STORE7", "", script.Folder);
             Assert.NotNull(engine.FindFolderDoc(App, "STORE7", "", "B", ScriptType.Function, "/A"));
