@@ -327,7 +327,7 @@ namespace MideFenDependentGraphHash
             }
             catch (Exception e)
             {
-                throw new Exception(string.Format("Parse \"{0}\" with exception : {1}", script.Name, e.Message));
+                throw new Exception(string.Format("Parse \"{0}\" with exception : {1}", script.Name, e.Message), e);
             }
 
             List<string> listID = new List<string>();
