@@ -48,8 +48,16 @@ namespace XQScriptStore
             db.Open();
 
             // 建立缺少的資料表（新檔，或 RemoveAllScript 之後），再檢查版本
-            createDatabase(db);
-            CheckDbVersion(db, strAppID, strUserID);
+            try
+            {
+                createDatabase(db);
+                CheckDbVersion(db, strAppID, strUserID);
+            }
+            catch
+            {
+                db.Dispose();
+                throw;
+            }
 
 
             return db;
