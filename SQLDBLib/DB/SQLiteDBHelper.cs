@@ -36,8 +36,7 @@ namespace SQLDBLib.DB
         /// </summary>
         public static DataSet ExecuteDataSet(SQLiteConnection conn, string strCmd, params object[] cmdParams)
         {
-            SQLiteCommand cmd = GetCommand(conn, strCmd, cmdParams);
-
+            using (SQLiteCommand cmd = GetCommand(conn, strCmd, cmdParams))
             using (SQLiteDataAdapter sda = new SQLiteDataAdapter(cmd))
             {
                 DataSet ds = new DataSet();
@@ -77,6 +76,7 @@ namespace SQLDBLib.DB
             SQLiteCommand cmd = GetCommand(conn, strCmd, cmdParams);
             DbDataReader reader = cmd.ExecuteReader(behavior);
             cmd.Parameters.Clear();
+            cmd.Dispose();  // the open reader keeps the command until it is closed
             return reader;
         }
 
@@ -112,10 +112,12 @@ namespace SQLDBLib.DB
 
         public static int ExecuteNonQuery(SQLiteConnection conn, string strCmd, params object[] cmdParams)
         {
-            SQLiteCommand cmd = GetCommand(conn, strCmd, cmdParams);
-            int nRet = cmd.ExecuteNonQuery();
-            cmd.Parameters.Clear();
-            return nRet;
+            using (SQLiteCommand cmd = GetCommand(conn, strCmd, cmdParams))
+            {
+                int nRet = cmd.ExecuteNonQuery();
+                cmd.Parameters.Clear();
+                return nRet;
+            }
         }
 
         public static object ExecuteScalar(string strDBName, string strCmd, params object[] cmdParams)
@@ -141,10 +143,12 @@ namespace SQLDBLib.DB
 
         public static object ExecuteScalar(SQLiteConnection conn, string strCmd, params object[] cmdParams)
         {
-            SQLiteCommand cmd = GetCommand(conn, strCmd, cmdParams);
-            object objRet = cmd.ExecuteScalar();
-            cmd.Parameters.Clear();
-            return objRet;
+            using (SQLiteCommand cmd = GetCommand(conn, strCmd, cmdParams))
+            {
+                object objRet = cmd.ExecuteScalar();
+                cmd.Parameters.Clear();
+                return objRet;
+            }
         }
 
         public static string GetDSN(string strDBName)
