@@ -136,7 +136,11 @@ namespace XQLynxCompile
 
                         // Init ParserHelper
                         FuncDocMap docMap = new FuncDocMap();
-                        string strXmlPreparseContent = new StreamReader(assembly.GetManifestResourceStream("XQScriptCompile.InitGCC.Preparsed.xml")).ReadToEnd();
+                        string strXmlPreparseContent;
+                        using (StreamReader sr = new StreamReader(assembly.GetManifestResourceStream("XQScriptCompile.InitGCC.Preparsed.xml")))
+                        {
+                            strXmlPreparseContent = sr.ReadToEnd();
+                        }
                         ScriptDocCollection sdc = XmlHelper.CreateScriptDocs(strXmlPreparseContent);
 
                         bool isParseHelper = ParseHelper.InitParser(sdc.FirstOrDefault(), grammar, docMap, config);
@@ -320,7 +324,7 @@ namespace XQLynxCompile
                 ScriptDocCollection lstSd = new ScriptDocCollection();
                 foreach (string sFile in request.Files)
                 {
-                    lstSd.AddRange(XmlHelper.CreateScriptDocs(new StreamReader(sFile, Encoding.Default).ReadToEnd())
+                    lstSd.AddRange(XmlHelper.CreateScriptDocs(File.ReadAllText(sFile, Encoding.Default))
                         .Where(sd => sd.Scripttype == (int)request.Type));
                 }
 
@@ -585,7 +589,7 @@ namespace XQLynxCompile
                                 foreach (string sFile in Directory.GetFiles(request.Folder))
                                 {
                                     ScriptDocCollection lstTmp = XmlHelper.CreateScriptDocs(
-                                        new StreamReader(sFile, Encoding.Default).ReadToEnd());
+                                        File.ReadAllText(sFile, Encoding.Default));
 
                                     foreach (ScriptDoc sd in lstTmp)
                                     {
