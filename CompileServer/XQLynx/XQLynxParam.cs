@@ -185,6 +185,9 @@ namespace XQLynx
                     case PARAM_PRESETID:
                         param.PresetId = args[++i];
                         break;
+                    case PARAM_LANG:
+                        param.Lang = args[++i];
+                        break;
                 }
             }
             if (param.AppID == string.Empty)
