@@ -173,6 +173,10 @@ namespace Program.Tests
             Assert.Equal(0, XQLynxCompileHelper.Compile(param + "-t -out " + sOut));
             Assert.Contains("CImported", File.ReadAllText(Path.Combine(sOut, "T_Imported.cpp")));
             Assert.True(File.Exists(Path.Combine(sOut, "T_Imported.h")));
+            var file = new XQLynxParam { AppID = "APP1", UId = "SERVER4", InputScriptFile = Path.Combine(sDir, "good.xml"), Out = Path.Combine(sDir, "fileout") };
+            file.SetScriptType("2");
+            Assert.Equal(0, XQLynxCompileHelper.Compile(file + "-t"));
+            Assert.True(File.Exists(Path.Combine(sDir, "fileout", "T_Imported.cpp")));
             Assert.Equal("CN", new XQLynxParam().ToParam("-appid APP1 -uid SERVER4 -type 2 -scriptid Imported -lang CN").Lang);
 
             Assert.Equal((int)CompileStatus.Error - 1, XQLynxCompileHelper.Parse("-appid APP1 -uid SERVER4 -type 2 -inputfile " + Path.Combine(sDir, "bad.xml")));

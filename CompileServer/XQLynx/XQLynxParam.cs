@@ -63,6 +63,20 @@ namespace XQLynx
                 cmdLine.Append(PresetScriptFolder);
                 cmdLine.Append(" ");
             }
+            if (!string.IsNullOrEmpty(InputScriptFile))
+            {
+                cmdLine.Append(PARAM_INPUT_FILE);
+                cmdLine.Append(" ");
+                cmdLine.Append(InputScriptFile);
+                cmdLine.Append(" ");
+            }
+            if (!string.IsNullOrEmpty(Out))
+            {
+                cmdLine.Append(PARAM_OUTPUT_FOLDER);
+                cmdLine.Append(" ");
+                cmdLine.Append(Out);
+                cmdLine.Append(" ");
+            }
 
             return cmdLine.ToString();
 
