@@ -84,7 +84,9 @@ namespace XQLynx
                 }
                 else
                 {
-                    ScriptDocCollection outputScriptDocs = XmlHelper.CreateScriptDocs(File.OpenText(param.InputScriptFile).ReadToEnd());
+                    ScriptDocCollection outputScriptDocs;
+                    using (StreamReader reader = File.OpenText(param.InputScriptFile))
+                        outputScriptDocs = XmlHelper.CreateScriptDocs(reader.ReadToEnd());
                     ScriptDoc outputScriptDoc = outputScriptDocs[0];
                     outputScriptDoc.Scripttype = param.Scripttype;
                     outputScriptDoc.UserID = param.UId;
@@ -193,7 +195,9 @@ namespace XQLynx
                 }
                 else if (param.InputScriptFile != string.Empty)
                 {
-                    ScriptDocCollection outputScriptDocs = XmlHelper.CreateScriptDocs(File.OpenText(param.InputScriptFile).ReadToEnd());
+                    ScriptDocCollection outputScriptDocs;
+                    using (StreamReader reader = File.OpenText(param.InputScriptFile))
+                        outputScriptDocs = XmlHelper.CreateScriptDocs(reader.ReadToEnd());
                     ScriptDoc outputScriptDoc = outputScriptDocs[0];
                     outputScriptDoc.Scripttype = param.Scripttype;
                     outputScriptDoc.UserID = param.UId;
