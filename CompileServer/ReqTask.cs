@@ -374,7 +374,18 @@ namespace CompileServer
                              ResultNode.AppendChild(status);
                              return doc.OuterXml;
                          }
-
+                         else
+                         {
+                             Newtonsoft.Json.Linq.JObject JResultNode = new Newtonsoft.Json.Linq.JObject();
+                             JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("AppID", ""));
+                             JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("UID", ""));
+                             JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Type", ""));
+                             JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Script", ""));
+                             JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Code", ((int)ReqStatus.ERROR_URL).ToString()));
+                             JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Time", "0"));
+                             JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("ErrMsg", CompileStatusMsg.GetMsg(CompileStatusMsgTable.STATUS_ERROR_URL)));
+                             return JResultNode.ToString();
+                         }
                      }
                      int ret = (int)ReqStatus.FAIL;
                      if (param.InputScriptID != string.Empty)
@@ -494,7 +505,7 @@ namespace CompileServer
                                  JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("UID", param.UId));
                                  JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Type", param.Scripttype.ToString()));
                                  JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Script", ScriptName));
-                                 JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Code", ((int)ReqStatus.SCRIPT_NOT_EXIST).ToString()));
+                                 JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Code", ((int)ReqStatus.FAIL).ToString()));
                                  JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("Time", measurer.GetStopwatch().ElapsedMilliseconds.ToString()));
                                  JResultNode.Add(new Newtonsoft.Json.Linq.JProperty("ErrMsg", CompileStatusMsg.GetMsg(CompileStatusMsgTable.STATUS_FAIL)));
 

@@ -155,6 +155,7 @@ namespace Program.Tests
             Assert.Equal(Expected("STATUS0008"), Status(Xml("CompilePreset.xs", "type=1&inputpresetscriptfolder=" + Uri.EscapeDataString(sFolder))));
             Assert.Equal(Expected("STATUS0008"), Status(Xml("Compile.xs", "appid=APP1&uid=SERVER3&type=1&inputpresetscriptfolder=" + Uri.EscapeDataString(sFolder))));
             Assert.Equal(Expected("STATUS0008"), Status(Xml("Parse.xs", "appid=APP1&uid=SYSTEM&type=2&scriptID=Good")));
+            Assert.Equal(new[] { "8", "1" }, new[] { "uid=SYSTEM&type=2", "uid=SERVER3&type=9" }.Select(s => (string)JObject.Parse(Get("Parse.xs", "appid=APP1&" + s + "&scriptID=Good&format=json"))["Code"]));
         }
 
         [Fact]
