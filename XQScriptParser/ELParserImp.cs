@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 
@@ -1406,12 +1407,12 @@ namespace XQScriptParser
                         if (!(_initValue is SENumber) && !(_initValue is SEUnaryExpression))
                             throw new ELException("E1037", nLine, nPos, _sVarname, 1, ELType.Numeric);
 
-                        double dMin = double.Parse(_nodeList[0].GetELCode());
-                        double dMax = double.Parse(_nodeList[1].GetELCode());
-                        if (double.Parse(_sInitValue) > dMax || double.Parse(_sInitValue) < dMin)
+                        double dMin = double.Parse(_nodeList[0].GetELCode(), CultureInfo.InvariantCulture);
+                        double dMax = double.Parse(_nodeList[1].GetELCode(), CultureInfo.InvariantCulture);
+                        if (double.Parse(_sInitValue, CultureInfo.InvariantCulture) > dMax || double.Parse(_sInitValue, CultureInfo.InvariantCulture) < dMin)
                             throw new ELException("E1074", nLine, nPos, "input", 1, dMin, dMax);
 
-                        _script.ParamList.Add(new Param(_sInputName, _sVarname, _initValue.Type, _Subtype, _sInitValue, _bQuickEdit, _nInputkind, dMin, dMax, double.Parse(_nodeList[2].TokenText)));
+                        _script.ParamList.Add(new Param(_sInputName, _sVarname, _initValue.Type, _Subtype, _sInitValue, _bQuickEdit, _nInputkind, dMin, dMax, double.Parse(_nodeList[2].TokenText, CultureInfo.InvariantCulture)));
                         return;
                     }
                 case 3:

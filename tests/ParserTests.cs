@@ -1,4 +1,6 @@
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using BrideVo.Common;
 using BrideVo.Script;
 using BrideVo.Script.Property.Arg;
@@ -155,6 +157,29 @@ Plot1(Average(Close, Length), ""MA"");");
                 var ex = Assert.Throws<ELException>(() => new ParseHelper(config).ParseScript(Script(ScriptType.Indicator, "I", "value1 = Nothing + 1;"), null, true));
                 Assert.Equal(new object[] { "E1013", 1, 10 }, new object[] { ex.ErrorCode, ex.SrcLineNumber, ex.SrcPosition });
                 Assert.Equal("E1013", Assert.Throws<ELException>(() => new ParseHelper(config).ParseScript(Script(ScriptType.Indicator, "I", "value1 = NoFunc(1);"), null, true)).ErrorCode);
+            }
+        }
+
+        [Fact]
+        public void NumbersReadAndTranslateWithADotUnderACommaCulture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (var config = Login())
+                {
+                    var script = Script(ScriptType.Indicator, "I", "input: Ratio(1.5, inputkind:=NumRange(0.5, 10, 0.5)); Plot1(Close * 2.25 * Ratio);");
+                    var cpp = Translate(config, script, null);
+                    Assert.Contains("_Ratio = GetInput_DBL(0, 1.5);", cpp);
+                    Assert.Contains("* 2.25)", cpp);
+                    var param = script.ParamList.GetChilds<Param>().Single();
+                    Assert.Equal(new object[] { "1.5", 0.5, 10.0, 0.5 }, new object[] { param.value, param.min, param.max, param.step });
+                }
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using BrideVo.Common;
 
 
@@ -39,10 +40,10 @@ namespace XQScriptParser.Node
             m_sMax = m_List.Arguments[1].GetELCode();
             m_sStep = m_List.Arguments[2].GetELCode();
 
-            if (double.Parse(m_sMin) > double.Parse(m_sMax))
+            if (double.Parse(m_sMin, CultureInfo.InvariantCulture) > double.Parse(m_sMax, CultureInfo.InvariantCulture))
                 throw new ELException("E1076", lineNumber, linePosition, identifier, 2, 1);
 
-            if (double.Parse(m_sStep) > (double.Parse(m_sMax) - double.Parse(m_sMin)))
+            if (double.Parse(m_sStep, CultureInfo.InvariantCulture) > (double.Parse(m_sMax, CultureInfo.InvariantCulture) - double.Parse(m_sMin, CultureInfo.InvariantCulture)))
                 throw new ELException("E1074", lineNumber, linePosition, identifier, 3, m_sMin, m_sMax);
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 using BrideVo.Common;
 
@@ -17,7 +18,7 @@ namespace XQScriptParser.Node
 		public SENumber(ELParserImp Parser, string strValue) : base(Parser)
 		{
             Type = ELType.Numeric;
-            Value = double.Parse(strValue);
+            Value = double.Parse(strValue, CultureInfo.InvariantCulture);
             IsInput = true;
 		}
         public SENumber(SENumber node) : base(node)
@@ -32,7 +33,7 @@ namespace XQScriptParser.Node
 
         public override string NodeTranslate(IELTranslator translator, bool bBreak, int nTab)
         {
-            return Value.ToString();
+            return Value.ToString(CultureInfo.InvariantCulture);
         }
 
         public override SENode NodeToBackRef(ELParserImp Parser, SENode nodeBB)
@@ -42,7 +43,7 @@ namespace XQScriptParser.Node
 
         public override string GetELCode()
         {
-            return Value.ToString();
+            return Value.ToString(CultureInfo.InvariantCulture);
         }
     }
 }
