@@ -146,6 +146,17 @@ Plot1(Average(Close, Length), ""MA"");");
             }
         }
 
+        [Theory]
+        [InlineData("Plot(1);", "E1038", 1, 1)]
+        public void SemanticErrorsGiveTheirCodeAndPosition(string sXS, string sCode, int nLine, int nPos)
+        {
+            using (var config = Login())
+            {
+                var ex = Assert.Throws<ELException>(() => new ParseHelper(config).ParseScript(Script(ScriptType.Indicator, "I", sXS), null, true));
+                Assert.Equal(new object[] { sCode, nLine, nPos }, new object[] { ex.ErrorCode, ex.SrcLineNumber, ex.SrcPosition });
+            }
+        }
+
         [Fact]
         public void SyntaxParseAcceptsAValidScriptAndParseRejectsUnknownNames()
         {

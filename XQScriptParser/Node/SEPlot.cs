@@ -92,7 +92,11 @@ namespace XQScriptParser.Node
             m_nPositionArgCount = nStartIndex != -1 ? nStartIndex : args.Count;
             if (!IsPlotN)
             {
-                if (m_nPositionArgCount > 2)
+                if (m_nPositionArgCount < 2)
+                {
+                    throw new ELException("E1038", Parser.GetTokenLineNumber(0), Parser.GetTokenLinePosition(0));
+                }
+                else if (m_nPositionArgCount > 2)
                 {
                     m_ArgIndex.Title = 2;    // Title
                 }
