@@ -1886,7 +1886,7 @@ namespace XQScriptParser
                     //userFuncction
                     if (strIdentifier.Equals("CallFunction", System.StringComparison.OrdinalIgnoreCase))
                     {
-                        if (args.Count < 1)
+                        if (args == null || args.Count < 1)
                             throw new ELException("E1036", nLine, nPos, "CallFunction", 1);
 
                         if (!(args[0] is SEString))
@@ -1922,7 +1922,7 @@ namespace XQScriptParser
 
         void HandleSetInputName(ScriptDoc script, SENodeList args, int nLine, int nPos)
         {
-            if (args.Count != 2)
+            if (args == null || args.Count != 2)
                 throw new ELException("E1035", nLine, nPos, "SetInputName", 2);
 
             if (!(args[0] is SENumber))

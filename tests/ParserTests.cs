@@ -148,6 +148,8 @@ Plot1(Average(Close, Length), ""MA"");");
 
         [Theory]
         [InlineData("Plot(1);", "E1038", 1, 1)]
+        [InlineData("CallFunction;", "E1036", 1, 1)]
+        [InlineData("SetInputName;", "E1035", 1, 1)]
         public void SemanticErrorsGiveTheirCodeAndPosition(string sXS, string sCode, int nLine, int nPos)
         {
             using (var config = Login())
