@@ -148,6 +148,7 @@ Plot1(Average(Close, Length), ""MA"");");
 
         [Theory]
         [InlineData("Plot(1);", "E1038", 1, 1)]
+        [InlineData("input: Mode(1, \"Mode\", inputkind:=Dict([1, 1],\n [2, 2, 3])); Plot1(Mode);", "E1068", 2, 2)]
         [InlineData("CallFunction;", "E1036", 1, 1)]
         [InlineData("SetInputName;", "E1035", 1, 1)]
         public void SemanticErrorsGiveTheirCodeAndPosition(string sXS, string sCode, int nLine, int nPos)

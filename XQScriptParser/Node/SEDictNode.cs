@@ -23,7 +23,7 @@ namespace XQScriptParser.Node
                 if (p == null)
                     throw new ELException("E1067", m_pairList.LineNumber, m_pairList.LinePosition, new object[] { sFuncName, sFPPoint, "[...]" });
 
-                int ln = m_pairList.LineNumber, col = p.LinePosition;
+                int ln = p.LineNumber, col = p.LinePosition;
                 if (p.Count != 2)
                     throw new ELException("E1068", ln, col, new object[] { sFuncName, sFPPoint, "2" });
 
