@@ -149,7 +149,7 @@ namespace XQScriptParser
             Add("bars", "bar");
             Add("days", "day");
 
-            m_declared = new System.Text.RegularExpressions.Regex(@"variables[\s]*:|var[\s]*:|vars[\s]*:|inputs[\s]*:|arrays[\s]*:|" + string.Join("|", Keys.Select(key => string.Format(@"[^""\w]{0}[^""\w]", key)).ToArray()), System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            m_declared = new System.Text.RegularExpressions.Regex(@"(?<![""\w])variables[\s]*:|(?<![""\w])var[\s]*:|(?<![""\w])vars[\s]*:|(?<![""\w])inputs[\s]*:|(?<![""\w])arrays[\s]*:|" + string.Join("|", Keys.Select(key => string.Format(@"[^""\w]{0}[^""\w]", key)).ToArray()), System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
             Add("variables", "variable");
             Add("var", "variable");

@@ -198,6 +198,14 @@ Plot1(Average(Close, Length), ""MA"");");
         }
 
         [Fact]
+        public void DeclarationWordsAreUnifiedOnlyAsWholeWordsOutsideStrings()
+        {
+            var sXS = "vars: myvar(0); Switch (myvar) Begin Case myvar: Print(\"inputs: \", myvar); End;";
+            UnityWord.Global.transfer(ref sXS);
+            Assert.Equal("variable: myvar(0); Switch (myvar) Begin Case myvar: Print(\"inputs: \", myvar); End;", sXS);
+        }
+
+        [Fact]
         public void DependencyParseFindsTheUserFunctionsAScriptCalls()
         {
             using (var config = Login())
