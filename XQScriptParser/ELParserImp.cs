@@ -1480,6 +1480,8 @@ namespace XQScriptParser
             m_seqNo = 0;
             m_rootStmt = null;
             m_varmap = null;
+            m_functionInputNo = 0;
+            m_indicatorInputNo = -1;
         }
 
         /// <summary>

@@ -175,6 +175,20 @@ Plot1(Average(Close, Length), ""MA"");");
         }
 
         [Fact]
+        public void AParserUsedAgainAfterAFailedScriptNumbersTheInputsFromZero()
+        {
+            using (var config = Login())
+            using (config.CreateWorkStage(GlobalConfig.TempDir))
+            {
+                var parser = new ELParserImp(GrammarFactory.GetGrammar(true), null, config);
+                Assert.Throws<ELException>(() => parser.Parse(Script(ScriptType.Indicator, "Bad", "input: A(1); value1 = Nothing;")));
+                var script = Script(ScriptType.Indicator, "I", "input: Length(10); Plot1(Length);");
+                new TranslateHelper(config).TranslateScript(script, parser.Parse(script), "tw");
+                Assert.Contains("_Length = GetInput_DBL(0, 10);", script.CPPCode);
+            }
+        }
+
+        [Fact]
         public void NumbersReadAndTranslateWithADotUnderACommaCulture()
         {
             var culture = Thread.CurrentThread.CurrentCulture;
