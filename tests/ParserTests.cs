@@ -5,6 +5,7 @@ using BrideVo.Common;
 using BrideVo.Script;
 using BrideVo.Script.Property.Arg;
 using XQScriptParser;
+using XQScriptParser.Object;
 using XQScriptTranslator;
 using Xunit;
 
@@ -217,6 +218,13 @@ Plot1(Average(Close, Length), ""MA"");");
             var sXS = "vars: myvar(0); Switch (myvar) Begin Case myvar: Print(\"inputs: \", myvar); End;";
             UnityWord.Global.transfer(ref sXS);
             Assert.Equal("variable: myvar(0); Switch (myvar) Begin Case myvar: Print(\"inputs: \", myvar); End;", sXS);
+        }
+
+        [Fact]
+        public void FieldsAreFoundByNameAloneAndVariablesExportTheirLanguageType()
+        {
+            var close = FieldIDParser.QueryByName("Close", ScriptType.Indicator, BrideVo.Common.FieldType.FieldType.TA);
+            Assert.Equal(new[] { close, close }, new[] { FieldIDParser.QueryByName("Close"), FieldIDParser.QueryByName("Close", ScriptType.None, BrideVo.Common.FieldType.FieldType.TA) });
         }
 
         [Fact]

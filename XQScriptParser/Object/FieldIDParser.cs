@@ -280,17 +280,17 @@ namespace XQScriptParser.Object
 
                 FieldSec fields = null;
 
-                if (!stype.Is(ScriptType.None) && ftype.Any())
+                if (ftype.Any())
                 {
                     fields = new FieldSec();
                     foreach (var type in ftype)
                     {
-                        fields = new FieldSec(fields.Union(Global.Cached[stype][type]).Cast<Field>());
+                        fields = new FieldSec(fields.Union(stype.Is(ScriptType.None) ? Global.FieldTypeCache[type] : Global.Cached[stype][type]).Cast<Field>());
                     }
                 }
                 else
                 {
-                    fields = Global.ScriptTypeCache[stype];
+                    fields = stype.Is(ScriptType.None) ? Global.m_Fields : Global.ScriptTypeCache[stype];
                 }
 
                 return fields.GetChilds<Field>()
