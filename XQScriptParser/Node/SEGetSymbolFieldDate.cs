@@ -268,19 +268,21 @@ namespace XQScriptParser.Node
 
         public override string GetELCode()
         {
+            string sCall = "GetSymbolFieldDate(" + Arguments[nSymbolIdx].TokenText + ",";
+            string sParam = nParamIdx != -1 ? ",param:=" + Arguments[nParamIdx].TokenText : "";
             if (nFreqIdx != -1)
             {
                 if (BackReference == null)
-                    return "GetFieldDate(" + Arguments[nFieldIdx].TokenText + "," + Arguments[nFreqIdx].TokenText + ")";
+                    return sCall + Arguments[nFieldIdx].TokenText + "," + Arguments[nFreqIdx].TokenText + sParam + ")";
                 else
-                    return "GetFieldDate(" + Arguments[nFieldIdx].TokenText + "," + Arguments[nFreqIdx].TokenText + ")[" + BackReference.GetELCode() + "]";
+                    return sCall + Arguments[nFieldIdx].TokenText + "," + Arguments[nFreqIdx].TokenText + sParam + ")[" + BackReference.GetELCode() + "]";
             }
             else
             {
                 if (BackReference == null)
-                    return "GetFieldDate(" + Arguments[nFieldIdx].TokenText + ")";
+                    return sCall + Arguments[nFieldIdx].TokenText + sParam + ")";
                 else
-                    return "GetFieldDate(" + Arguments[nFieldIdx].TokenText + ")[" + BackReference.GetELCode() + "]";
+                    return sCall + Arguments[nFieldIdx].TokenText + sParam + ")[" + BackReference.GetELCode() + "]";
             }
         }
     }
