@@ -156,10 +156,11 @@ namespace XQScriptParser.Node
         }
         public SEFunction(SEFunction node) : base(node)
         {
-            m_args = node.m_args;
+            m_args = new SENodeList(node.m_args);
             m_strFncName = node.m_strFncName;
             m_bneedCtx = node.m_bneedCtx;
             m_bArgCountFixed = node.m_bArgCountFixed;
+            BackReference = node.BackReference;
 
             m_scriptDoc = node.m_scriptDoc;
         }
