@@ -218,6 +218,7 @@ namespace XQScriptParser
 
                                 if (expectSymbols.Contains("THEN"))
                                 {
+                                    expectSymbols.Remove("THEN");
                                     expectSymbols.Add("THEN");
                                 }
 

@@ -76,6 +76,7 @@ namespace XQScriptParser
                         }
                         if (expectedTkList.Contains("THEN"))
                         {
+                            expectedTkList.Remove("THEN");
                             expectedTkList.Add("THEN");
                         }
 

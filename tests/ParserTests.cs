@@ -1,5 +1,7 @@
+using System;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using BrideVo.Common;
 using BrideVo.Script;
@@ -168,6 +170,8 @@ Plot1(Average(Close, Length), ""MA"");");
             {
                 Assert.True(ParseHelper.SyntaxParse(Script(ScriptType.Indicator, "I", "if Close > Open then Plot1(Close);"), true));
                 Assert.Contains("THEN", Assert.Throws<ELException>(() => ParseHelper.SyntaxParse(Script(ScriptType.Indicator, "I", "if Close > Open Plot1(Close);"), true)).Message);
+                foreach (var parse in new Func<ScriptDoc, object>[] { s => ParseHelper.SyntaxParse(s, true), s => new ParseHelper(config).ParseScript(s, null, true), s => new ParseHelper(config).ParseToGetFuncList(s, null, true) })
+                    Assert.Single(Regex.Matches(Assert.Throws<ELException>(() => parse(Script(ScriptType.Indicator, "I", "if Close > Open Plot1(Close);"))).Message, "THEN").Cast<Match>());
 
                 var ex = Assert.Throws<ELException>(() => new ParseHelper(config).ParseScript(Script(ScriptType.Indicator, "I", "value1 = Nothing + 1;"), null, true));
                 Assert.Equal(new object[] { "E1013", 1, 10 }, new object[] { ex.ErrorCode, ex.SrcLineNumber, ex.SrcPosition });
