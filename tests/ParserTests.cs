@@ -3,11 +3,13 @@ using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Xml;
 using BrideVo.Common;
 using BrideVo.Script;
 using BrideVo.Script.Property.Arg;
 using XQScriptParser;
 using XQScriptParser.Object;
+using XQScriptParser.Var;
 using XQScriptTranslator;
 using Xunit;
 
@@ -229,6 +231,10 @@ Plot1(Average(Close, Length), ""MA"");");
         {
             var close = FieldIDParser.QueryByName("Close", ScriptType.Indicator, BrideVo.Common.FieldType.FieldType.TA);
             Assert.Equal(new[] { close, close }, new[] { FieldIDParser.QueryByName("Close"), FieldIDParser.QueryByName("Close", ScriptType.None, BrideVo.Common.FieldType.FieldType.TA) });
+            var doc = new XmlDocument();
+            doc.AppendChild(doc.CreateElement("Vars"));
+            new VarMap { { "Ratio", new VarBase("Ratio", ELType.Numeric, false, false, false, true, 0, false) } }.VarMapXML(doc.DocumentElement);
+            Assert.Equal("Numeric", ((XmlElement)doc.DocumentElement.FirstChild).GetAttribute("type"));
         }
 
         [Fact]

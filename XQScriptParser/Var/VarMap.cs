@@ -35,7 +35,7 @@ namespace XQScriptParser.Var
             {
                 XmlNode InfoNode = AddElement("Var", "", VMapNode);
                 AddAttribute("name", pair.Key, InfoNode);
-                AddAttribute("type", pair.Value.GetType().Name, InfoNode);
+                AddAttribute("type", pair.Value.BaseType.ToString(), InfoNode);
                 AddAttribute("ref", pair.Value.IsRef.ToString(), InfoNode);
                 AddAttribute("serial", pair.Value.IsSerial.ToString(), InfoNode);
                 AddAttribute("array", pair.Value.IsArray.ToString(), InfoNode);
