@@ -63,7 +63,7 @@ namespace BrideVo.Common
 		}
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return Script.GetHashCode();
 		}
 
 		public override string ToString()

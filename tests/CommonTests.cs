@@ -150,6 +150,7 @@ namespace Program.Tests
             var c = new CompileNode(Script("C"));
             a.Childs.Add(b);
             b.Childs.Add(c);
+            a.Childs.Add(new CompileNode(Script("C")));
             var roots = new CompileNodeCollection();
             roots.Add(a);
             roots.Add(new CompileNode(Script("A")));
