@@ -58,6 +58,9 @@ namespace Program.Tests
                 Assert.Equal(scripts[i].PlotList.ToString(), again[i].PlotList.ToString());
                 Assert.Equal(scripts[i].Extra.ToString(), again[i].Extra.ToString());
             }
+            Assert.StartsWith("<?xml version=\"1.0\" encoding=\"utf-8\"?><Scripts", XmlHelper.CreateXS(scripts, "EN"));
+            var doc = new XmlDocument();
+            Assert.NotNull(XmlHelper.AppendScriptToXmlNode(scripts[1], doc, doc, XmlHelper.ScriptAttributes.Name, XmlHelper.ScriptNodes.Code).SelectSingleNode("Plots"));
         }
 
         [Fact]

@@ -296,7 +296,7 @@ namespace BrideVo.Xml
                     if (strLang.Equals("TW", StringComparison.OrdinalIgnoreCase)) xmldecl = doc.CreateXmlDeclaration(strVer, "big5", null);
                     if (strLang.Equals("CN", StringComparison.OrdinalIgnoreCase)) xmldecl = doc.CreateXmlDeclaration(strVer, "gb2312", null);
                 }
-                else
+                if (xmldecl == null)
                     xmldecl = doc.CreateXmlDeclaration(strVer, "utf-8", null);
                 doc.PrependChild(xmldecl);
             }
@@ -674,7 +674,7 @@ namespace BrideVo.Xml
             }
 
             if ((nodes & ScriptNodes.Plots) != 0 ||
-                Convert.ToInt16(newNode.GetAttribute("Type")) == (int)ScriptType.Indicator)
+                script.Scripttype == (int)ScriptType.Indicator)
             {
                 if ((format & ScriptFormat.XSB) != 0)
                     newNode.AppendChild(doc.CreateElement("Plots"))
