@@ -455,9 +455,7 @@ namespace BrideVo.Common
                 }
                 else if (UserLevel == USERLEVEL.User)
                 {
-                    return string.Format(
-                        string.Format("{0}\\XS\\Data\\{1}\\{2}", StartingDirectory, AppID, UserID)
-                        );
+                    return string.Format("{0}\\XS\\Data\\{1}\\{2}", StartingDirectory, AppID, UserID);
                 }
                 // this is v0 dll
                 return null;
@@ -470,15 +468,13 @@ namespace BrideVo.Common
             {
                 if (UserLevel == USERLEVEL.Preset)
                 {
-                    return string.Format(
-                        string.Format("{0}\\System\\XSSystem\\Bin\\{1}",
-                                StartingDirectory, UserID));
+                    return string.Format("{0}\\System\\XSSystem\\Bin\\{1}",
+                                StartingDirectory, UserID);
                 }
                 else if (UserLevel == USERLEVEL.User)
                 {
-                    return string.Format(
-                        string.Format("{0}\\XS\\Bin\\User\\{1}\\{2}",
-                                StartingDirectory, AppID, UserID));
+                    return string.Format("{0}\\XS\\Bin\\User\\{1}\\{2}",
+                                StartingDirectory, AppID, UserID);
                 }
                 // this is v0 dll
                 return null;
@@ -508,16 +504,12 @@ namespace BrideVo.Common
             {
                 if (UserLevel == USERLEVEL.Preset)
                 {
-                    return string.Format(
-                        string.Format("{0}\\{1}_Script.sqlite",
-                            UserDataDir, UserID),
+                    return string.Format("{0}\\{1}_Script.sqlite",
                             UserDataDir, UserID);
                 }
                 else if (UserLevel == USERLEVEL.User)
                 {
-                    return string.Format(
-                        string.Format("{0}\\{1}_{2}_Script.sqlite",
-                            UserDataDir, AppID, UserID),
+                    return string.Format("{0}\\{1}_{2}_Script.sqlite",
                             UserDataDir, AppID, UserID);
                 }
                 // this is v0 dll

@@ -15,7 +15,7 @@ namespace BrideVo.Common
         internal Preset(GlobalConfig config)
             : base(StringComparer.OrdinalIgnoreCase)
         {
-            LoadXml(string.Format(string.Format("{0}\\Preset.xml", config.UserDataDir))); 
+            LoadXml(string.Format("{0}\\Preset.xml", config.UserDataDir)); 
         }
         private void LoadXml(string strPresetPath)
         {

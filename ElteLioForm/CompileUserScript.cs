@@ -52,7 +52,7 @@ namespace ElteLioForm
                 m_owner.OnInit(true);
 
 	            // 載入AP Script設定檔
-                string strApScriptCheckFilePath = string.Format(string.Format(@"{0}\XS\\Bin\\User\\{1}\\{2}\\.version", GlobalConfig.StartingDirectory, m_userinfo.AppID, m_userinfo.UserID));
+                string strApScriptCheckFilePath = string.Format(@"{0}\XS\\Bin\\User\\{1}\\{2}\\.version", GlobalConfig.StartingDirectory, m_userinfo.AppID, m_userinfo.UserID);
 
                 Progress progress = new Progress();
 

@@ -33,7 +33,7 @@ namespace ElteLioForm
                 return;
             }
 
-            string strScriptVersionFilePath = string.Format(string.Format(@"{0}\XS\\Bin\\User\\{1}\\{2}\\.version", GlobalConfig.StartingDirectory, strAppID.ToUpper(), strUserID.ToUpper()));
+            string strScriptVersionFilePath = string.Format(@"{0}\XS\\Bin\\User\\{1}\\{2}\\.version", GlobalConfig.StartingDirectory, strAppID.ToUpper(), strUserID.ToUpper());
             if (File.Exists(strScriptVersionFilePath))
             {
                 using (BinaryReader reader = new BinaryReader(File.Open(strScriptVersionFilePath, FileMode.Open)))

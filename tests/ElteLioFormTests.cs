@@ -58,14 +58,16 @@ namespace Program.Tests
             Assert.Equal(i1.LastWriteTimeUtc, new FileInfo(i1.FullName).LastWriteTimeUtc);
         }
 
-        [Fact]
-        public void WithoutAUserItStopsAndForAUserWithoutScriptsItOnlyWritesTheVersion()
+        [Theory]
+        [InlineData("FORM2")]
+        [InlineData("FORM{2}")]
+        public void WithoutAUserItStopsAndForAUserWithoutScriptsItOnlyWritesTheVersion(string sUser)
         {
-            var sBin = NewUser("FORM2");
+            var sBin = NewUser(sUser);
             Run("-appid APP1");
             Assert.False(File.Exists(Path.Combine(sBin, ".version")));
 
-            Run("-appid APP1 -userid FORM2");
+            Run("-appid APP1 -userid " + sUser);
             Assert.Equal(1, BitConverter.ToInt32(File.ReadAllBytes(Path.Combine(sBin, ".version")), 0));
         }
     }
