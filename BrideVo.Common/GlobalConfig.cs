@@ -708,21 +708,23 @@ namespace BrideVo.Common
                             // xs_config.xml 如果未特別註記即是採用 Multi(正常) 的模式，
                             // 如果指定爲 Single 特別模式設計在 WorkInfo.Dispose 裏面執行 
                             WORKMODE kWorkMode = WORKMODE.Multi;
-                            if (System.Configuration.ConfigurationManager.AppSettings["WorkMode"] != null)
+                            if (appSetting.Settings["WorkMode"] != null)
                             {
                                 kWorkMode = (WORKMODE)Enum.Parse(
-                                    typeof(WORKMODE), System.Configuration.ConfigurationManager.AppSettings["WorkMode"]);
+                                    typeof(WORKMODE), appSetting.Settings["WorkMode"].Value);
                             }
                             GlobalConfig.WorkMode = kWorkMode;
 
                             // compile event 規劃
-                            GlobalConfig.CompileEvents =
-                                System.Configuration.ConfigurationManager.GetSection("CompileEvents") as CompileEvents
-                                ?? EventBase<CompileEvents>.Empty;
+                            var kSections = new System.Xml.XmlDocument();
+                            kSections.Load(config.FilePath);
+                            var kCompileEvents = kSections.SelectSingleNode("/configuration/CompileEvents");
+                            GlobalConfig.CompileEvents = kCompileEvents == null ? EventBase<CompileEvents>.Empty
+                                : (CompileEvents)new CompileEvents().Create(null, null, kCompileEvents);
 
-                            GlobalConfig.ScriptEvents =
-                                System.Configuration.ConfigurationManager.GetSection("ScriptEvents") as ScriptEvents
-                                ?? EventBase<ScriptEvents>.Empty;
+                            var kScriptEvents = kSections.SelectSingleNode("/configuration/ScriptEvents");
+                            GlobalConfig.ScriptEvents = kScriptEvents == null ? EventBase<ScriptEvents>.Empty
+                                : (ScriptEvents)new ScriptEvents().Create(null, null, kScriptEvents);
 
                             // sql database info
                             string[] strSqlDBs = (appSetting.Settings["SqlDB"] == null ? "" : appSetting.Settings["SqlDB"].Value).Split(';');
@@ -732,7 +734,7 @@ namespace BrideVo.Common
                                 SqlConnInfo.Server = strSqlDBs[0].Split('=')[1];
                                 SqlConnInfo.DbName = strSqlDBs[1].Split('=')[1];
                                 SqlConnInfo.UserID = strSqlDBs[2].Split('=')[1];
-                                SqlConnInfo.Password = strSqlDBs[3].Split('=')[1];
+                                SqlConnInfo.Password = strSqlDBs[3].Split(new[] { '=' }, 2)[1];
                                 SqlConnInfo.Timeout = int.Parse(appSetting.Settings["SqlTimeOut"] == null ? "5" : appSetting.Settings["SqlTimeOut"].Value);
                                 GlobalConfig.SqlConnectionInfo = SqlConnInfo;
                             }
@@ -778,7 +780,7 @@ namespace BrideVo.Common
                             SqlConnInfo.Server = strSqlDBs[0].Split('=')[1];
                             SqlConnInfo.DbName = strSqlDBs[1].Split('=')[1];
                             SqlConnInfo.UserID = strSqlDBs[2].Split('=')[1];
-                            SqlConnInfo.Password = strSqlDBs[3].Split('=')[1];
+                            SqlConnInfo.Password = strSqlDBs[3].Split(new[] { '=' }, 2)[1];
                             SqlConnInfo.Timeout = ConfigUtil.GetIntValue("SqlTimeOut", 5);
                             GlobalConfig.SqlConnectionInfo = SqlConnInfo;
                         }

@@ -113,6 +113,25 @@ namespace Program.Tests
             }
         }
 
+        [Fact]
+        public void ACustomSettingFileGivesItsWorkModeEventsAndWholePassword()
+        {
+            try
+            {
+                using (GlobalConfig.GetConfig("", "", "CustomSetting.config"))
+                {
+                    Assert.Equal(GlobalConfig.WORKMODE.Single, GlobalConfig.WorkMode);
+                    Assert.NotNull(GlobalConfig.CompileEvents.PostEvent);
+                    Assert.Equal(2, GlobalConfig.ScriptEvents.PostEvent.GetInvocationList().Length);
+                    Assert.Equal("p=w", GlobalConfig.SqlConnectionInfo.Password);
+                }
+            }
+            finally
+            {
+                GlobalConfig.GetConfig("", "", "ErrorMsgEN.config").Dispose();
+            }
+        }
+
         public class Tagged
         {
             public string _Tag_ { get; set; }

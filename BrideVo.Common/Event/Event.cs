@@ -86,7 +86,7 @@ namespace BrideVo.Common.Event
             XmlNode child = node.SelectSingleNode("PostEvent");
             if (child == null)
                 return;
-            foreach (XmlElement postEvent in child.ChildNodes)
+            foreach (XmlElement postEvent in child.ChildNodes.OfType<XmlElement>())
             {
                 if (postEvent.Name.Equals("SyncDLL"))
                 {
@@ -228,7 +228,7 @@ namespace BrideVo.Common.Event
             XmlNode child = node.SelectSingleNode("PostEvent");
             if (child == null)
                 return;
-            foreach (XmlElement postEvent in child.ChildNodes)
+            foreach (XmlElement postEvent in child.ChildNodes.OfType<XmlElement>())
             {
                 if (postEvent.Name.Equals("SyncDLL"))
                 {
